@@ -1,0 +1,12 @@
+namespace BrutalQuest.Objects
+{
+	/// <summary>
+	/// CharacterSkins
+	/// </summary>
+	public enum CharacterSkins
+	{
+		Cowboy,
+
+		Brain
+	}
+}

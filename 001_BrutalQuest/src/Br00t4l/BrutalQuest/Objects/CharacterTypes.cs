@@ -1,0 +1,12 @@
+namespace BrutalQuest.Objects
+{
+	/// <summary>
+	/// CharacterTypes
+	/// </summary>
+	public enum CharacterTypes
+	{
+		Spider,
+
+		Tank
+	}
+}

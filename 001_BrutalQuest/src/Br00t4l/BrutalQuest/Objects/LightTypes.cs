@@ -1,0 +1,14 @@
+namespace BrutalQuest.Objects
+{
+	/// <summary>
+	/// LightTypes
+	/// </summary>
+	public enum LightTypes
+	{
+		STATIC,
+
+		FLICKER,
+
+		PULSE
+	}
+}

@@ -1,0 +1,24 @@
+namespace BrutalQuest.Objects.Weapons
+{
+	/// <summary>
+	/// WeaponType
+	/// </summary>
+	public enum WeaponType
+	{
+		Uzi,
+
+		Shotgun,
+
+		GatlingGun,
+
+		TeslaRifle,
+
+		PlasmaGun,
+
+		Railgun,
+
+		RocketLauncher,
+
+		GutRipper
+	}
+}

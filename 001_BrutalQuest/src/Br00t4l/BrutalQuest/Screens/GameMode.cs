@@ -1,0 +1,12 @@
+namespace BrutalQuest.Screens
+{
+	/// <summary>
+	/// GameMode
+	/// </summary>
+	public enum GameMode
+	{
+		Campaign,
+
+		Survival
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using XNaN;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using XNaN.Objects;
+using XNaN.Graphics;
+using XNaN.Primitive;
+using System.Xml;
+using BrutalQuest.Objects;
+using BrutalQuest.Objects.Weapons;
+using XNaN.Base;
+
+namespace BrutalQuest.Objects.Interactive
+{
+    public class Item : ProximityTriggerObject
+    {
+        public bool RemoveWhenUsed;
+
+        public Item(XmlNode node)
+            : base(node)
+        {
+            foreach (XmlAttribute attr in node.Attributes)
+            {
+                switch (attr.Name)
+                {
+                    case "RemoveWhenUsed":
+                        RemoveWhenUsed = bool.Parse(attr.Value);
+                        break;
+                }
+            }
+            Depth = 0.8f;
+        }
+
+        public Item(string name, Vector2 position, Sprite sprite, 
+            Vector2 size, bool removeWhenUsed)
+        {
+            Name = name;
+            Position = position;
+            Sprite = sprite;
+            Sprite.ChangeAnimation("BASE", true);
+            Size = size;
+            RemoveWhenUsed = removeWhenUsed;
+            Depth = 0.8f;
+        }
+
+        public override void Trigger()
+        {
+        }
+
+        public override void On(Character character)
+        {
+            character.InventroyAdd(this);
+
+            int firstNumber = 0;
+
+            for (int i = 1; i < Name.Length; ++i)
+            {
+                if (Char.IsUpper(Name[i]))
+                {
+                    firstNumber = i;
+                    break;
+                }
+            }
+
+            Manager.Sound.PlayCue("Main", "WeaponSwitch");
+            character.OwnerPlayer.AddGUIText("You picked up a " +
+                Name.Substring(0, firstNumber) + " " + Name.Substring(firstNumber));
+        }
+
+        public override void Off() 
+        { 
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using XNaN;
+using XNaN.Base;
+using XNaN.GUIs;
+using XNaN.Input;
+using XNaN.Objects;
+using XNaN.Screens;
+using XNaN.Screens.Net;
+
+namespace BrutalQuest.Screens
+{
+    public class CoOpJoinLobby : JoinLobby
+    {
+        public GameMode GameMode;
+
+        public override void LoadContent()
+        {
+            base.LoadContent();
+        }
+
+        protected override void NextScreen(Screen screen)
+        {
+            CoOpGameLobby nextScreen =
+                (CoOpGameLobby)screen;
+
+            nextScreen.GameMode = GameMode;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace XNaN.GUIs {
+    public enum MenuDirection {
+        Horizontal, Vertical
+    }
+}

@@ -1,0 +1,8 @@
+namespace XNaN.Objects.Collision {
+    public enum HitTestDirection {
+        Top,
+        Bottom,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,17 @@
+namespace XNaN.Objects.Network {
+    public enum PacketType {
+        FileTransferStarted,
+        FileTransferBytes,
+        FileTransferFinished,
+
+        TimerStart,
+        TimerStartAck,
+        TimerAdjust,
+
+        NetLobbyPlayerData = 20,
+        NetLobbyChangeColor,
+
+        NetLoadDoneLoading,
+        NetLoadStartGame
+    }
+}

@@ -1,0 +1,12 @@
+namespace XNaN.Screens.Net {
+    /// <summary>
+    /// Status des Ladevorgangs im Netzwerkspiel
+    /// </summary>
+    public enum XNaNNetLoadState {
+        LoadStart,
+        Synchronize,
+
+        WaitingForOther = 200,
+        Start
+    }
+}
