@@ -11,7 +11,7 @@ namespace BrutalQuest
 	{
 		private Effect m_effect;
 		private Random m_random = new Random();
-		private ResolveTexture2D m_tex;
+		private RenderTarget2D m_tex;
 		private Camera m_camera;
 		public Dictionary<string, float> SingleParameters = new Dictionary<string, float>();
 		public Dictionary<string, Vector2> Vector2Parameters = new Dictionary<string, Vector2>();
@@ -21,23 +21,25 @@ namespace BrutalQuest
 			m_camera = camera;
 			if(createResolve)
 			{
-				m_tex = new ResolveTexture2D(Manager.Graphic.GraphicsDevice,
-	                                                       Manager.Graphic.GraphicsDevice.Viewport.Width,
-	                                                       Manager.Graphic.GraphicsDevice.Viewport.Height,
-	                                                       1, Manager.Graphic.GraphicsDevice.PresentationParameters.BackBufferFormat);
+				m_tex = new RenderTarget2D(Manager.Graphic.GraphicsDevice,
+	                                                       Manager.Graphic.GraphicsDevice.PresentationParameters.BackBufferWidth,
+	                                                       Manager.Graphic.GraphicsDevice.PresentationParameters.BackBufferHeight,
+	                                                       false, Manager.Graphic.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.None);
 			}
 			m_effect = Manager.Content.Game.Load<Effect>(effectPath);
 		}
 
 		public void PostProcess()
 		{
-			Manager.Graphic.GraphicsDevice.ResolveBackBuffer(m_tex);
+			Color[] backBuffer = new Color[m_tex.Width * m_tex.Height];
+			Manager.Graphic.GraphicsDevice.GetBackBufferData(backBuffer);
+			m_tex.SetData(backBuffer);
 			PostProcess(m_tex);
 		}
 
 		public void PostProcess(Texture2D texture)
 		{
-			m_effect.Parameters["time"].SetValue((float)Manager.GameTime.TotalRealTime.TotalSeconds);
+			m_effect.Parameters["time"].SetValue((float)Manager.GameTime.TotalGameTime.TotalSeconds);
 			foreach(KeyValuePair<string, float> kvp in SingleParameters)
 			{
 				m_effect.Parameters[kvp.Key].SetValue(kvp.Value);
@@ -47,9 +49,8 @@ namespace BrutalQuest
 				m_effect.Parameters[kvp.Key].SetValue(kvp.Value);
 			}
 			
-			Manager.Graphic.SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-			m_effect.Begin();
-			m_effect.CurrentTechnique.Passes[0].Begin();
+			Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+			m_effect.CurrentTechnique.Passes[0].Apply();
 			Manager.Graphic.SpriteBatch.Draw(texture,
                                       new Rectangle(m_camera.Viewport.X,
                                                     m_camera.Viewport.Y,
@@ -60,8 +61,6 @@ namespace BrutalQuest
                                                     m_camera.Viewport.Width,
                                                     m_camera.Viewport.Height),
                                       Color.White);
-			m_effect.CurrentTechnique.Passes[0].End();
-			m_effect.End();
 			Manager.Graphic.SpriteBatch.End();
 		}
 	}

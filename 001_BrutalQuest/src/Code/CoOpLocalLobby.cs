@@ -1,4 +1,5 @@
 #region Using Statements
+using XNaN;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
@@ -50,7 +51,7 @@ namespace BrutalQuest.Screens
             // Adding player list images
             GraphicalUIElement joinBox = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/LobbyPlayerJoinBox"), new Vector2(0.7f, 0.5f));
             joinBox.Size = new Vector2(0.0f, 0.806944f);
-            joinBox.OriginType = SpriteOriginType.Center;
+            joinBox.OriginType = SpriteOriginType.Middle;
             GUIRoot.Childs.Add("PlayersBox", joinBox);
             
             // Loads the rest

@@ -5,9 +5,7 @@ using Microsoft.Xna.Framework.Input;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Storage;
-using XNaN.Objects.ParticleEmitters;
 using Microsoft.Xna.Framework.Content;
-using XNaN.Sounds;
 
 namespace BrutalQuest.Screens
 {

@@ -4,7 +4,6 @@ using XNaN;
 using XNaN.Screens;
 using XNaN.Screens.Storage;
 using XNaN.GUIs;
-using XNaN.Sounds;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -56,13 +55,13 @@ namespace BrutalQuest.Screens
             GraphicalUIElement header = new GraphicalUIElement(XNaN.Manager.Content.Game.Load<Texture2D>("Graphic/GUI/HeaderCampaign"));
             header.Position = new Vector2(0.1f);
             header.Size = new Vector2(0f, 0.14166667f);
-            header.OriginType = XNaN.Graphics.SpriteOriginType.LeftTop;
+            header.OriginType = XNaN.Graphics.SpriteOriginType.TopLeft;
             GUIRoot.Childs.Add("Header", header);
 
             GraphicalUIElement buttonBase = new GraphicalUIElement(XNaN.Manager.Content.Game.Load<Texture2D>("Graphic/GUI/ButtonMapCampaign"));
             buttonBase.Position = new Vector2(0.9f);
             buttonBase.Size = new Vector2(0f, 0.1208333f);
-            buttonBase.OriginType = XNaN.Graphics.SpriteOriginType.RightBottom;
+            buttonBase.OriginType = XNaN.Graphics.SpriteOriginType.BottomRight;
             GUIRoot.Childs.Add("Buttons", buttonBase);
 
             m_menu = new ButtonMenuElement(XNaN.Manager.Content.Game.Load<Texture2D>("Graphic/GUI/GeneralButton"), new Vector2(0.5f, 0.4f), new Vector2(0.3f, 0.1f));
@@ -76,7 +75,7 @@ namespace BrutalQuest.Screens
 
             m_playerSelectBackground = new GraphicalUIElement(XNaN.Manager.Content.Game.Load<Texture2D>("Graphic/GUI/SelectBox"), new Vector2(0.8f, 0.5f));
             m_playerSelectBackground.Size = new Vector2(0f, 0.4333333f);
-            m_playerSelectBackground.OriginType = XNaN.Graphics.SpriteOriginType.Center;
+            m_playerSelectBackground.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
             GUIRoot.Childs.Add("PlayerSelectBackground", m_playerSelectBackground);
 
             m_skinTextures[0] = XNaN.Manager.Content.Game.Load<Texture2D>("Graphic/GUI/PlayerSelectCowboy");
@@ -86,14 +85,14 @@ namespace BrutalQuest.Screens
             m_classTextures[1] = XNaN.Manager.Content.Game.Load<Texture2D>("Graphic/GUI/PlayerSelectTank");
 
             GraphicalUIElement subElement = new GraphicalUIElement(m_skinTextures[0]);
-            subElement.OriginType = XNaN.Graphics.SpriteOriginType.Center;
+            subElement.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
             subElement.Position = new Vector2(0f, 0f);
             subElement.Size = new Vector2(0.18f, 0f);
 
             m_playerSelectBackground.Childs.Add("CharacterType", subElement);
 
             subElement = new GraphicalUIElement(m_classTextures[0]);
-            subElement.OriginType = XNaN.Graphics.SpriteOriginType.Center;
+            subElement.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
             subElement.Position = new Vector2(0f, 0f);
             subElement.Size = new Vector2(0.18f, 0f);
             
@@ -101,20 +100,20 @@ namespace BrutalQuest.Screens
 
             TextUIElement subTextElement = new TextUIElement(XNaN.Manager.Graphic.Font, "");
             subTextElement.Position = new Vector2(0f, -0.18f);
-            subTextElement.OriginType = XNaN.Graphics.SpriteOriginType.Center;
+            subTextElement.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
 
             m_playerSelectBackground.Childs.Add("CharacterTypeText", subTextElement);
 
             subTextElement = new TextUIElement(XNaN.Manager.Graphic.Font, "");
             subTextElement.Position = new Vector2(0f, 0.18f);
-            subTextElement.OriginType = XNaN.Graphics.SpriteOriginType.Center;
+            subTextElement.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
 
             m_playerSelectBackground.Childs.Add("ClassTypeText", subTextElement);
 
             m_controllerViewer = new GraphicalUIElement(m_controllerTextures[0]);
             m_controllerViewer.Position = new Vector2(0.1f, 0.9f);
             m_controllerViewer.Size = new Vector2(0.05f, 0f);
-            m_controllerViewer.OriginType = XNaN.Graphics.SpriteOriginType.LeftBottom;
+            m_controllerViewer.OriginType = XNaN.Graphics.SpriteOriginType.BottomLeft;
 
             GUIRoot.Childs.Add("ControllerViewer", m_controllerViewer);
         }

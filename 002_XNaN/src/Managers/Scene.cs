@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using XNaN.Scenes;
 using XNaN.Objects;
 
-using FarseerPhysics.Dynamics;
+using FarseerGames.FarseerPhysics.Dynamics;
 
 namespace XNaN.Managers
 {
@@ -120,7 +120,7 @@ namespace XNaN.Managers
         public void Update(GameTime gameTime)
         {
             m_gameTime = gameTime;
-            m_deltaTime = Convert.ToSingle(gameTime.ElapsedRealTime.TotalSeconds);
+            m_deltaTime = Convert.ToSingle(gameTime.ElapsedGameTime.TotalSeconds);
 
             if (m_activeScene != null)
                 m_activeScene.Update(m_deltaTime);

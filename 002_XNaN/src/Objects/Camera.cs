@@ -128,7 +128,7 @@ namespace XNaN.Objects
                 m_lightMap = null;
             }
             PresentationParameters pp = Manager.Graphic.GraphicsDevice.PresentationParameters;
-            m_lightMap = new RenderTarget2D(Manager.Graphic.GraphicsDevice, m_viewport.Width, m_viewport.Height, 1, SurfaceFormat.Color, pp.MultiSampleType, pp.MultiSampleQuality);
+            m_lightMap = new RenderTarget2D(Manager.Graphic.GraphicsDevice, m_viewport.Width, m_viewport.Height, false, SurfaceFormat.Color, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
         }
 
         #endregion

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using XNaN.Graphics;
-using XNaN.Managers;
 using Microsoft.Xna.Framework.Graphics;
 using System.Xml;
 using System.Globalization;

@@ -294,7 +294,7 @@ namespace XNaN.Objects
 
                             rectangle.X = this.m_tiles[sections[bigIndex][i]].CalculatedPosition.X;
                             rectangle.Y = this.m_tiles[sections[bigIndex][i]].CalculatedPosition.Y;
-                            this.m_tiles[sections[bigIndex][i]].Sprite.Draw(ref rectangle, 0, this.Depth, 0, new Color(1f, 1f, 1f, this.Alpha), SpriteOriginType.Middle);
+                            this.m_tiles[sections[bigIndex][i]].Sprite.Draw(ref rectangle, 0, this.Depth, 0, new Color(1f, 1f, 1f, this.Alpha), SpriteOriginType.Middle, true, SpriteEffects.None);
                         }
                     }
                 }
@@ -320,7 +320,7 @@ namespace XNaN.Objects
 
         public void CalculateFov()
         {
-            this.m_tileFov.StartCalculateFov(this.m_tiles);
+            this.m_tileFov.StartCalculateFov(this.m_tiles, null, true);
         }
 
         public TileFovPosition ConvertPositionToTileFovPosition(Vector2 position)
@@ -375,22 +375,22 @@ namespace XNaN.Objects
                             Vector3 neighbourEdgeDifference = new Vector3(this.GlobalPosition + this.m_shadowHull[(j + 2) % 4], 0) - new Vector3(light.GlobalPosition, 0);
 
                             point = new VertexPositionColor();
-                            point.Color = Color.TransparentBlack;
+                            point.Color = Color.Transparent;
                             point.Position = new Vector3(this.GlobalPosition + this.m_shadowHull[j], 0);
                             Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = point;
 
                             point = new VertexPositionColor();
-                            point.Color = Color.TransparentBlack;
+                            point.Color = Color.Transparent;
                             point.Position = new Vector3(this.GlobalPosition + this.m_shadowHull[(j + 2) % 4], 0);
                             Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = point;
 
                             point = new VertexPositionColor();
-                            point.Color = Color.TransparentBlack;
+                            point.Color = Color.Transparent;
                             point.Position = new Vector3(this.GlobalPosition + this.m_shadowHull[(j + 2) % 4], 0) + neighbourEdgeDifference * 100;
                             Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = point;
 
                             point = new VertexPositionColor();
-                            point.Color = Color.TransparentBlack;
+                            point.Color = Color.Transparent;
                             point.Position = new Vector3(this.GlobalPosition + this.m_shadowHull[j], 0) + currentEdgeDifference * 100;
                             Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = point;
 

@@ -6,7 +6,6 @@ using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Dynamics;
 using FarseerGames.FarseerPhysics.Dynamics.Joints;
 using Microsoft.Xna.Framework;
-using XNaN.Data;
 using XNaN.Objects.Collision;
 using XNaN.Scenes;
 

@@ -91,7 +91,7 @@ namespace BrutalQuest
             {
                 if (m_currentMusic != null)
                 {
-                    m_musicVolume -= (float)Manager.GameTime.ElapsedRealTime.TotalSeconds;
+                    m_musicVolume -= (float)Manager.GameTime.ElapsedGameTime.TotalSeconds;
                     if (m_currentMusic.IsStopped)
                     {
                         m_musicVolume = 0.0f;
@@ -128,7 +128,7 @@ namespace BrutalQuest
                         m_nextMusic.Play();
                     }
 
-                    m_musicVolume += (float)Manager.GameTime.ElapsedRealTime.TotalSeconds;
+                    m_musicVolume += (float)Manager.GameTime.ElapsedGameTime.TotalSeconds;
 
                     if (m_musicVolume >= 1.0f)
                     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
 using XNaN.Graphics;
 using XNaN.Objects;
 using Microsoft.Xna.Framework.Graphics;
@@ -30,8 +30,8 @@ namespace BrutalQuest.Objects
         public bool Exited = false;
         private int m_kills = 0;
         private int m_wins = 0;
-        public CharacterSkins Skin = CharacterSkins.Rick;
-        public CharacterTypes Type = CharacterTypes.Normal;
+        public CharacterSkins Skin = CharacterSkins.Cowboy;
+        public CharacterTypes Type = CharacterTypes.Spider;
         public BrutalPlayerStatistics Statistics = new BrutalPlayerStatistics( true );
         public BrutalPlayerStatistics TotalStatistics = new BrutalPlayerStatistics( true );
         #region Dispose
@@ -85,7 +85,7 @@ namespace BrutalQuest.Objects
         {
             SinglePlayer = singlePlayer;
             m_gui = new UIElement( Vector2.Zero );                                                      // General GUI                                                  | +
-            m_gui.OriginType = SpriteOriginType.Local;
+            m_gui.OriginType = SpriteOriginType.TopLeft;
             m_gui.Visible = false;
 
             GraphicalUIElement healthBackground = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/HealthUnderlay" ) );  // Health number background                   | +
@@ -180,19 +180,19 @@ namespace BrutalQuest.Objects
                 multiplier = 1.5f;
             }
             m_weaponBackground.Size = new Vector2( 0.12f * multiplier, 0f );
-            m_weaponBackground.OriginType = SpriteOriginType.Center;
+            m_weaponBackground.OriginType = SpriteOriginType.Middle;
             m_weaponBackground.Color = new Color( 255, 255, 255, 128 );
             m_gui.Childs.Add( "WeaponBackground", m_weaponBackground );
 
             m_weapons = new GraphicalUIElement[7];                                // Weapon icons                         | |
-            m_weapons[ ( int )WeaponType.Pistol ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconUzis" ) );
-            m_weapons[ ( int )WeaponType.Pistol ].Size = new Vector2( 0.085f * multiplier, 0f );
+            m_weapons[ ( int )WeaponType.Uzi ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconUzis" ) );
+            m_weapons[ ( int )WeaponType.Uzi ].Size = new Vector2( 0.085f * multiplier, 0f );
             m_weapons[ ( int )WeaponType.Shotgun ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconShotgun" ) );
             m_weapons[ ( int )WeaponType.Shotgun ].Size = new Vector2( 0.085f * multiplier, 0f );
-            m_weapons[ ( int )WeaponType.Machinegun ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconGatlingGun" ) );
-            m_weapons[ ( int )WeaponType.Machinegun ].Size = new Vector2( 0.085f * multiplier, 0f );
-            m_weapons[ ( int )WeaponType.TeslaGun ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconTeslaRifle" ) );
-            m_weapons[ ( int )WeaponType.TeslaGun ].Size = new Vector2( 0.085f * multiplier, 0f );
+            m_weapons[ ( int )WeaponType.GatlingGun ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconGatlingGun" ) );
+            m_weapons[ ( int )WeaponType.GatlingGun ].Size = new Vector2( 0.085f * multiplier, 0f );
+            m_weapons[ ( int )WeaponType.TeslaRifle ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconTeslaRifle" ) );
+            m_weapons[ ( int )WeaponType.TeslaRifle ].Size = new Vector2( 0.085f * multiplier, 0f );
             m_weapons[ ( int )WeaponType.PlasmaGun ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconPlasmaGun" ) );
             m_weapons[ ( int )WeaponType.PlasmaGun ].Size = new Vector2( 0.085f * multiplier, 0f );
             m_weapons[ ( int )WeaponType.Railgun ] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/WeaponIconRailgun" ) );
@@ -204,7 +204,7 @@ namespace BrutalQuest.Objects
             for ( int i = 0; i < 6; i++ )
             {
                 m_items[i] = new GraphicalUIElement( Manager.Content.Game.Load<Texture2D>( "Graphic/GUI/Crosshair" ) );
-                m_items[i].OriginType = SpriteOriginType.Local;
+                m_items[i].OriginType = SpriteOriginType.TopLeft;
                 m_items[i].Visible = false;
                 if ( singlePlayer )
                 {
@@ -217,7 +217,7 @@ namespace BrutalQuest.Objects
                     {
                         m_items[i].Position = new Vector2( 0.8f - 0.1f * i, 0.1f );
                         m_items[i].Size = new Vector2( 0.1f, 0f );
-                        m_items[i].OriginType = SpriteOriginType.AllignRight;
+                        m_items[i].OriginType = SpriteOriginType.TopRight;
                     }
                     else
                     {
@@ -236,7 +236,7 @@ namespace BrutalQuest.Objects
                 m_texts[i] = new TextUIElement( Manager.Graphic.Font, "" );
                 m_texts[i].Position = new Vector2( 0.5f, 0.21f + 0.05f * i );
                 m_texts[i].Size = new Vector2( 1f, 1f );
-                m_texts[i].OriginType = SpriteOriginType.Center;
+                m_texts[i].OriginType = SpriteOriginType.Middle;
                 m_texts[i].Visible = false;
                 m_gui.Childs.Add( "Text " + i, m_texts[i] );
             }
@@ -383,7 +383,7 @@ namespace BrutalQuest.Objects
                         if ( weapon != null )
                         {
                             GraphicalUIElement weaponElement = m_weapons[( int )weapon.Type];
-                            weaponElement.OriginType = SpriteOriginType.Top;
+                            weaponElement.OriginType = SpriteOriginType.TopMiddle;
                             if ( weapon.IsSelectedWeapon )
                             {
                                 weaponElement.Color = Color.White;
@@ -413,7 +413,7 @@ namespace BrutalQuest.Objects
                         if ( weapon != null )
                         {
                             GraphicalUIElement weaponElement = m_weapons[( int )weapon.Type];
-                            weaponElement.OriginType = SpriteOriginType.Bottom;
+                            weaponElement.OriginType = SpriteOriginType.BottomMiddle;
                             if ( weapon.IsSelectedWeapon )
                             {
                                 weaponElement.Color = Color.White;

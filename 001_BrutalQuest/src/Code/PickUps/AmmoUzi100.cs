@@ -1,9 +1,9 @@
+using XNaN;
 using System;
 using System.Linq;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using XNaN.Graphics;
-using XNaN.Objects.PickUps;
 using BrutalQuest.Objects.Weapons;
 
 namespace BrutalQuest.Objects.PickUps

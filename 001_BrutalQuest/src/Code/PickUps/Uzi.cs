@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using XNaN.Graphics;
-using XNaN.Objects.PickUps;
 using BrutalQuest.Objects.Weapons;
 using XNaN;
 

@@ -1,4 +1,5 @@
 #region Using Statements
+using XNaN;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -103,7 +104,7 @@ namespace BrutalQuest.Screens
             // Add select box
             GraphicalUIElement selectBox = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/SelectBox"), new Vector2(0.2f, 0.5f));
             selectBox.Size = new Vector2(0, 0.4333333f);
-            selectBox.OriginType = SpriteOriginType.Center;
+            selectBox.OriginType = SpriteOriginType.Middle;
             GUIRoot.Childs.Add("MapSelectBackground", selectBox);
 
             // Creates menu
@@ -121,7 +122,7 @@ namespace BrutalQuest.Screens
             m_playerSelectBackground = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/SelectBox"), 
                                                                                     new Vector2(0.8f, 0.5f));
             m_playerSelectBackground.Size = new Vector2(0, 0.4333333f);
-            m_playerSelectBackground.OriginType = SpriteOriginType.Center;
+            m_playerSelectBackground.OriginType = SpriteOriginType.Middle;
             GUIRoot.Childs.Add("PlayerSelectBackground", m_playerSelectBackground);
 
             m_skinTextures[(int)CharacterSkins.Cowboy] = Manager.Content.Game.Load<Texture2D>("Graphic/GUI/PlayerSelectCowboy");
@@ -130,25 +131,25 @@ namespace BrutalQuest.Screens
             m_classTextures[(int)CharacterTypes.Tank] = Manager.Content.Game.Load<Texture2D>("Graphic/GUI/PlayerSelectTank");
 
             GraphicalUIElement characterSkin = new GraphicalUIElement(m_skinTextures[0]);
-            characterSkin.OriginType = SpriteOriginType.Center;
+            characterSkin.OriginType = SpriteOriginType.Middle;
             characterSkin.Position = new Vector2(0, 0.0f);
             characterSkin.Size = new Vector2(0.18f, 0);
             m_playerSelectBackground.Childs.Add("CharacterType", characterSkin);
 
             GraphicalUIElement characterClass = new GraphicalUIElement(m_classTextures[0]);
-            characterClass.OriginType = SpriteOriginType.Center;
+            characterClass.OriginType = SpriteOriginType.Middle;
             characterClass.Position = new Vector2(0, 0.0f);
             characterClass.Size = new Vector2(0.18f, 0);
             m_playerSelectBackground.Childs.Add("ClassType", characterClass);
 
             TextUIElement characterSkinText = new TextUIElement(Manager.Graphic.Font, "");
             characterSkinText.Position = new Vector2(0, -0.18f);
-            characterSkinText.OriginType = SpriteOriginType.Center;
+            characterSkinText.OriginType = SpriteOriginType.Middle;
             m_playerSelectBackground.Childs.Add("CharacterTypeText", characterSkinText);
 
             TextUIElement characterClassText = new TextUIElement(Manager.Graphic.Font, "");
             characterClassText.Position = new Vector2(0, 0.18f);
-            characterClassText.OriginType = SpriteOriginType.Center;
+            characterClassText.OriginType = SpriteOriginType.Middle;
             m_playerSelectBackground.Childs.Add("ClassTypeText", characterClassText);
             
             // Creates map select list

@@ -1,4 +1,5 @@
 #region Using Statements
+using XNaN;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using XNaN;
 using XNaN.Objects;
 using XNaN.Objects.Network;
-using XNaN.Physics;
 using XNaN.Scenes;
 using XNaN.Graphics;
 using Microsoft.Xna.Framework.Net;

@@ -9,7 +9,6 @@ using XNaN.Objects.Particles;
 using XNaN.Objects.Sound;
 using XNaN.Scenes;
 using BrutalQuest.Objects;
-using BrutalQuest.Objects.AI;
 using BrutalQuest.Objects.Enemies;
 using BrutalQuest.Objects.Interactive;
 using BrutalQuest.Objects.Weapons;

@@ -141,7 +141,7 @@ namespace BrutalQuest.Objects.Enemies
 		}
 
 
-		protected override bool CollisionHit(Objects.Collision.CollisionResult result)
+		protected override bool CollisionHit(XNaN.Objects.Collision.CollisionResult result)
 		{
 			if (base.CollisionHit(result))
 			{

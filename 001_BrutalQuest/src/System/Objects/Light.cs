@@ -58,7 +58,7 @@ namespace BrutalQuest.Objects
 		    Sprite = Manager.Sprite.GetSpriteCopy("Particle_FadeDot");
 		    Sprite.ChangeAnimation("BASE", false);
 
-            BlendMode = SpriteBlendMode.Additive;
+            BlendMode = BlendState.Additive;
 		    Scale = new Vector2(8.0f, 8.0f);
             Color = Color.CornflowerBlue;
             LightStrenght = 0.5f;

@@ -1,6 +1,5 @@
 using XNaN;
 using XNaN.Objects.Collision;
-using XNaN.Objects.TileEngine;
 using BrutalQuest.Objects.Weapons;
 
 using Microsoft.Xna.Framework;
@@ -39,11 +38,11 @@ namespace BrutalQuest.Objects.PickUps
 
 		public override void Collect(Character character)
 		{
-			RocketLauncher launcher = null;
+			Weapons.RocketLauncher launcher = null;
 
 			if (character.HasWeapon(WeaponType.RocketLauncher))
 			{
-				launcher = (RocketLauncher)character.GetWeapon(WeaponType.RocketLauncher);
+				launcher = (Weapons.RocketLauncher)character.GetWeapon(WeaponType.RocketLauncher);
 
 				if (launcher != null)
 				{

@@ -1,6 +1,5 @@
 using XNaN;
 using XNaN.Objects.Collision;
-using XNaN.Objects.TileEngine;
 using BrutalQuest.Objects.Weapons;
 
 using Microsoft.Xna.Framework;
@@ -39,11 +38,11 @@ namespace BrutalQuest.Objects.PickUps
 
 		public override void Collect(Character character)
 		{
-			Shotgun shotgun = null;
+			Weapons.Shotgun shotgun = null;
 
 			if (character.HasWeapon(WeaponType.Shotgun))
 			{
-				shotgun = (Shotgun)character.GetWeapon(WeaponType.Shotgun);
+				shotgun = (Weapons.Shotgun)character.GetWeapon(WeaponType.Shotgun);
 
 				if (shotgun != null)
 				{

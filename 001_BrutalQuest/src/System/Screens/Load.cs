@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using XNaN;
 using XNaN.Screens;
-using XNaN.Audio.Cue;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
 using XNaN.GUIs;
 using XNaN.Graphics;
 using XNaN.Objects.Network;
-using XNaN.Objects.Weapons;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
@@ -20,12 +18,6 @@ using BrutalQuest.Managers;
 
 namespace BrutalQuest.Screens
 {
-	public enum GameMode
-	{
-		Story,
-		Survival
-	}
-
 	public class Load : XNaN.Screens.Net.Load
 	{
 		private int m_cameraId;
@@ -47,7 +39,7 @@ namespace BrutalQuest.Screens
 
 			base.LoadContent();
 
-			TextUIElement roundText = new TextUIElement(Manager.Graphic.Font, "Level"); roundText.Position = new Vector2(0.5f, 0.3f); roundText.Size = new Vector2(1.5f); roundText.OriginType = SpriteOriginType.Center;
+			TextUIElement roundText = new TextUIElement(Manager.Graphic.Font, "Level"); roundText.Position = new Vector2(0.5f, 0.3f); roundText.Size = new Vector2(1.5f); roundText.OriginType = SpriteOriginType.Middle;
 			GUIRoot.Childs.Add("RoundText", roundText);
 		}
 
@@ -105,7 +97,7 @@ namespace BrutalQuest.Screens
 						{
 							GC.Collect();
 
-							if (GameMode == GameMode.Story)
+							if (GameMode == GameMode.Campaign)
 								Manager.Camera.ActiveCamera.Zoom = 0.17f;
 							else
 								Manager.Camera.ActiveCamera.Zoom = 0.15f;
@@ -125,7 +117,7 @@ namespace BrutalQuest.Screens
 								{
 									Manager.Camera.CreateSplitCameras(2);
 
-									if (GameMode == GameMode.Story)
+									if (GameMode == GameMode.Campaign)
 									{
 										Manager.Camera.Cameras[1].Zoom = 0.15f;
 										Manager.Camera.Cameras[2].Zoom = 0.15f;
@@ -155,7 +147,7 @@ namespace BrutalQuest.Screens
 							}
 							else
 							{
-								PacketWriter packet = Manager.Session.GetPacketWriter((byte)NetMessage.PlayerLoadedMap);
+								PacketWriter packet = Manager.Session.GetPacketWriter((byte)Objects.BrutalPacketType.MapLoadDone);
 								Manager.Session.NetworkSession.LocalGamers[0].SendData(packet, SendDataOptions.ReliableInOrder, Manager.Session.NetworkSession.Host);
 							}
 
@@ -190,7 +182,7 @@ namespace BrutalQuest.Screens
 
 									if (Manager.Session.Type != NetworkSessionType.Local)
 									{
-										PacketWriter packet = Manager.Session.GetPacketWriter((byte)NetMessage.CharacterCreate);
+										PacketWriter packet = Manager.Session.GetPacketWriter((byte)Objects.BrutalPacketType.CreateCharacter);
 										packet.Write(player.Gamer.Id);
 										packet.Write(startPosition);
 										((LocalNetworkGamer)Manager.Session.NetworkSession.Host).SendData(packet, SendDataOptions.ReliableInOrder);
@@ -200,7 +192,7 @@ namespace BrutalQuest.Screens
 								if (Manager.Session.Type != NetworkSessionType.Local)
 								{
 									// Send a message that all players synced the characters
-									PacketWriter packet = Manager.Session.GetPacketWriter((byte)NetMessage.CharacterSync);
+									PacketWriter packet = Manager.Session.GetPacketWriter((byte)Objects.BrutalPacketType.CharactersDone);
 									((LocalNetworkGamer)Manager.Session.NetworkSession.Host).SendData(packet, SendDataOptions.ReliableInOrder);
 								}
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using XNaN.Manager;
+using static XNaN.Manager;
 
 namespace BrutalQuest.Objects
 {

@@ -1,5 +1,6 @@
 using XNaN.GUIs;
-using XNaN.Manager;
+using XNaN;
+using static XNaN.Manager;
 using BrutalQuest.Scenes;
 using Microsoft.Xna.Framework.Input;
 using XNaN.Screens;
@@ -44,7 +45,7 @@ namespace BrutalQuest.Screens
             m_headerElement = new GraphicalUIElement(m_singleHeader);
             m_headerElement.Position = new Vector2(0.1f);
             m_headerElement.Size = new Vector2(0.0f, 340.0f / 2400.0f);
-            m_headerElement.OriginType = XNaN.Graphics.SpriteOriginType.Center;
+            m_headerElement.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
             m_headerElement.Visible = false;
             GUIRoot.Childs.Add("Header", m_headerElement);
 
@@ -63,7 +64,7 @@ namespace BrutalQuest.Screens
         public override void Activate()
         {
             base.Activate();
-            (Game as Game1).ChangeMusic("MusicMenu");
+            (Manager.Game as Game1).ChangeMusic("MusicMenu");
         }
 
         public override void Update(float deltaTime)
@@ -161,14 +162,14 @@ namespace BrutalQuest.Screens
                         if (gamers.Count > 0)
                         {
                             Session.Create(gamers);
-                            Screen.Change("SinglePlayerCampaignMenu");
+                            Manager.Screen.Change("SinglePlayerCampaignMenu");
                         }
                         else
                             Guide.ShowSignIn(1, false);
                     }
                     else
                     {
-                        var lobby = (CoOpLocalLobby)Screen.Change("LocalLobby");
+                        var lobby = (CoOpLocalLobby)Manager.Screen.Change("LocalLobby");
                         lobby.GameMode = GameMode.Campaign;
                     }
                     break;
@@ -186,14 +187,14 @@ namespace BrutalQuest.Screens
                         if (gamers.Count > 0)
                         {
                             Session.Create(gamers);
-                            Screen.Change("SinglePlayerSurvivalMenu");
+                            Manager.Screen.Change("SinglePlayerSurvivalMenu");
                         }
                         else
                             Guide.ShowSignIn(1, false);
                     }
                     else
                     {
-                        var lobby = (CoOpLocalLobby)Screen.Change("LocalLobby");
+                        var lobby = (CoOpLocalLobby)Manager.Screen.Change("LocalLobby");
                         lobby.GameMode = GameMode.Survival;
                     }
                     break;
@@ -213,15 +214,15 @@ namespace BrutalQuest.Screens
                     break;
 
                 case "HOW":
-                    Screen.Change("HowToPlay");
+                    Manager.Screen.Change("HowToPlay");
                     break;
 
                 case "HIGH":
-                    Screen.Change("Highscore");
+                    Manager.Screen.Change("Highscore");
                     break;
 
                 case "EXIT":
-                    Game.Exit();
+                    Manager.Game.Exit();
                     break;
             }
         }

@@ -1,8 +1,6 @@
 using XNaN.Objects;
-using XNaN.Objects.SceneObjects;
 using XNaN;
 using XNaN.Objects.Network;
-using XNaN.Physics;
 using XNaN.Scenes;
 using Microsoft.Xna.Framework;
 using BrutalQuest.Objects.PickUps;

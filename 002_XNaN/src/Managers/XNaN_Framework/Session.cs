@@ -323,7 +323,7 @@ namespace XNaN.Managers
                     if (m_timerStart == 0.0)
                     {
                         // Set the local Timer Host to the time we received this packet.
-                        m_timerStart = Manager.GameTime.TotalRealTime.TotalMilliseconds;
+                        m_timerStart = Manager.GameTime.TotalGameTime.TotalMilliseconds;
 
                         // Acknowledge the packet to the Timer Client.
                         PacketWriter packetWriter = GetPacketWriter((byte)PacketType.TimerStartAck);
@@ -366,7 +366,7 @@ namespace XNaN.Managers
         {
             if (m_session.IsHost)
             {
-                m_timerStart = Manager.GameTime.TotalRealTime.TotalMilliseconds;
+                m_timerStart = Manager.GameTime.TotalGameTime.TotalMilliseconds;
                 m_timerAdjusted = true;
 
                 PacketWriter packetWriter = GetPacketWriter((byte)PacketType.TimerStart);
@@ -377,7 +377,7 @@ namespace XNaN.Managers
 
         public double GetTimeElapsed()
         {
-            return Manager.GameTime.TotalRealTime.TotalMilliseconds - m_timerStart;
+            return Manager.GameTime.TotalGameTime.TotalMilliseconds - m_timerStart;
         }
 
         public float GetTimeElapsedSingle()

@@ -17,7 +17,7 @@ namespace XNaN.Objects.Particles
         /// </summary>
         public Particle(ParticleEmitter emitter, ParticleSystem system, float deltaTime)
         {
-            BlendMode = SpriteBlendMode.Additive;
+            BlendMode = BlendState.Additive;
             IsChainDisposable = false;
             Recreate(emitter, system, deltaTime);
         }

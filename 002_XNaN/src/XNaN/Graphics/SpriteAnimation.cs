@@ -205,7 +205,7 @@ namespace XNaN.Graphics
 
 		public void Start()
 		{
-			m_startTime = Manager.GameTime.TotalRealTime.TotalSeconds;
+			m_startTime = Manager.GameTime.TotalGameTime.TotalSeconds;
 			CurrentFrame = 0;
 			m_finished = false;
 		}
@@ -215,7 +215,7 @@ namespace XNaN.Graphics
 		{
 			if (!m_finished)
 			{
-				double time = Manager.GameTime.TotalRealTime.TotalSeconds - m_startTime;
+				double time = Manager.GameTime.TotalGameTime.TotalSeconds - m_startTime;
 
 				if (time > (1 / FramesPerSecond))
 				{

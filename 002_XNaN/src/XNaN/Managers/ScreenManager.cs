@@ -161,7 +161,7 @@ namespace XNaN.Managers
         /// </summary>
         public void Update()
         {
-            float deltaTime = Convert.ToSingle(Manager.GameTime.ElapsedRealTime.TotalSeconds);
+            float deltaTime = Convert.ToSingle(Manager.GameTime.ElapsedGameTime.TotalSeconds);
 
             if (m_popupBackground.Visible)
             {

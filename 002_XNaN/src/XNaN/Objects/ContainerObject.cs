@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using System.Xml;
 using XNaN.Objects.Collision;
-using XNaN.Services;
 using XNaN.Scenes;
 
 namespace XNaN.Objects

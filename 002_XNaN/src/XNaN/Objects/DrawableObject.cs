@@ -14,7 +14,7 @@ namespace XNaN.Objects
         private float m_depth = 0.5f;
         private bool m_addedToDrawList = false;
         private bool m_leaveInDrawList = false;
-        private SpriteBlendMode m_blendMode = SpriteBlendMode.AlphaBlend;
+        private BlendState m_blendMode = BlendState.AlphaBlend;
         private Vector2[] m_shadowHull = null;
 
         public DrawableObject() 
@@ -71,7 +71,7 @@ namespace XNaN.Objects
             }
         }
         public bool LeaveInDrawList { get { return m_leaveInDrawList; } set { m_leaveInDrawList = value; } }
-        public SpriteBlendMode BlendMode { get { return m_blendMode; } set { m_blendMode = value; } }
+        public BlendState BlendMode { get { return m_blendMode; } set { m_blendMode = value; } }
 
         protected override void AddedToScene()
         {
@@ -133,20 +133,20 @@ namespace XNaN.Objects
                     Vector3 direction0 = (new Vector3(this.GlobalPosition + m_shadowHull[0], 0) - new Vector3(light.GlobalPosition, 0));
                     Vector3 direction1 = (new Vector3(this.GlobalPosition + m_shadowHull[1], 0) - new Vector3(light.GlobalPosition, 0));
                     vertex = new VertexPositionColor();
-                    vertex.Color = Color.TransparentBlack;
+                    vertex.Color = Color.Transparent;
                     vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[0], 0);
                     Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                     vertex = new VertexPositionColor();
-                    vertex.Color = Color.TransparentBlack;
+                    vertex.Color = Color.Transparent;
                     vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[1], 0);
                     Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
 
                     vertex = new VertexPositionColor();
-                    vertex.Color = Color.TransparentBlack;
+                    vertex.Color = Color.Transparent;
                     vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[1], 0) + direction1 * 100;
                     Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                     vertex = new VertexPositionColor();
-                    vertex.Color = Color.TransparentBlack;
+                    vertex.Color = Color.Transparent;
                     vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[0], 0) + direction0 * 100;
                     Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                     Manager.Graphic.AddShadowTriangles(4);
@@ -158,20 +158,20 @@ namespace XNaN.Objects
                         Vector3 direction0 = (new Vector3(this.GlobalPosition + m_shadowHull[i], 0) - new Vector3(light.GlobalPosition, 0));
                         Vector3 direction1 = (new Vector3(this.GlobalPosition + m_shadowHull[(i + 1) % 3], 0) - new Vector3(light.GlobalPosition, 0));
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[i], 0);
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[(i + 1) % 3], 0);
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
 
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[(i + 1) % 3], 0) + direction1 * 100;
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[i], 0) + direction0 * 100;
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                         Manager.Graphic.AddShadowTriangles(4);
@@ -184,20 +184,20 @@ namespace XNaN.Objects
                         Vector3 direction0 = (new Vector3(this.GlobalPosition + m_shadowHull[i], 0) - new Vector3(light.GlobalPosition, 0));
                         Vector3 direction1 = (new Vector3(this.GlobalPosition + m_shadowHull[(i + 2) % shadowHullVertices], 0) - new Vector3(light.GlobalPosition, 0));
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[i], 0);
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[(i + 2) % shadowHullVertices], 0);
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
 
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[(i + 2) % shadowHullVertices], 0) + direction1 * 100;
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                         vertex = new VertexPositionColor();
-                        vertex.Color = Color.TransparentBlack;
+                        vertex.Color = Color.Transparent;
                         vertex.Position = new Vector3(this.GlobalPosition + m_shadowHull[i], 0) + direction0 * 100;
                         Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
                         Manager.Graphic.AddShadowTriangles(4);

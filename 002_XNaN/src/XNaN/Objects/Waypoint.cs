@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using XNaN.Extensions;
 using XNaN.Managers;
 using XNaN.Objects.Collision;
 using XNaN.Graphics;

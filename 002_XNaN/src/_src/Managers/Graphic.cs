@@ -72,6 +72,9 @@ namespace XNaN.Managers
 		internal BasicEffect ShadowBasicEffect { get { return m_shadowBasicEffect; } }
 		private VertexDeclaration m_shadowVertexDecleration;
 		private BasicEffect m_shadowBasicEffect;
+		private static readonly BlendState sm_alphaWriteBlend = new BlendState { ColorWriteChannels = ColorWriteChannels.Alpha, ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One, ColorDestinationBlend = Blend.Zero, AlphaDestinationBlend = Blend.Zero };
+		private static readonly BlendState sm_lightBlend = new BlendState { ColorSourceBlend = Blend.DestinationAlpha, ColorDestinationBlend = Blend.One, AlphaSourceBlend = Blend.One, AlphaDestinationBlend = Blend.Zero };
+		private static readonly BlendState sm_lightMapBlend = new BlendState { ColorSourceBlend = Blend.Zero, ColorDestinationBlend = Blend.SourceColor, AlphaSourceBlend = Blend.Zero, AlphaDestinationBlend = Blend.SourceColor };
 
 		internal VertexPositionColor[] ShadowVertices = new VertexPositionColor[100000];
 		internal int[] m_shadowIndices = new int[100000];
@@ -111,8 +114,8 @@ namespace XNaN.Managers
 			Manager.Sprite.LoadSpriteSheetEngine("XNaNLight", "Graphic/Light&Shadow/Light", 512, 512, true);
 
 			// Shadow Draw Needs
-			this.m_shadowVertexDecleration = new VertexDeclaration(m_graphicsDevice, VertexPositionColor.VertexElements);
-			this.m_shadowBasicEffect = new BasicEffect(m_graphicsDevice, null);
+			this.m_shadowVertexDecleration = VertexPositionColor.VertexDeclaration;
+			this.m_shadowBasicEffect = new BasicEffect(m_graphicsDevice);
 			this.m_shadowBasicEffect.TextureEnabled = false;
 			this.m_shadowBasicEffect.VertexColorEnabled = true;
 			this.m_shadowBasicEffect.LightingEnabled = false;
@@ -151,7 +154,7 @@ namespace XNaN.Managers
 			LinkedListNode<int> currentNode = m_drawList.First;
 			do
 			{
-				if(Manager.Objects[drawableObjectId].Depth>=Manager.Objects[currentNode.Value].Depth)
+				if(((DrawableObject)Manager.Objects[drawableObjectId]).Depth>=((DrawableObject)Manager.Objects[currentNode.Value]).Depth)
 				{
 					m_drawList.AddBefore(currentNode, drawableObjectId);
 					added = true;
@@ -180,14 +183,14 @@ namespace XNaN.Managers
 			{
 				m_isDrawing = false;
 				// Get first drawListValue's imageBatchValue
-				SpriteBlendMode currentMode = SpriteBlendMode.None;
+				BlendState currentMode = BlendState.Opaque;
 
 				// DrawableObject Drawing
 				LinkedListNode<int> currentNode = m_drawList.First;
 				do
 				{
 					// Check if first draw to the lightMap has been reached.
-					if (m_drawLighting && m_drawLightMapBefore == Manager.Objects[currentNode.Value])
+					if (m_drawLighting && m_drawLightMapBefore == ((DrawableObject)Manager.Objects[currentNode.Value]))
 					{
 						if (m_isDrawing)
 						{
@@ -198,36 +201,35 @@ namespace XNaN.Managers
 					}
 
 					// Check if is first drawn.
-					if (!m_isDrawing && !(Manager.Objects[currentNode.Value] is ModelObject))
+					if (!m_isDrawing && !(((DrawableObject)Manager.Objects[currentNode.Value]) is ModelObject))
 					{
-						currentMode = Manager.Objects[currentNode.Value].BlendMode;
-						m_spriteBatch.Begin(currentMode);
+						currentMode = ((DrawableObject)Manager.Objects[currentNode.Value]).BlendMode;
+						m_spriteBatch.Begin(SpriteSortMode.Deferred, currentMode);
 						m_isDrawing = true;
 					}
 
 					// Check if edgeing between a 2D and a 3D drawableobject.
 					else
 					{
-						if(m_isDrawing && (Manager.Objects[currentNode.Value] is ModelObject))
+						if(m_isDrawing && (((DrawableObject)Manager.Objects[currentNode.Value]) is ModelObject))
 						{
 							m_spriteBatch.End();
 							m_isDrawing = false;
 
 							// Turn Back on if it was on since it was turned off via depthstencilstates for rendering 2D
-							m_graphicsDevice.RenderState.DepthBufferEnable = true;
-							m_graphicsDevice.RenderState.AlphaBlendEnable = false;
-							m_graphicsDevice.RenderState.AlphaTestEnable = false;
+							m_graphicsDevice.DepthStencilState = DepthStencilState.Default;
+							m_graphicsDevice.BlendState = BlendState.Opaque;
 						}
 
-						if(m_isDrawing && currentMode!=Manager.Objects[currentNode.Value].BlendMode)
+						if(m_isDrawing && currentMode!=((DrawableObject)Manager.Objects[currentNode.Value]).BlendMode)
 						{
 							m_spriteBatch.End();
-							currentMode = Manager.Objects[currentNode.Value].BlendMode;
-							m_spriteBatch.Begin(currentMode);
+							currentMode = ((DrawableObject)Manager.Objects[currentNode.Value]).BlendMode;
+							m_spriteBatch.Begin(SpriteSortMode.Deferred, currentMode);
 						}
 					}
 
-					Manager.Objects[currentNode.Value].Draw();
+					((DrawableObject)Manager.Objects[currentNode.Value]).Draw();
 
 					currentNode = currentNode.Next;
 				} while (currentNode != null);
@@ -374,7 +376,7 @@ namespace XNaN.Managers
 			Viewport viewport = Manager.Camera.ActiveCamera.Viewport;
 			viewport.X = 0;
 			viewport.Y = 0;
-			m_graphicsDevice.SetRenderTarget(0, Manager.Camera.ActiveCamera.LightMap);
+			m_graphicsDevice.SetRenderTarget(Manager.Camera.ActiveCamera.LightMap);
 			m_graphicsDevice.Viewport = viewport;
 
 			GraphicsDevice.Clear(m_lightAmbientColor);
@@ -389,12 +391,8 @@ namespace XNaN.Managers
 				{
 					ClearAlphaToOne();
 
-					GraphicsDevice.RenderState.ColorWriteChannels = ColorWriteChannels.Alpha;
-					GraphicsDevice.RenderState.CullMode = CullMode.None;
-
-					GraphicsDevice.RenderState.AlphaBlendEnable = true;
-					GraphicsDevice.RenderState.DestinationBlend = Blend.Zero;
-					GraphicsDevice.RenderState.SourceBlend = Blend.One;
+					GraphicsDevice.BlendState = sm_alphaWriteBlend;
+					GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
 					// Shadow
 					m_lastShadowIndex = 0;
@@ -408,34 +406,22 @@ namespace XNaN.Managers
 						LinkedListNode<int> currentNode = m_drawList.First;
 						do
 						{
-							Manager.Objects[currentNode.Value].CreateShadow(m_activeLights[i]);
+							((DrawableObject)Manager.Objects[currentNode.Value]).CreateShadow(m_activeLights[i]);
 							currentNode = currentNode.Next;
 						} while (currentNode != null);
 					}
 
 					if (ShadowVerticesCount > 0)
 					{
-						m_graphicsDevice.VertexDeclaration = m_shadowVertexDecleration;
 						m_shadowBasicEffect.World = Matrix.Identity;
-						m_shadowBasicEffect.Begin();
-						
-						m_shadowBasicEffect.CurrentTechnique.Passes[0].Begin();
+						m_shadowBasicEffect.CurrentTechnique.Passes[0].Apply();
 					
-						m_graphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, ShadowVertices, 0, ShadowVerticesCount, m_shadowIndices, 0, m_shadowPrimitives);
-
-						m_shadowBasicEffect.CurrentTechnique.Passes[0].End();
-						m_shadowBasicEffect.End();
+						m_graphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, ShadowVertices, 0, ShadowVerticesCount, m_shadowIndices, 0, m_shadowPrimitives, m_shadowVertexDecleration);
 					}
 
 					// End of Shadow
 
-					GraphicsDevice.RenderState.ColorWriteChannels = ColorWriteChannels.Alpha | ColorWriteChannels.Blue | ColorWriteChannels.Green | ColorWriteChannels.Red;
-					m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-
-					GraphicsDevice.RenderState.DestinationBlend = Blend.One;
-					GraphicsDevice.RenderState.SourceBlend = Blend.DestinationAlpha;
-					GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-					GraphicsDevice.RenderState.SeparateAlphaBlendEnabled = true;
+					m_spriteBatch.Begin(SpriteSortMode.Deferred, sm_lightBlend);
 
 					m_isDrawing = true;
 					m_activeLights[i].Draw();
@@ -446,7 +432,7 @@ namespace XNaN.Managers
 
 			ClearAlphaToOne();
 
-			GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+			GraphicsDevice.SetRenderTarget(null);
 			m_graphicsDevice.Viewport = Manager.Camera.ActiveCamera.Viewport;
 		}
 
@@ -511,25 +497,17 @@ namespace XNaN.Managers
 			if (Manager.Camera.ActiveCamera.LightMap == null)
 				return;
 
-			m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+			m_spriteBatch.Begin(SpriteSortMode.Deferred, sm_lightMapBlend);
 
-			GraphicsDevice.RenderState.SourceBlend = Blend.Zero;
-			GraphicsDevice.RenderState.DestinationBlend = Blend.SourceColor;
-			GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-
-			m_spriteBatch.Draw(Manager.Camera.ActiveCamera.LightMap.GetTexture(), Vector2.Zero, Color.White);
+			m_spriteBatch.Draw(Manager.Camera.ActiveCamera.LightMap, Vector2.Zero, Color.White);
 			m_spriteBatch.End();
 		}
 
 		private void ClearAlphaToOne()
 		{
-			GraphicsDevice.RenderState.ColorWriteChannels = ColorWriteChannels.Alpha;
-
-			m_spriteBatch.Begin(SpriteBlendMode.None);
+			m_spriteBatch.Begin(SpriteSortMode.Deferred, sm_alphaWriteBlend);
 			m_spriteBatch.Draw(m_lightAlphaClear, new Rectangle(0, 0, Manager.Camera.ActiveCamera.Viewport.Width , Manager.Camera.ActiveCamera.Viewport.Height), Color.White);
 			m_spriteBatch.End();
-
-			GraphicsDevice.RenderState.ColorWriteChannels = ColorWriteChannels.Alpha | ColorWriteChannels.Blue | ColorWriteChannels.Green | ColorWriteChannels.Red;
 		}
 	}
 }

@@ -41,14 +41,14 @@ namespace BrutalQuest.Screens
             m_background = new GraphicalUIElement(m_startContent.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Graphic/Backgrounds/AShitLoadOfLogos"));
             m_background.Position = new Vector2(0.0f, 0.0f);
             m_background.Size = new Vector2(1.0f);
-            m_background.OriginType = XNaN.Graphics.SpriteOriginType.LeftTop;
-            m_background.Color = new Microsoft.Xna.Framework.Graphics.Color(Microsoft.Xna.Framework.Graphics.Color.White, 0.0f);
+            m_background.OriginType = XNaN.Graphics.SpriteOriginType.TopLeft;
+            m_background.Color = new Microsoft.Xna.Framework.Color(Microsoft.Xna.Framework.Color.White, 0.0f);
             GUIRoot.Childs.Add("LoadBackground", m_background);
 
             // Create the loading text
 
             m_textElement = new TextUIElement(Manager.Graphic.Font, "Loading...");
-            m_textElement.OriginType = XNaN.Graphics.SpriteOriginType.LeftBottom;
+            m_textElement.OriginType = XNaN.Graphics.SpriteOriginType.BottomLeft;
             m_textElement.Position = new Vector2(0.5f, 0.8f);
             m_textElement.Size = new Vector2(2);
             m_textElement.Color = Color.White;
@@ -150,7 +150,7 @@ namespace BrutalQuest.Screens
                             break;
                     }
 
-                    m_textElement.Color = new Microsoft.Xna.Framework.Graphics.Color(m_textColor);
+                    m_textElement.Color = new Microsoft.Xna.Framework.Color(m_textColor);
 
                     if (m_backgroundAlphaUp)
                     {
@@ -202,7 +202,7 @@ namespace BrutalQuest.Screens
                         }
                     }
 
-                    m_background.Color = new Microsoft.Xna.Framework.Graphics.Color(Microsoft.Xna.Framework.Graphics.Color.White, m_backgroundAlpha);
+                    m_background.Color = new Microsoft.Xna.Framework.Color(Microsoft.Xna.Framework.Color.White, m_backgroundAlpha);
 
                     // Check if the loading has finished
 
@@ -297,8 +297,8 @@ namespace BrutalQuest.Screens
             // XNaN Screen stuff
 
             Manager.Screen.PopUpBackground = Manager.Content.Game.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Graphic/GUI/MessageBox");
-            Manager.Screen.PopUpTextColor = Microsoft.Xna.Framework.Graphics.Color.White;
-            Manager.Screen.PopUpColor = Microsoft.Xna.Framework.Graphics.Color.White; 
+            Manager.Screen.PopUpTextColor = Microsoft.Xna.Framework.Color.White;
+            Manager.Screen.PopUpColor = Microsoft.Xna.Framework.Color.White; 
 
             // Game specific stuff
 
@@ -307,7 +307,7 @@ namespace BrutalQuest.Screens
             Select storageSelect = new Select();
             Manager.Screen.Add("StorageSelect", storageSelect);
             storageSelect.Background = Manager.Content.Game.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Graphic/GUI/StorageSelect");
-            storageSelect.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            storageSelect.TextColor = Microsoft.Xna.Framework.Color.White;
 
             Manager.Screen.Add("Trial", new Screens.Trial());
             Manager.Screen.Add("MainMenu", new Screens.MainMenu());

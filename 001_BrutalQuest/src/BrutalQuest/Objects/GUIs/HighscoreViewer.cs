@@ -1,3 +1,4 @@
+using XNaN;
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -30,7 +31,7 @@ namespace BrutalQuest.Screens
             GraphicalUIElement header = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/HeaderHighscore"));
             header.Position = new Vector2(0.1f);
             header.Size = new Vector2(0.0f, 0.14166667f);
-            header.OriginType = XNaN.Graphics.SpriteOriginType.None;
+            header.OriginType = XNaN.Graphics.SpriteOriginType.TopLeft;
             GUIRoot.Childs.Add("Header", header);
 
             m_menu = new ButtonMenuElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/GeneralButton"), new Vector2(0.25f, 0.34f), new Vector2(0.3f, 0.08f));
@@ -41,28 +42,28 @@ namespace BrutalQuest.Screens
 
             GraphicalUIElement highscoreWindow = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/LobbyPlayerJoinBox"), new Vector2(0.6f, 0.3f));
             highscoreWindow.Size = new Vector2(0.3f,0.6f);
-            highscoreWindow.OriginType = XNaN.Graphics.SpriteOriginType.None;
+            highscoreWindow.OriginType = XNaN.Graphics.SpriteOriginType.TopLeft;
             GUIRoot.Childs.Add("Highscore", highscoreWindow);
 
             TextUIElement text = new TextUIElement(Manager.Graphic.Font, "");
             text.Position = new Vector2(0.01f, 0.01f);
             text.Size = new Vector2(0.8f);
             text.Color = Color.White;
-            text.OriginType = XNaN.Graphics.SpriteOriginType.None;
+            text.OriginType = XNaN.Graphics.SpriteOriginType.TopLeft;
             highscoreWindow.Childs.Add("Names", text);
 
             TextUIElement text2 = new TextUIElement(Manager.Graphic.Font, "");
             text2.Position = new Vector2(0.29f, 0.01f);
             text2.Size = new Vector2(0.8f);
             text2.Color = Color.White;
-            text2.OriginType = XNaN.Graphics.SpriteOriginType.Horizontal;
+            text2.OriginType = XNaN.Graphics.SpriteOriginType.TopRight;
             highscoreWindow.Childs.Add("LevelsOrTimes", text2);
 
             TextUIElement text3 = new TextUIElement(Manager.Graphic.Font, "");
             text3.Position = new Vector2(0.29f, 0.01f);
             text3.Size = new Vector2(0.8f);
             text3.Color = Color.LightPink;
-            text3.OriginType = XNaN.Graphics.SpriteOriginType.Horizontal;
+            text3.OriginType = XNaN.Graphics.SpriteOriginType.TopRight;
             highscoreWindow.Childs.Add("Scores", text3);
         }
 
@@ -210,13 +211,13 @@ namespace BrutalQuest.Screens
                     {
                         file = "SP_Ep" + m_menu.GetSelectedId() + ".txt";
                         checkfile = "SP_Ep" + m_menu.GetSelectedId() + ".hash";
-                        temp = new Objects.Highscore(Screens.Net.GameMode.Campaign);
+                        temp = new Objects.Highscore(Screens.GameMode.Campaign);
                     }
                     else
                     {
                         file = "SPS_" + m_menu.GetSelectedId() + ".txt";
                         checkfile = "SPS_" + m_menu.GetSelectedId() + ".hash";
-                        temp = new Objects.Highscore(Screens.Net.GameMode.Survival);
+                        temp = new Objects.Highscore(Screens.GameMode.Survival);
                     }
                 }
                 else
@@ -225,13 +226,13 @@ namespace BrutalQuest.Screens
                     {
                         file = "MP_Ep" + m_menu.GetSelectedId() + ".txt";
                         checkfile = "MP_Ep" + m_menu.GetSelectedId() + ".hash";
-                        temp = new Objects.Highscore(Screens.Net.GameMode.Campaign);
+                        temp = new Objects.Highscore(Screens.GameMode.Campaign);
                     }
                     else
                     {
                         file = "MPS_" + m_menu.GetSelectedId() + ".txt";
                         checkfile = "MPS_" + m_menu.GetSelectedId() + ".hash"; 
-                        temp = new Objects.Highscore(Screens.Net.GameMode.Survival);
+                        temp = new Objects.Highscore(Screens.GameMode.Survival);
                     }
                 }
 

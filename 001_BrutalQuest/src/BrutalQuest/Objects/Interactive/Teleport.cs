@@ -1,14 +1,10 @@
 using System;
 using XNaN.Objects;
-using XNaN.Objects.Collisions;
-using XNaN.Objects.Interactive;
 using System.Xml;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
 using XNaN.Objects.Particles;
 using XNaN.Objects.Sound;
-using XNaN.Utilities;
-using BrutalQuest.Objects.Explosives;
 using BrutalQuest.Objects.Weapons;
 
 namespace BrutalQuest.Objects.Interactive

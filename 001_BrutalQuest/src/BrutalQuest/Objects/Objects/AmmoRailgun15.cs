@@ -33,11 +33,11 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            Railgun railgun = null;
+            Weapons.Railgun railgun = null;
 
             if (character.HasWeapon(WeaponType.Railgun))
             {
-                railgun = (Railgun)character.GetWeapon(WeaponType.Railgun);
+                railgun = (Weapons.Railgun)character.GetWeapon(WeaponType.Railgun);
 
                 if (railgun != null)
                 {

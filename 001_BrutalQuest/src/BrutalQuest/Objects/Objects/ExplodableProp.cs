@@ -5,7 +5,6 @@ using BrutalQuest.Scenes;
 using Microsoft.Xna.Framework;
 using XNaN;
 using XNaN.Objects.Collision;
-using XNaN.Particles;
 
 namespace BrutalQuest.Objects
 {

@@ -1,10 +1,9 @@
 using XNaN.Objects;
-using XNaN.Objects.Collisions;
 using BrutalQuest.Objects.Weapons;
 using Microsoft.Xna.Framework;
 using System.Xml;
 using Microsoft.Xna.Framework.Graphics;
-using XNaN.Manager;
+using XNaN;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -37,10 +36,10 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Objects.Character character)
         {
-            Uzi tmp = null;
+            Weapons.Uzi tmp = null;
 
             if (character.HasWeapon(WeaponType.Uzi))
-                if ((tmp = (Uzi)character.GetWeapon(WeaponType.Uzi)) != null)
+                if ((tmp = (Weapons.Uzi)character.GetWeapon(WeaponType.Uzi)) != null)
                 {
                     tmp.AddAmmo(25);
                     character.OwnerPlayer.AddGUIText("You got 25 Uzi Rounds");

@@ -1,10 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using XNaN.EffectSystem;
-using XNaN.Base;
-using XNaN.Component;
-using XNaN.Primitive;
 using XNaN.Graphics;
 using XNaN.Objects;
 

@@ -5,9 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using BrutalQuest.Objects;
 using XNaN;
-using XNaN.Base;
 using XNaN.GUIs;
-using XNaN.Input;
 using XNaN.Objects;
 using XNaN.Graphics;
 using XNaN.Screens;
@@ -43,7 +41,7 @@ namespace BrutalQuest.Screens
                 
             m_buttons.Position = new Vector2(0.5f, 0.5f);
             m_buttons.Size = new Vector2(0.0f, 0.154166657f);
-            m_buttons.OriginType = SpriteOriginType.Center;
+            m_buttons.OriginType = SpriteOriginType.Middle;
             GUIRoot.Childs.Add("Buttons", m_buttons);
         }
 

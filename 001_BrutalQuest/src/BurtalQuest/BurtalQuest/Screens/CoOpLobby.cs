@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using XNaN;
-using XNaN.Base;
 using XNaN.GUIs;
-using XNaN.Input;
 using XNaN.Objects;
 using XNaN.Screens;
 using XNaN.Screens.Net;

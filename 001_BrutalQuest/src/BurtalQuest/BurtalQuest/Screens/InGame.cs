@@ -7,9 +7,8 @@ using BrutalQuest.Objects;
 using BrutalQuest.Objects.Enemies;
 using System;
 using XNaN;
-using XNaN.Base;
 using XNaN.GUIs;
-using XNaN.Input;
+using XNaN.Graphics;
 using XNaN.Objects;
 using XNaN.Screens.Net;
 using XNaN.Screens;
@@ -101,10 +100,11 @@ namespace BrutalQuest.Screens
                 Manager.Graphic.GraphicsDevice,
                 Manager.Graphic.GraphicsDevice.Viewport.Width,
                 Manager.Graphic.GraphicsDevice.Viewport.Height,
-                1,
+                false,
                 SurfaceFormat.Color,
-                presentationParameters.MultiSampleType,
-                presentationParameters.MultiSampleQuality);
+                DepthFormat.Depth24,
+                presentationParameters.MultiSampleCount,
+                RenderTargetUsage.PreserveContents);
 
             m_pauseWindow = new GraphicalUIElement(
                 Manager.Content.Game.Load<Texture2D>("Graphic/GUI/Pause"));
@@ -489,7 +489,7 @@ namespace BrutalQuest.Screens
             Manager.Camera.SetActiveCamera(0);
 
             // Render the scene to the offscreen RenderTarget.
-            Manager.Graphic.GraphicsDevice.SetRenderTarget(0, m_screenRenderTarget);
+            Manager.Graphic.GraphicsDevice.SetRenderTarget(m_screenRenderTarget);
 
             // Clear the back buffer.
             Manager.Graphic.GraphicsDevice.Clear(Color.Black);
@@ -506,14 +506,14 @@ namespace BrutalQuest.Screens
             Manager.Camera.SetActiveCamera(0);
 
             // Set rendering to the back buffer (screen).
-            Manager.Graphic.GraphicsDevice.SetRenderTarget(0, null);
+            Manager.Graphic.GraphicsDevice.SetRenderTarget(null);
 
             // Now apply the post-processing effects
             if (m_screenEffects != null)
             {
                 for (int i = 0; i < playerCount; ++i)
                 {
-                    m_screenEffects[i].PostProcess(m_screenRenderTarget.GetTexture());
+                    m_screenEffects[i].PostProcess(m_screenRenderTarget);
 
                     if (!((BrutalPlayer)Players[i]).Dead)
                     {

@@ -2,10 +2,8 @@ using System;
 using XNaN;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
-using XNaN.Sounds;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using BrutalQuest.Objects.ParticleEmitters;
 using BrutalQuest.Scenes;
 using BrutalQuest.Managers;
 

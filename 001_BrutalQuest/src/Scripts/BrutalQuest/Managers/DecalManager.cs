@@ -3,9 +3,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using XNaN.Manager;
+using static XNaN.Manager;
 using XNaN.Objects;
-using XNaN.Objects.Physics;
 using XNaN.Objects.Collision;
 
 namespace BrutalQuest.Managers

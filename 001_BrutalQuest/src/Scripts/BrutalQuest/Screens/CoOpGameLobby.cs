@@ -8,7 +8,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 
-using XNaN.Manager;
+using XNaN;
+using static XNaN.Manager;
 using XNaN.GUIs;
 using XNaN.Objects.Network;
 using XNaN.Objects;
@@ -66,19 +67,19 @@ namespace BrutalQuest.Screens
             GraphicalUIElement episodeLabel = new GraphicalUIElement(Content.Game.Load<Texture2D>("Graphic/GUI/EpisodeLabel"));
             episodeLabel.Position = new Vector2(0.1f, 0.5f);
             episodeLabel.Size = new Vector2(0f, 0.0847222f);
-            episodeLabel.OriginType = XNaN.Graphics.SpriteOriginType.LEFT;
+            episodeLabel.OriginType = XNaN.Graphics.SpriteOriginType.Left;
             GUIRoot.Childs.Add("LevelChooserBack", episodeLabel);
 
             m_levelChooser = new TextUIElement(Graphic.Font, "");
             m_levelChooser.Color = Color.White;
-            m_levelChooser.OriginType = XNaN.Graphics.SpriteOriginType.LEFT;
+            m_levelChooser.OriginType = XNaN.Graphics.SpriteOriginType.Left;
             m_levelChooser.Position = new Vector2(0.12f, 0.5f);
             GUIRoot.Childs.Add("LevelChooser", m_levelChooser);
 
             GraphicalUIElement nextLevelButtons = new GraphicalUIElement(Content.Game.Load<Texture2D>("Graphic/GUI/ButtonMapCoOp"));
             nextLevelButtons.Position = new Vector2(0.1f, 0.9f);
             nextLevelButtons.Size = new Vector2(0f, 0.2305555f);
-            nextLevelButtons.OriginType = XNaN.Graphics.SpriteOriginType.BOTTOM;
+            nextLevelButtons.OriginType = XNaN.Graphics.SpriteOriginType.BottomMiddle;
             GUIRoot.Childs.Add("Buttons", nextLevelButtons);
         }
 
@@ -345,25 +346,25 @@ namespace BrutalQuest.Screens
         protected override void CreatePlayerGUI(UIElement rootElement)
         {
             GraphicalUIElement m = new GraphicalUIElement(m_skinTextures[0]);
-            m.OriginType = XNaN.Graphics.SpriteOriginType.LEFT;
+            m.OriginType = XNaN.Graphics.SpriteOriginType.Left;
             m.Position = new Vector2(-0.01f, 0.2f);
             m.Size = new Vector2(0.18f, 0f);
             rootElement.Childs.Add("CharacterType", m);
 
             GraphicalUIElement n = new GraphicalUIElement(m_classTextures[0]);
-            n.OriginType = XNaN.Graphics.SpriteOriginType.RIGHT;
+            n.OriginType = XNaN.Graphics.SpriteOriginType.Right;
             n.Position = new Vector2(0.34f, 0.1f);
             n.Size = new Vector2(0.18f, 0f);
             rootElement.Childs.Add("ClassType", n);
 
             TextUIElement p = new TextUIElement(Graphic.Font, "");
             p.Position = new Vector2(0.08f, 0.29f);
-            p.OriginType = XNaN.Graphics.SpriteOriginType.TOP;
+            p.OriginType = XNaN.Graphics.SpriteOriginType.TopMiddle;
             rootElement.Childs.Add("CharacterTypeText", p);
 
             TextUIElement q = new TextUIElement(Graphic.Font, "");
             q.Position = new Vector2(0.25f, 0.29f);
-            q.OriginType = XNaN.Graphics.SpriteOriginType.TOP;
+            q.OriginType = XNaN.Graphics.SpriteOriginType.TopMiddle;
             rootElement.Childs.Add("ClassTypeText", q);
         }
         protected override void UpdatePlayerGUI(Player player, UIElement rootElement)

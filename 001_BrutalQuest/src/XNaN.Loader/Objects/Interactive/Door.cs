@@ -1,9 +1,8 @@
 using System.Xml;
 using XNaN.Objects.Collision;
 using Microsoft.Xna.Framework.Input;
-using XNaN.Manager;
+using XNaN;
 using XNaN.Objects.Sound;
-using XNaN.Extensions;
 
 namespace BrutalQuest.Objects.Interactive
 {
@@ -72,7 +71,7 @@ namespace BrutalQuest.Objects.Interactive
                 HitBoxEnabled = true;
                 m_opened = false;
                 Sprite.ChangeAnimation("CLOSE", false);
-                m_emitterClose.Play();
+                m_emitterClose.Play(false, true);
             }
             else
             {
@@ -82,7 +81,7 @@ namespace BrutalQuest.Objects.Interactive
                 if (RequiresItem)
                     m_emitterKeycardConfirm.Play(false, true);
                 else
-                    m_emitterOpen.Play();
+                    m_emitterOpen.Play(false, true);
             }
         }
     }

@@ -1,6 +1,6 @@
-using BrutalQuest.Objects.Characters;
 using BrutalQuest.Objects.PickUps;
-using XNaN.Manager;
+using XNaN;
+using static XNaN.Manager;
 using System.Xml;
 using XNaN.Objects.Particles;
 using XNaN.Objects.Sound;
@@ -36,17 +36,17 @@ namespace BrutalQuest.Objects.Interactive
                     {
                         var pos = Microsoft.Xna.Framework.Vector2.Zero;
                         pos = GlobalPosition - ProximityOffset;
-                        player.CreateCharacter(pos,null,(Scenes.Map)Scene.ActiveScene);
-                        ParticleSystem system = Particle.GetParticleSystemCopy("ExplosionRocketLauncher");
+                        player.CreateCharacter(pos,null,(Scenes.Map)Manager.Scene.ActiveScene);
+                        ParticleSystem system = Manager.Particle.GetParticleSystemCopy("ExplosionRocketLauncher");
                         system.RemoveWhenDone = true;
                         system.Position = pos;
                         system.ParticleDepth = 0.0f;
-                        Scene.ActiveScene.Root.AddChild(system);
+                        Manager.Scene.ActiveScene.Root.AddChild(system);
                         system.Start();
                         SoundEmitter emitter = new SoundEmitter("Main", "Explosion", true);
                         emitter.Position = pos;
                         emitter.RemoveWhenDone = true;
-                        Scene.ActiveScene.Root.AddChild(emitter);
+                        Manager.Scene.ActiveScene.Root.AddChild(emitter);
                         emitter.SelfStart = true;
                         emitter.AutoDistance = true;
                         emitter.PlayingAverage = false;

@@ -1,9 +1,7 @@
-using BrutalQuest.Objects.Characters;
 using BrutalQuest.Objects.Weapons;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
 using System.Xml;
-using XNaN.Extensions;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -21,13 +19,13 @@ namespace BrutalQuest.Objects.PickUps
         public AmmoPlasmaGun150(XmlNode node)
             : base(node)
         {
-            Place(0, Position);
+            Place(0, Position, null);
             Initialize();
         }
 
         private void Initialize()
         {
-            Sprite = Sprite.GetSpriteCopy("AmmoPlasmaGun150");
+            Sprite = Manager.Sprite.GetSpriteCopy("AmmoPlasmaGun150");
             Sprite.ChangeAnimation("BASE", false);
             Size = new Vector2(0.75f, 0.375f);
         }

@@ -1,8 +1,6 @@
-using BrutalQuest.Objects.Characters;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
 using System.Xml;
-using XNaN.Extensions;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -20,13 +18,13 @@ namespace BrutalQuest.Objects.PickUps
         public Health50(XmlNode node)
             : base(node)
         {
-            Place(0, Position);
+            Place(0, Position, null);
             Initialize();
         }
 
         private void Initialize()
         {
-            Sprite = Sprite.GetSpriteCopy("Health50");
+            Sprite = Manager.Sprite.GetSpriteCopy("Health50");
             Sprite.ChangeAnimation("BASE", false);
             Size = new Vector2(0.65f, 0.65f);
         }

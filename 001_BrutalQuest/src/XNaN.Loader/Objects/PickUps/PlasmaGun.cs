@@ -1,7 +1,6 @@
-using XNaN.Manager;
+using XNaN;
 using Microsoft.Xna.Framework;
 using System.Xml;
-using XNaN.Extensions;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -24,7 +23,7 @@ namespace BrutalQuest.Objects.PickUps
         public PlasmaGun(XmlNode node)
             : base(node)
         {
-            Place(0, Position);
+            Place(0, Position, null);
             Initialize();
         }
 
@@ -32,17 +31,17 @@ namespace BrutalQuest.Objects.PickUps
         {
             m_ammo = ammo;
 
-            Place(0, position);
+            Place(0, position, null);
             Initialize();
         }
 
         private void Initialize()
         {
-            Sprite = Sprite.GetSpriteCopy("PlasmaGunPickup");
+            Sprite = Manager.Sprite.GetSpriteCopy("PlasmaGunPickup");
             Sprite.ChangeAnimation("BASE", true);
             Size = new Vector2(0.7f, 0.7f);
         }
-        public override void Collect(Characters.Character character)
+        public override void Collect(Character character)
         {
             if (!character.HasWeapon(Weapons.WeaponType.PlasmaGun))
             {

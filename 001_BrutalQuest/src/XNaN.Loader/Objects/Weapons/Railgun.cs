@@ -1,7 +1,8 @@
 using BrutalQuest.Objects.PickUps;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using XNaN.Manager;
+using XNaN;
+using static XNaN.Manager;
 using XNaN.Objects.Particles;
 using XNaN.Objects.Sound;
 
@@ -21,7 +22,7 @@ namespace BrutalQuest.Objects.Weapons
             Inaccuricy = 0.0f;
             GoThrough = true;
 
-            Sprite = Sprite.GetSpriteCopy("Railgun");
+            Sprite = Manager.Sprite.GetSpriteCopy("Railgun");
             Sprite.ChangeAnimation("BASE", true);
             Size = new Vector2(0.8f, 0.8f);
 
@@ -31,7 +32,7 @@ namespace BrutalQuest.Objects.Weapons
                 AddAmmo(ammo);
 
             
-            m_fireGlow = Particle.GetParticleSystemCopy("RailgunFireGlow");
+            m_fireGlow = Manager.Particle.GetParticleSystemCopy("RailgunFireGlow");
             m_fireGlow.Position = new Vector2(0.21f, -0.4f);
             m_fireGlow.ParticleDepth = 0;
             AddChild(m_fireGlow);
@@ -82,7 +83,7 @@ namespace BrutalQuest.Objects.Weapons
 
         public override void Drop()
         {
-            Scene.ActiveScene.Root.AddChild(new PickUps.Railgun(GlobalPosition, CurrentAmmo));
+            Manager.Scene.ActiveScene.Root.AddChild(new PickUps.Railgun(GlobalPosition, CurrentAmmo));
             base.Drop();
         }
     }

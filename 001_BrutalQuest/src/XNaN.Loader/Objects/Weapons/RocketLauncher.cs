@@ -1,9 +1,9 @@
 using BrutalQuest.Objects.PickUps;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
+using static XNaN.Manager;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
-using XNaN.Objects.Interfaces;
 using XNaN.Objects.Particles;
 using XNaN.Objects.Sound;
 
@@ -14,7 +14,7 @@ namespace BrutalQuest.Objects.Weapons
         public RocketLauncher(int ammo)
             : base(XNaN.Manager.Sprite.GetSpriteCopy("RocketProjectile"), "MissileEffect", 7.0f, new Vector2(0.5f, 0.5f), 4.0f, new Vector2(0.25f, -0.25f), new Vector2(-0.11f, -1.0f), 0.01f, "ExplosionRocketLauncher", WeaponType.RocketLauncher, 350, 0.8f, 50, true, 2.25f)
         {
-            Sprite = Sprite.GetSpriteCopy("RocketLauncher");
+            Sprite = Manager.Sprite.GetSpriteCopy("RocketLauncher");
             Sprite.ChangeAnimation("BASE", false);
             Size = new Vector2(0.8f, 0.8f);
 
@@ -35,7 +35,7 @@ namespace BrutalQuest.Objects.Weapons
 
         public override void Drop()
         {
-            Scene.ActiveScene.Root.AddChild(new PickUps.RocketLauncher(GlobalPosition, CurrentAmmo));
+            Manager.Scene.ActiveScene.Root.AddChild(new PickUps.RocketLauncher(GlobalPosition, CurrentAmmo));
             base.Drop();
         }
     }

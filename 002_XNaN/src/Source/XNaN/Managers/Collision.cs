@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
-using XNaN.Utils;
 
 namespace XNaN.Managers
 {
@@ -31,7 +30,7 @@ namespace XNaN.Managers
 
 		public CollisionResult Check(TransformObject collisionObjectToCheck, Vector2 move, float maximumCheckDistanceSquared)
 		{
-			Tile tile = null;
+			Objects.Tile tile = null;
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
 			CollisionResult result = new CollisionResult();
@@ -150,7 +149,7 @@ namespace XNaN.Managers
 
 		public CollisionResult Check(TransformObject collisionObjectToCheck, Vector2 move, float maximumCheckDistanceSquared, string avoidAttribute)
 		{
-			Tile tile = null;
+			Objects.Tile tile = null;
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
 			CollisionResult result = new CollisionResult();
@@ -272,7 +271,7 @@ namespace XNaN.Managers
 
 		public HitTestResult CheckOne(TransformObject collisionObjectToCheck, ref Vector2 position, float maximumCheckDistanceSquared)
 		{
-			Tile tile = null;
+			Objects.Tile tile = null;
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
 
@@ -341,7 +340,7 @@ namespace XNaN.Managers
 				if (transform is TileMap)
 				{
 					TileMap tilemap = (TileMap)transform;		
-					ReadOnlyCollection<Tile> tiles = tilemap.Tiles;
+					ReadOnlyCollection<Objects.Tile> tiles = tilemap.Tiles;
 					for (int index = 0; index < tiles.Count; index++)
 					{
 						if (tiles[index] != null)
@@ -392,7 +391,7 @@ namespace XNaN.Managers
 					if (transform is TileMap)
 					{
 						TileMap tilemap = (TileMap)transform;
-						ReadOnlyCollection<Tile> tiles = tilemap.Tiles;
+						ReadOnlyCollection<Objects.Tile> tiles = tilemap.Tiles;
 						for (int index = 0; index < tiles.Count; index++)
 						{
 							if (tiles[index] != null)

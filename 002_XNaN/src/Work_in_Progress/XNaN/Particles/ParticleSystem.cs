@@ -10,8 +10,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace XNaN.Objects.Particles
 {
-    using XNaN.Display;
-    using XNaN.Display.Tiling;
 
     /// <summary>
     /// A particle system is a group of particle emitters. Use this

@@ -3,6 +3,7 @@ namespace XNaN.Objects.Collision {
         Top,
         Bottom,
         Left,
-        Right
+        Right,
+        All
     }
 }

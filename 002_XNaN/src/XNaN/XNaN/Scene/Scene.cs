@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework;
 using XNaN.Objects;
 using System.Xml;
 using XNaN.Objects._3D;
+using DirectionalLight = XNaN.Objects._3D.DirectionalLight;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace XNaN.Scenes
@@ -501,12 +502,12 @@ namespace XNaN.Scenes
                     Vector3 normal = new Vector3(position, 0.0f) - new Vector3(light.GlobalPosition, 0.0f);
 
                     vertex = new VertexPositionColor();
-                    vertex.Color = Color.TransparentBlack;
+                    vertex.Color = Color.Transparent;
                     vertex.Position = new Vector3(position, 0.0f);
                     Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
 
                     vertex = new VertexPositionColor();
-                    vertex.Color = Color.TransparentBlack;
+                    vertex.Color = Color.Transparent;
                     vertex.Position = new Vector3(position, 0.0f) + normal * 9000.0f;
                     Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
 

@@ -78,7 +78,7 @@ namespace XNaN.Objects.Network
             m_queued = false;
             m_sendingStarted = true;
 
-            PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.LoadFirst);
+            PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.FileTransferStarted);
             packetWriter.Write(m_filename);
 
             m_from.SendData(packetWriter, SendDataOptions.ReliableInOrder, m_to);
@@ -98,7 +98,7 @@ namespace XNaN.Objects.Network
             m_queued = false;
             m_sendingStarted = true;
 
-            PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.LoadFirst);
+            PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.FileTransferStarted);
             packetWriter.Write(m_filename);
 
             m_from.SendData(packetWriter, SendDataOptions.ReliableInOrder, m_to);
@@ -114,7 +114,7 @@ namespace XNaN.Objects.Network
                     m_sendingStarted = false;
                     m_sendingFinished = true;
 
-                    PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.LoadFinish);
+                    PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.FileTransferFinished);
                     m_from.SendData(packetWriter, SendDataOptions.ReliableInOrder, m_to);
                 }
                 else
@@ -129,7 +129,7 @@ namespace XNaN.Objects.Network
                     byte[] data = new byte[count];
                     m_fileStream.Read(data, 0, count);
 
-                    PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.LoadContinue);
+                    PacketWriter packetWriter = Manager.Session.GetPacketWriter((byte)PacketType.FileTransferBytes);
                     packetWriter.Write(count);
                     packetWriter.Write(data);
 

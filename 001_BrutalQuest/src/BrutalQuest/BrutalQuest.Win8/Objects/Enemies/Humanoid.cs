@@ -4,7 +4,6 @@ using XNaN;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
 using System;
-using XNaN.Media;
 using BrutalQuest.Scenes;
 
 namespace BrutalQuest.Objects.Enemies

@@ -3,7 +3,7 @@ using System.Linq;
 using XNaN.GUIs;
 using XNaN.Screens.Net;
 using BrutalQuest.Objects;
-using XNaN.Manager;
+using XNaN;
 using XNaN.Screens;
 using Microsoft.Xna.Framework.Storage;
 using System.IO;
@@ -59,7 +59,7 @@ namespace BrutalQuest.Screens
             base.LoadContent();
             m_helpText = new TextUIElement(Manager.Graphic.Font, "");
             m_helpText.Position = new Vector2(0.5f);
-            m_helpText.OriginType = XNaN.Graphics.SpriteOriginType.Total;
+            m_helpText.OriginType = XNaN.Graphics.SpriteOriginType.Middle;
             GUIRoot.Childs.Add("HelpText", m_helpText);
         }
 

@@ -4,11 +4,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using XNaN.Objects;
 using XNaN.Graphics;
-using XNaN.Primitive;
 using System.Xml;
 using BrutalQuest.Objects;
 using BrutalQuest.Objects.Weapons;
-using XNaN.Base;
 
 namespace BrutalQuest.Objects.Interactive
 {

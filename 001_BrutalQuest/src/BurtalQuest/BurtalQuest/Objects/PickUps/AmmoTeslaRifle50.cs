@@ -4,11 +4,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XNaN.Graphics;
 using XNaN.Objects;
-using XNaN.Primitive;
 using System.Xml;
 using BrutalQuest.Objects;
 using BrutalQuest.Objects.Weapons;
-using XNaN.Base;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -40,11 +38,11 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            TeslaRifle rifle = null;
+            Weapons.TeslaRifle rifle = null;
 
             if (character.HasWeapon(WeaponType.TeslaRifle))
             {
-                rifle = (TeslaRifle)character.GetWeapon(WeaponType.TeslaRifle);
+                rifle = (Weapons.TeslaRifle)character.GetWeapon(WeaponType.TeslaRifle);
 
                 if (rifle != null)
                 {

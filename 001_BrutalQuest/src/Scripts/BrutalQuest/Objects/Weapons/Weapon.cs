@@ -3,8 +3,8 @@ using System;
 using Microsoft.Xna.Framework;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
-using XNaN.Objects.Shapes;
-using XNaN.Manager;
+using XNaN;
+using static XNaN.Manager;
 using XNaN.Graphics;
 using XNaN.Objects.Sound;
 
@@ -189,7 +189,7 @@ namespace BrutalQuest.Objects.Weapons
         {
             if (EmitterWeaponFire != null && HasChild(EmitterWeaponFire))
             {
-                Scene.ActiveScene.Root.RemoveChild(EmitterWeaponFire);
+                Manager.Scene.ActiveScene.Root.RemoveChild(EmitterWeaponFire);
             }
             if (fireSound != "")
             {

@@ -39,11 +39,11 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            TeslaRifle rifle;
+            Weapons.TeslaRifle rifle;
 
             if (character.HasWeapon(WeaponType.TeslaRifle))
             {
-                rifle = character.GetWeapon(WeaponType.TeslaRifle) as TeslaRifle;
+                rifle = character.GetWeapon(WeaponType.TeslaRifle) as Weapons.TeslaRifle;
 
                 if (rifle != null)
                 {

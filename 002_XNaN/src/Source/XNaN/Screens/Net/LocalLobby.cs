@@ -37,17 +37,17 @@ namespace XNaN.Screens.Net
         /// If enable set the text of the lobby menu to selected color.
         /// </summary>
         public bool LobbyMenuTextChangeColorToo = false;
-        public Microsoft.Xna.Framework.Graphics.Color LobbyMenuSelectedColor = Microsoft.Xna.Framework.Graphics.Color.White;
-        public Microsoft.Xna.Framework.Graphics.Color LobbyMenuUnselectedColor = Microsoft.Xna.Framework.Graphics.Color.Gray;
+        public Microsoft.Xna.Framework.Color LobbyMenuSelectedColor = Microsoft.Xna.Framework.Color.White;
+        public Microsoft.Xna.Framework.Color LobbyMenuUnselectedColor = Microsoft.Xna.Framework.Color.Gray;
 
-        public Microsoft.Xna.Framework.Graphics.Color JoinedPlayerColor = Microsoft.Xna.Framework.Graphics.Color.LightGreen;
-        public Microsoft.Xna.Framework.Graphics.Color NoJoinPlayerColor = Microsoft.Xna.Framework.Graphics.Color.Tomato;
+        public Microsoft.Xna.Framework.Color JoinedPlayerColor = Microsoft.Xna.Framework.Color.LightGreen;
+        public Microsoft.Xna.Framework.Color NoJoinPlayerColor = Microsoft.Xna.Framework.Color.Tomato;
 
         /// <summary>
         /// A texture to show behind the player text.
         /// </summary>
         public Texture2D PlayerTexture = Manager.Content.Engine.Load<Texture2D>("Graphic/Misc/Pixel");
-        public Microsoft.Xna.Framework.Graphics.Color PlayerTextColor = Microsoft.Xna.Framework.Graphics.Color.Black;
+        public Microsoft.Xna.Framework.Color PlayerTextColor = Microsoft.Xna.Framework.Color.Black;
 
         public bool OnlyLocal = false;
 

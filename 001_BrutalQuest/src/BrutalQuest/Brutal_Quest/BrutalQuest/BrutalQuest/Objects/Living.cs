@@ -7,8 +7,6 @@ using XNaN.Objects.Particles;
 using Microsoft.Xna.Framework;
 using System.Xml;
 using BrutalQuest.Scenes;
-using XNaN.Interfaces;
-using XNaN.Objects.Loaders;
 using XNaN.Objects.Sound;
 using BrutalQuest.Managers;
 using BrutalQuest.Objects.Weapons;

@@ -1,7 +1,7 @@
 using System.Xml;
 using BrutalQuest.Objects.Weapons;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -31,10 +31,10 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            PlasmaGun weapon = null;
+            Weapons.PlasmaGun weapon = null;
             if (character.HasWeapon(WeaponType.PlasmaGun))
             {
-                if ((weapon = (PlasmaGun) character.GetWeapon(WeaponType.PlasmaGun)) != null)
+                if ((weapon = (Weapons.PlasmaGun) character.GetWeapon(WeaponType.PlasmaGun)) != null)
                 {
                     weapon.AddAmmo(50);
                     character.OwnerPlayer.AddGUIText("You got 50 dl Plasma");

@@ -1,7 +1,7 @@
 using System.Xml;
 using BrutalQuest.Objects.Weapons;
 using Microsoft.Xna.Framework;
-using XNaN.Manager;
+using XNaN;
 
 namespace BrutalQuest.Objects.PickUps
 {
@@ -31,10 +31,10 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            RocketLauncher weapon = null;
+            Weapons.RocketLauncher weapon = null;
             if (character.HasWeapon(WeaponType.RocketLauncher))
             {
-                if ((weapon = (RocketLauncher) character.GetWeapon(WeaponType.RocketLauncher)) != null)
+                if ((weapon = (Weapons.RocketLauncher) character.GetWeapon(WeaponType.RocketLauncher)) != null)
                 {
                     weapon.AddAmmo(5);
                     character.OwnerPlayer.AddGUIText("You got 5 Rockets");

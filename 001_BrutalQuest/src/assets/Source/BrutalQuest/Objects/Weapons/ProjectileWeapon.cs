@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using XNaN;
 using XNaN.Graphics;
-using XNaN.Manager;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
 using XNaN.Objects.Particles;
@@ -84,7 +83,7 @@ namespace BrutalQuest.Objects.Weapons
                     Single lastLengthSquared = 999999f;
                     Single lengthSquared = 0;
 
-                    if (XNaN.Manager.Collision.CheckRay(ref source, ref end, ref collisionResults, false, m_range * m_range))
+                    if (XNaN.Manager.Collision.CheckRay(ref source, ref end, out collisionResults, false, m_range * m_range))
                     {
                         if (GoThrough)
                         {

@@ -4,7 +4,6 @@ using BrutalQuest.Scenes;
 using Microsoft.Xna.Framework;
 using XNaN;
 using XNaN.Graphics;
-using XNaN.Manager;
 using XNaN.Objects;
 using XNaN.Objects.Collision;
 using XNaN.Objects.Particles;

@@ -215,7 +215,7 @@ namespace BrutalQuest.Objects.Enemies
 
 
 
-            if (result.Object is BrutalQuest.Objects.Interactive.Exit)
+            if (result.Object is BrutalQuest.Objects.Exit)
                 return false;
 
             if (result.Object is CollisionTrigger)

@@ -36,10 +36,10 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            GatlingGun weapon = null;
+            Weapons.GatlingGun weapon = null;
 
             if (character.HasWeapon(WeaponType.GatlingGun))
-                if ((weapon = character.GetWeapon(WeaponType.GatlingGun) as GatlingGun) != null)
+                if ((weapon = character.GetWeapon(WeaponType.GatlingGun) as Weapons.GatlingGun) != null)
                 {
                     weapon.AddAmmo(100);
 

@@ -36,10 +36,10 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Character character)
         {
-            Railgun weapon = null;
+            Weapons.Railgun weapon = null;
 
             if (character.HasWeapon(WeaponType.Railgun))
-                if ((weapon = character.GetWeapon(WeaponType.Railgun) as Railgun) != null)
+                if ((weapon = character.GetWeapon(WeaponType.Railgun) as Weapons.Railgun) != null)
                 {
                     weapon.AddAmmo(5);
 
