@@ -58,7 +58,7 @@ namespace XNaN.Managers
         public void Draw()
         {            
             m_isDrawing = true;
-            m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+            m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             var keys = from k in m_elements.Keys orderby m_elements[k].Depth select k;
 
@@ -75,7 +75,7 @@ namespace XNaN.Managers
 
             if (DrawSafeArea == true)
             {
-                Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 Manager.Graphic.DrawLine(new Vector2(0.1f, 0.1f), new Vector2(0.9f, 0.1f), 0.005f, Color.Green, false);
                 Manager.Graphic.DrawLine(new Vector2(0.9f, 0.1f), new Vector2(0.9f, 0.9f), 0.005f, Color.Green, false);
                 Manager.Graphic.DrawLine(new Vector2(0.9f, 0.9f), new Vector2(0.1f, 0.9f), 0.005f, Color.Green, false);

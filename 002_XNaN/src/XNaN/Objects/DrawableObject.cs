@@ -14,7 +14,7 @@ namespace XNaN.Objects
         private float m_depth = 0.5f;
         private bool m_addedToDrawList = false;
         private bool m_leaveInDrawList = false;
-        private BlendState m_blendMode = BlendState.AlphaBlend;
+        private BlendState m_blendMode = BlendState.NonPremultiplied;
         private Vector2[] m_shadowHull = null;
 
         public DrawableObject() 

@@ -319,7 +319,7 @@ namespace XNaN.Graphics
             {
                 if (Manager.GUI.IsDrawing == false)
                 {
-                    Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
+                    Manager.Graphic.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
                     Manager.Graphic.SpriteBatch.Draw(m_texture, xnaDestinationRectangle, source, colorTint, rotation, origin2, flipEffect, depth);
                     Manager.Graphic.SpriteBatch.End();
                 }
