@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using XNaN;
+using XNaN.GUIs;
+using Xunit;
+
+namespace BrutalQuest.Tests
+{
+    public class MenuTests
+    {
+        private VirtualPad m_pad;
+
+        private static Func<bool> Frames(int count)
+        {
+            int frame = 0;
+            return () => ++frame > count;
+        }
+
+        /// <summary>
+        /// Presses a pad button and lets it go, a few frames apart.
+        /// </summary>
+        private GameRunner Press(GameRunner runner, int button)
+        {
+            return runner.Then(Frames(2), () => m_pad.Button(button, true)).Then(Frames(2), () => m_pad.Button(button, false));
+        }
+
+        /// <summary>
+        /// The current how-to-play page, or the current screen once it has left.
+        /// </summary>
+        private static string Page()
+        {
+            Texture2D page = Manager.Screen.Get("HowToPlay").Background;
+            return GameRunner.IsCurrent("HowToPlay") ? page.Name : GameRunner.IsCurrent("MainMenu") ? "MainMenu" : "?";
+        }
+
+        [Fact]
+        public void TrialRefusesThePurchaseThenHowToPlayPagesThroughNinePagesToTheMenu()
+        {
+            using (GameRunner runner = new GameRunner())
+            {
+                UIElement popup = null;
+                bool stayedInTrial = false;
+                List<string> pages = new List<string>();
+                runner.Then(() => GameRunner.IsCurrent("LoadGame"), () => m_pad = new VirtualPad())
+                      .Then(() => GameRunner.IsCurrent("Trial"));
+                Press(runner, VirtualPad.X)
+                      .Then(Frames(1), () => { popup = Manager.GUI.Elements["XNaN PopUp"]; stayedInTrial = GameRunner.IsCurrent("Trial") && popup.Visible; });
+                Press(runner, VirtualPad.A)
+                      .Then(() => GameRunner.IsCurrent("MainMenu"));
+                Press(runner, VirtualPad.DPadDown);
+                Press(runner, VirtualPad.DPadDown);
+                Press(runner, VirtualPad.A)
+                      .Then(() => GameRunner.IsCurrent("HowToPlay"), () => pages.Add(Page()));
+                Press(runner, VirtualPad.A).Then(Frames(1), () => pages.Add(Page()));
+                Press(runner, VirtualPad.B).Then(Frames(1), () => pages.Add(Page()));
+                for (int i = 0; i < 9; i++)
+                {
+                    Press(runner, VirtualPad.A).Then(Frames(1), () => pages.Add(Page()));
+                }
+                Assert.Equal(0, runner.Run());
+
+                Assert.True(stayedInTrial);
+                Assert.True(Guide.IsTrialMode);
+                // Trial.Buy refuses before the Marketplace: no profile on the pad, or a profile that may not buy.
+                Assert.Equal(Gamer.SignedInGamers[PlayerIndex.One] == null ? "Gamepad not signed in" : "You are not signed in to Xbox LIVE on this controller", popup.Childs["Text"].Text.Trim());
+                List<string> expected = new List<string> { "HowToPlay1", "HowToPlay2", "HowToPlay1" };
+                for (int i = 2; i <= 9; i++)
+                {
+                    expected.Add("HowToPlay" + i);
+                }
+                expected.Add("MainMenu");
+                Assert.Equal(expected, pages.ConvertAll(page => page.Substring(page.LastIndexOf('/') + 1)));
+            }
+        }
+    }
+}
