@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using XNaN;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrutalQuest.Tests
 {
@@ -60,9 +63,28 @@ namespace BrutalQuest.Tests
             }
         }
 
+        /// <summary>
+        /// A condition that holds after the given number of frames.
+        /// </summary>
+        public static Func<bool> Frames(int count)
+        {
+            int frame = 0;
+            return () => ++frame > count;
+        }
+
+        /// <summary>
+        /// Adds steps that press a pad button and let it go, a few frames apart.
+        /// </summary>
+        public GameRunner Press(Func<VirtualPad> pad, int button)
+        {
+            return Then(Frames(2), () => pad().Button(button, true)).Then(Frames(2), () => pad().Button(button, false));
+        }
+
+        /// <summary>
+        /// The game is not disposed: MonoGame cannot dispose one game's GL context and sound system and start another in the same process.
+        /// </summary>
         public void Dispose()
         {
-            Game.Dispose();
         }
 
         private class Driver : GameComponent

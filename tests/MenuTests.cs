@@ -13,20 +13,6 @@ namespace BrutalQuest.Tests
     {
         private VirtualPad m_pad;
 
-        private static Func<bool> Frames(int count)
-        {
-            int frame = 0;
-            return () => ++frame > count;
-        }
-
-        /// <summary>
-        /// Presses a pad button and lets it go, a few frames apart.
-        /// </summary>
-        private GameRunner Press(GameRunner runner, int button)
-        {
-            return runner.Then(Frames(2), () => m_pad.Button(button, true)).Then(Frames(2), () => m_pad.Button(button, false));
-        }
-
         /// <summary>
         /// The current how-to-play page, or the current screen once it has left.
         /// </summary>
@@ -46,19 +32,19 @@ namespace BrutalQuest.Tests
                 List<string> pages = new List<string>();
                 runner.Then(() => GameRunner.IsCurrent("LoadGame"), () => m_pad = new VirtualPad())
                       .Then(() => GameRunner.IsCurrent("Trial"));
-                Press(runner, VirtualPad.X)
-                      .Then(Frames(1), () => { popup = Manager.GUI.Elements["XNaN PopUp"]; stayedInTrial = GameRunner.IsCurrent("Trial") && popup.Visible; });
-                Press(runner, VirtualPad.A)
+                runner.Press(() => m_pad, VirtualPad.X)
+                      .Then(GameRunner.Frames(1), () => { popup = Manager.GUI.Elements["XNaN PopUp"]; stayedInTrial = GameRunner.IsCurrent("Trial") && popup.Visible; });
+                runner.Press(() => m_pad, VirtualPad.A)
                       .Then(() => GameRunner.IsCurrent("MainMenu"));
-                Press(runner, VirtualPad.DPadDown);
-                Press(runner, VirtualPad.DPadDown);
-                Press(runner, VirtualPad.A)
+                runner.Press(() => m_pad, VirtualPad.DPadDown);
+                runner.Press(() => m_pad, VirtualPad.DPadDown);
+                runner.Press(() => m_pad, VirtualPad.A)
                       .Then(() => GameRunner.IsCurrent("HowToPlay"), () => pages.Add(Page()));
-                Press(runner, VirtualPad.A).Then(Frames(1), () => pages.Add(Page()));
-                Press(runner, VirtualPad.B).Then(Frames(1), () => pages.Add(Page()));
+                runner.Press(() => m_pad, VirtualPad.A).Then(GameRunner.Frames(1), () => pages.Add(Page()));
+                runner.Press(() => m_pad, VirtualPad.B).Then(GameRunner.Frames(1), () => pages.Add(Page()));
                 for (int i = 0; i < 9; i++)
                 {
-                    Press(runner, VirtualPad.A).Then(Frames(1), () => pages.Add(Page()));
+                    runner.Press(() => m_pad, VirtualPad.A).Then(GameRunner.Frames(1), () => pages.Add(Page()));
                 }
                 Assert.Equal(0, runner.Run());
 
