@@ -54,7 +54,7 @@ namespace Microsoft.Xna.Framework.Net
         private readonly GamerCollection<LocalNetworkGamer> m_localGamerCollection;
         private readonly GamerCollection<NetworkGamer> m_remoteGamerCollection = new GamerCollection<NetworkGamer>(new List<NetworkGamer>());
         private readonly NetworkMachine m_machine;
-        private readonly List<NetworkGamer> m_unannouncedGamers = new List<NetworkGamer>();
+        private readonly List<KeyValuePair<EventHandler<GamerJoinedEventArgs>, NetworkGamer>> m_unannouncedGamers = new List<KeyValuePair<EventHandler<GamerJoinedEventArgs>, NetworkGamer>>();
         private readonly Queue<EventArgs> m_stateEvents = new Queue<EventArgs>();
         private NetworkSessionState m_sessionState = NetworkSessionState.Lobby;
         private bool m_isDisposed;
@@ -67,10 +67,23 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// Raised by <see cref="Update"/> for each gamer of the session; gamers who join before any
-        /// handler is attached are announced by the first Update at which one is.
+        /// Raised by <see cref="Update"/>; as in XNA, a newly attached handler is told of every gamer
+        /// already in the session (at the next Update).
         /// </summary>
-        public event EventHandler<GamerJoinedEventArgs> GamerJoined;
+        public event EventHandler<GamerJoinedEventArgs> GamerJoined
+        {
+            add
+            {
+                foreach (NetworkGamer gamer in m_allGamers)
+                {
+                    m_unannouncedGamers.Add(new KeyValuePair<EventHandler<GamerJoinedEventArgs>, NetworkGamer>(value, gamer));
+                }
+            }
+            remove
+            {
+                m_unannouncedGamers.RemoveAll(joined => joined.Key == value);
+            }
+        }
 
         /// <summary>
         /// Raised by <see cref="Update"/> after <see cref="StartGame"/>.
@@ -113,7 +126,6 @@ namespace Microsoft.Xna.Framework.Net
 
                 session.m_allGamers.Add(gamer);
                 session.m_localGamers.Add(gamer);
-                session.m_unannouncedGamers.Add(gamer);
             }
 
             return session;
@@ -292,16 +304,13 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public void Update()
         {
-            if (GamerJoined != null)
+            KeyValuePair<EventHandler<GamerJoinedEventArgs>, NetworkGamer>[] joinedGamers = m_unannouncedGamers.ToArray();
+
+            m_unannouncedGamers.Clear();
+
+            foreach (KeyValuePair<EventHandler<GamerJoinedEventArgs>, NetworkGamer> joined in joinedGamers)
             {
-                NetworkGamer[] joinedGamers = m_unannouncedGamers.ToArray();
-
-                m_unannouncedGamers.Clear();
-
-                foreach (NetworkGamer gamer in joinedGamers)
-                {
-                    GamerJoined?.Invoke(this, new GamerJoinedEventArgs(gamer));
-                }
+                joined.Key(this, new GamerJoinedEventArgs(joined.Value));
             }
 
             while (m_stateEvents.Count > 0)
@@ -583,6 +592,14 @@ namespace Microsoft.Xna.Framework.Net
         public int Position
         {
             get { return (int)BaseStream.Position; }
+        }
+
+        /// <summary>
+        /// Reads a Vector2 written by <see cref="PacketWriter.Write(Vector2)"/>.
+        /// </summary>
+        public Vector2 ReadVector2()
+        {
+            return new Vector2(ReadSingle(), ReadSingle());
         }
 
         /// <summary>
