@@ -12,7 +12,7 @@ using Microsoft.Xna.Framework;
 
 namespace BrutalQuest.Screens
 {
-    public class CoOpCampaignStarter : InGame
+    public class CoOpCampaignStarter : XNaN.Screens.Net.InGame
     {
         public int Episode
         {
