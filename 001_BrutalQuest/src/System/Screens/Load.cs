@@ -227,6 +227,38 @@ namespace BrutalQuest.Screens
 		}
 
 
+		protected override void GotPacket(byte packetType, PacketReader reader, NetworkGamer sender)
+		{
+			switch ((Objects.BrutalPacketType)packetType)
+			{
+				case Objects.BrutalPacketType.MapLoadDone:
+					m_playersLoadedMap += sender.Machine.Gamers.Count;
+					break;
+				case Objects.BrutalPacketType.CreateCharacter:
+					{
+						Objects.BrutalPlayer player = (Objects.BrutalPlayer)Manager.Session.NetworkSession.FindGamerById(reader.ReadByte()).Tag;
+						Vector2 startPosition = reader.ReadVector2();
+
+						if (player.IsLocal)
+						{
+							player.CreateCharacter(startPosition, Manager.Camera.Cameras[m_cameraId], (Scenes.Map)Manager.Scene.LoadedScenes["BrutalMap"]);
+							m_cameraId++;
+						}
+						else
+						{
+							player.CreateCharacter(startPosition, null, (Scenes.Map)Manager.Scene.LoadedScenes["BrutalMap"]);
+						}
+					}
+					break;
+				case Objects.BrutalPacketType.CharactersDone:
+					NextState();
+					break;
+				default:
+					base.GotPacket(packetType, reader, sender);
+					break;
+			}
+		}
+
 		protected override void NextScreen(Screen screen)
 		{
 			if (screen is InGame)
