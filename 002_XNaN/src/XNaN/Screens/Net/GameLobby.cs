@@ -488,7 +488,7 @@ namespace XNaN.Screens.Net {
         /// </summary>
         protected Color GetAvailableColor() {
             Boolean colorIsUsed = false;
-            Int32 i = 0;
+            Int32 i = -1;
             do {
                 colorIsUsed = false;
                 i++;
