@@ -25,6 +25,7 @@ namespace BrutalQuest.Tests
         {
             StorageRoot = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "BrutalQuestTests" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", StorageRoot);
+            VirtualPad.Reset();
             Game = new Game1();
             Game.Components.Add(new Driver(this));
         }
