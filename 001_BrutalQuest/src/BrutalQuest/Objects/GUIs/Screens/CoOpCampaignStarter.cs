@@ -119,6 +119,7 @@ namespace BrutalQuest.Screens
 
                     foreach (Objects.BrutalPlayer p in Players)
                         p.NewLevel();
+                    return;
                 }
                 else if (m_choosing)
                 {
@@ -246,6 +247,7 @@ namespace BrutalQuest.Screens
                     loadScreen.Players = Players;
                     loadScreen.Level = m_currentLevel;
                     loadScreen.GameMode = GameMode.Campaign;
+                    return;
                 }
             }
 
