@@ -494,27 +494,25 @@ namespace XNaN.Scenes
 
                 VertexPositionColor vertex = new VertexPositionColor();
 
+                // One quad per shadow edge: its two points, then their far points
                 int index = shadowPosBegin;
-                for (int i = 0; i < count*2; i += 2)
+                for (int i = 0; i < count - 1; i++)
                 {
-                    Vector2 position = m_globalShadowHulls[j][index];
+                    for (int k = 0; k < 4; k++)
+                    {
+                        Vector2 position = m_globalShadowHulls[j][(index + (k == 1 || k == 2 ? 1 : 0)) % hullSize];
 
-                    Vector3 normal = new Vector3(position, 0.0f) - new Vector3(light.GlobalPosition, 0.0f);
+                        Vector3 normal = new Vector3(position, 0.0f) - new Vector3(light.GlobalPosition, 0.0f);
 
-                    vertex = new VertexPositionColor();
-                    vertex.Color = Color.Transparent;
-                    vertex.Position = new Vector3(position, 0.0f);
-                    Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
+                        vertex = new VertexPositionColor();
+                        vertex.Color = Color.Transparent;
+                        vertex.Position = new Vector3(position, 0.0f) + normal * (k < 2 ? 0.0f : 9000.0f);
+                        Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
+                    }
 
-                    vertex = new VertexPositionColor();
-                    vertex.Color = Color.Transparent;
-                    vertex.Position = new Vector3(position, 0.0f) + normal * 9000.0f;
-                    Manager.Graphic.ShadowVertices[Manager.Graphic.ShadowVerticesCount++] = vertex;
-
+                    Manager.Graphic.AddShadowTriangles(4);
                     index = (index + 1) % hullSize;
                 }
-
-                Manager.Graphic.AddShadowTriangles(count*2);
             }
         }
 

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+using XNaN;
+using XNaN.Objects;
+using XNaN.Objects.Lights;
+using XNaN.Objects.Sound;
+using XNaN.Scenes;
+
+namespace BrutalQuest.Tests
+{
+    /// <summary>
+    /// XNaN parts the game does not reach, run through the engine's own API with the real managers.
+    /// </summary>
+    public class EngineTests
+    {
+        private static readonly string Data = Path.Combine(AppContext.BaseDirectory, "Data");
+
+        #region Scene XML
+
+        [Fact]
+        public void SceneXmlBuildsItsObjectsWaypointsAndHullsAndSavesAsASceneThatLoadsBack()
+        {
+            string saved = Path.Combine(Path.GetTempPath(), "EngineScene" + Guid.NewGuid().ToString("N") + ".xml");
+            Assert.Equal(0, Run(() =>
+            {
+                Scene scene = Manager.Scene.LoadFromXML(Path.Combine(Data, "EngineScene.xml"), false);
+                AssertScene(scene);
+
+                LinkedList<Waypoint> path = scene.GetAStarPath(scene.GetClosestWaypoint(new Vector2(-0.2f, 0.1f)), scene.GetClosestWaypoint(new Vector2(2.1f, 0.8f)));
+                Assert.Equal(new[] { scene.Waypoints[1], scene.Waypoints[3] }, path);
+                Assert.Null(scene.GetAStarPath(scene.Waypoints[0], scene.Waypoints[4]));
+
+                scene.StartSave(saved, true);
+                Manager.Scene.RemoveLoadedScene(scene.Name);
+                AssertScene(Manager.Scene.LoadFromXML(saved, false));
+                return true;
+            }));
+            File.Delete(saved);
+        }
+
+        private static void AssertScene(Scene scene)
+        {
+            Assert.Equal("EngineScene", scene.Name);
+            Assert.Equal(new Vector2(1, 2), ((TransformObject)scene.Root.TraverseNode("Props.Marker")).Position);
+            Assert.Equal("Prop", ((SpriteObject)scene.Root.TraverseNode("Props.Crate")).Sprite.Name);
+            Assert.Equal(0.5f, ((TransformObject)scene.Root.TraverseNode("Pivot")).Rotation);
+            Assert.Equal(Color.Red, ((SpriteObject)scene.Root.TraverseNode("Lamp")).Color);
+            Assert.Equal(2, ((TileMap)scene.Root.TraverseNode("Tiles")).Tiles.Count);
+            Assert.Equal("Explosion", ((SoundEmitter)scene.Root.TraverseNode("Hum")).CueName);
+            Assert.Equal("Exit", ((TextObject)scene.Root.TraverseNode("Sign")).Text);
+            Assert.Equal(5, scene.Waypoints.Count);
+            Assert.Equal(new[] { scene.Waypoints[0], scene.Waypoints[2], scene.Waypoints[3] }, scene.Waypoints[1].Neighbours);
+            Assert.Equal(new Vector2(0.3f, 0.1f), Assert.Single(scene.GlobalShadowHulls)[2]);
+        }
+
+        #endregion
+
+        #region Dynamic light
+
+        [Fact]
+        public void DrawLightingLightsTheFrameAroundItsLightsWithShadowsBehindTheHulls()
+        {
+            TimedFadeLight fading = null;
+            Color[] lit = null;
+            Assert.Equal(0, Run(() =>
+            {
+                Scene scene = Manager.Scene.LoadFromXML(Path.Combine(Data, "LightScene.xml"), false);
+                Manager.Scene.SetActiveScene(scene.Name);
+                scene.Root.AddChild(Manager.Camera.ActiveCamera);
+                Manager.Camera.ActiveCamera.CreateLightMap();
+                Manager.Graphic.DrawLighting = true;
+                Manager.Graphic.DrawLightMapBefore = (DrawableObject)scene.Root.TraverseNode("Sign");
+                ((DrawableObject)scene.Root.TraverseNode("Pillar")).ShadowHull = new[] { new Vector2(-0.025f, -0.025f), new Vector2(0.025f, -0.025f), new Vector2(0.025f, 0.025f), new Vector2(-0.025f, 0.025f) };
+                AddLight(scene, new LightSource(Manager.Sprite.GetSpriteCopy("XNaNLight"), Color.White, 1.5f), new Vector2(-0.4f, 0));
+                AddLight(scene, new TimedLight(Manager.Sprite.GetSpriteCopy("XNaNLight"), Color.Yellow, 2.5f, 30f), new Vector2(0.4f, 0));
+                fading = new TimedFadeLight(Manager.Sprite.GetSpriteCopy("XNaNLight"), Color.Red, 1f, 0.5f, 0.2f);
+                AddLight(scene, fading, new Vector2(0, 0.35f));
+                Manager.Scene.Update(Manager.GameTime);
+                lit = Render("EngineLit.png");
+
+                // Lights fall off from their centre; lit at the same distance left and right of a light, but dark in the shadow of the pillar and of the global hull.
+                Assert.True(Pixel(lit, -0.4f, 0).R > Pixel(lit, -0.65f, 0).R);
+                Assert.True(Pixel(lit, -0.65f, 0).R > 40 && Pixel(lit, -0.15f, 0).R < 20);
+                Assert.True(Pixel(lit, 0.7f, 0).G > 60 && Pixel(lit, 0.1f, 0).G < 20);
+                Assert.True(Pixel(lit, 0, 0.4f).R > 60);
+                return true;
+            }, () =>
+            {
+                Manager.Scene.Update(Manager.GameTime);
+                return !Manager.Graphic.ActiveLights.Contains(fading);
+            }, () =>
+            {
+                Color[] faded = Render("EngineLitFaded.png");
+                Assert.True(Pixel(faded, 0, 0.4f).R < 20);
+                Assert.Equal(Pixel(lit, 0.7f, 0), Pixel(faded, 0.7f, 0));
+
+                Manager.Graphic.DrawLighting = false;
+                Assert.Equal(new Color(128, 128, 128), Pixel(Render("EngineUnlit.png"), 0.1f, 0));
+                return true;
+            }));
+        }
+
+        private static void AddLight(Scene scene, LightSource light, Vector2 position)
+        {
+            light.Position = position;
+            scene.Root.AddChild(light);
+            Manager.Graphic.ActiveLights.Add(light);
+        }
+
+        /// <summary>
+        /// Draws the active scene as a screen does (light map first, then the draw list) into a frame; saves it as png in the test folder.
+        /// </summary>
+        private static Color[] Render(string png)
+        {
+            GraphicsDevice device = Manager.Graphic.GraphicsDevice;
+            Viewport viewport = Manager.Camera.ActiveCamera.Viewport;
+            using (RenderTarget2D frame = new RenderTarget2D(device, viewport.Width, viewport.Height, false, SurfaceFormat.Color, DepthFormat.Depth24))
+            {
+                Manager.Graphic.CreateLightMap();
+                device.SetRenderTarget(frame);
+                device.Clear(Color.Black);
+                Manager.Graphic.Draw();
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[viewport.Width * viewport.Height];
+                frame.GetData(pixels);
+                using (FileStream stream = File.Create(Path.Combine(AppContext.BaseDirectory, png)))
+                {
+                    frame.SaveAsPng(stream, viewport.Width, viewport.Height);
+                }
+                return pixels;
+            }
+        }
+
+        private static Color Pixel(Color[] pixels, float x, float y)
+        {
+            Viewport viewport = Manager.Camera.ActiveCamera.Viewport;
+            return pixels[(int)(viewport.Height * y + viewport.Height / 2) * viewport.Width + (int)(viewport.Height * x + viewport.Width / 2)];
+        }
+
+        #endregion
+
+        #region Engine game
+
+        /// <summary>
+        /// Runs a Game that starts the managers as Game1 does and loads the game's sprites, tiles and particles;
+        /// each step runs on the game thread, once a frame, until it returns true. Returns the steps left when time ran out.
+        /// </summary>
+        private static int Run(params Func<bool>[] steps)
+        {
+            using (EngineGame game = new EngineGame(steps))
+            {
+                game.Run();
+                return game.Steps.Count;
+            }
+        }
+
+        private sealed class EngineGame : Game
+        {
+            public readonly Queue<Func<bool>> Steps;
+            private readonly DateTime m_end = DateTime.Now.AddSeconds(60);
+
+            public EngineGame(Func<bool>[] steps)
+            {
+                new GraphicsDeviceManager(this) { PreferredBackBufferWidth = 640, PreferredBackBufferHeight = 360 };
+                Content.RootDirectory = "Content";
+                Steps = new Queue<Func<bool>>(steps);
+            }
+
+            protected override void Initialize()
+            {
+                base.Initialize();
+                Manager.Initialize(this);
+                Manager.Update(new GameTime());
+                Manager.Sprite.LoadSpriteSheetFromXML("XML/Sprites", true);
+                Manager.Tile.LoadTilesFromXML("XML/Tiles");
+                Manager.Particle.LoadParticleSystemsFromXML("XML/Particles");
+            }
+
+            protected override void Update(GameTime gameTime)
+            {
+                Manager.Update(gameTime);
+                while (Steps.Count > 0 && Steps.Peek()())
+                {
+                    Steps.Dequeue();
+                }
+                if (Steps.Count == 0 || DateTime.Now > m_end)
+                {
+                    Exit();
+                }
+            }
+        }
+
+        #endregion
+    }
+}
