@@ -82,9 +82,11 @@ namespace BrutalQuest.Tests
                 Manager.Scene.Update(Manager.GameTime);
                 lit = Render("EngineLit.png");
 
-                // Lights fall off from their centre; lit at the same distance left and right of a light, but dark in the shadow of the pillar and of the global hull.
+                // Lights fall off from their centre; lit at the same distance left and right of a light, but dark in the shadow of
+                // the pillar, of the global hull and of the wall tile (not of the floor tile).
                 Assert.True(Pixel(lit, -0.4f, 0).R > Pixel(lit, -0.65f, 0).R);
                 Assert.True(Pixel(lit, -0.65f, 0).R > 40 && Pixel(lit, -0.15f, 0).R < 20);
+                Assert.True(Pixel(lit, -0.4f, -0.2f).R > 40 && Pixel(lit, -0.4f, 0.2f).R < 20);
                 Assert.True(Pixel(lit, 0.7f, 0).G > 60 && Pixel(lit, 0.1f, 0).G < 20);
                 Assert.True(Pixel(lit, 0, 0.4f).R > 60);
                 return true;

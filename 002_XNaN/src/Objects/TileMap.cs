@@ -362,12 +362,12 @@ namespace XNaN.Objects
                 {
                     tile = m_tiles[sections[bigIndex][i]];
 
-                    if ((light.GlobalPosition - tile.CalculatedPosition).LengthSquared() < light.Range * light.Range)
+                    if (tile.CastShadow && (light.GlobalPosition - tile.CalculatedPosition).LengthSquared() < light.Range * light.Range)
                     {
-                        this.m_shadowHull[0] = new Vector2(tile.X - this.TileSize.X / 2, tile.Y - this.TileSize.Y / 2);
-                        this.m_shadowHull[1] = new Vector2(tile.X + this.TileSize.X / 2, tile.Y - this.TileSize.Y / 2);
-                        this.m_shadowHull[2] = new Vector2(tile.X + this.TileSize.X / 2, tile.Y + this.TileSize.Y / 2);
-                        this.m_shadowHull[3] = new Vector2(tile.X - this.TileSize.X / 2, tile.Y + this.TileSize.Y / 2);
+                        this.m_shadowHull[0] = new Vector2(tile.X * this.TileSize.X - this.TileSize.X / 2, tile.Y * this.TileSize.Y - this.TileSize.Y / 2);
+                        this.m_shadowHull[1] = new Vector2(tile.X * this.TileSize.X + this.TileSize.X / 2, tile.Y * this.TileSize.Y - this.TileSize.Y / 2);
+                        this.m_shadowHull[2] = new Vector2(tile.X * this.TileSize.X + this.TileSize.X / 2, tile.Y * this.TileSize.Y + this.TileSize.Y / 2);
+                        this.m_shadowHull[3] = new Vector2(tile.X * this.TileSize.X - this.TileSize.X / 2, tile.Y * this.TileSize.Y + this.TileSize.Y / 2);
 
                         for (int j = 0; j < 2; j++)
                         {
