@@ -106,6 +106,45 @@ namespace BrutalQuest.Tests
             }));
         }
 
+        #endregion
+
+        #region Field of view, models, particles, states
+
+        [Fact]
+        public void TileMapFieldOfViewDrawsOnlyTheTilesSeenFromItsPosition()
+        {
+            TileMap room = null;
+            Color[] frame = null;
+            Assert.Equal(0, Run(() =>
+            {
+                Scene scene = Manager.Scene.LoadFromXML(Path.Combine(Data, "TileScene.xml"), false);
+                Manager.Scene.SetActiveScene(scene.Name);
+                scene.Root.AddChild(Manager.Camera.ActiveCamera);
+                room = (TileMap)scene.Root.TraverseNode("Room");
+                room.UseTileFov = true;
+                room.TileFovPosition = new Vector2(-0.2f, 0);
+                room.CalculateFov();
+                return true;
+            }, () =>
+            {
+                Manager.Scene.Update(Manager.GameTime);
+                frame = Render("EngineFov.png");
+                return Pixel(frame, 0.2f, 0) == Color.Black;
+            }, () =>
+            {
+                // The tile at the position, the left room and the wall seen; the right room behind the wall not drawn.
+                Assert.Equal(new Color(128, 128, 128), Pixel(frame, -0.2f, 0));
+                Assert.Equal(new Color(128, 128, 128), Pixel(frame, -0.1f, 0.05f));
+                Assert.Equal(new Color(128, 128, 128), Pixel(frame, 0, 0));
+                Assert.Equal(Color.Black, Pixel(frame, 0.3f, -0.1f));
+                return true;
+            }));
+        }
+
+        #endregion
+
+        #region Helpers
+
         private static void AddLight(Scene scene, LightSource light, Vector2 position)
         {
             light.Position = position;

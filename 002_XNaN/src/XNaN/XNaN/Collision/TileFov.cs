@@ -372,6 +372,8 @@ namespace XNaN.Objects.Collision
                                 }
                             }
                         }
+                        // The tile itself is seen too (no ray is cast to it)
+                        fovTile.VisibleTiles.Add(new TileFovPosition(i, j));
                         fovTiles.Add(fovTile);
                     }
                 }
