@@ -9,6 +9,7 @@ using XNaN.Objects;
 using XNaN.Objects.Lights;
 using XNaN.Objects.Sound;
 using XNaN.Scenes;
+using XNaN.States;
 
 namespace BrutalQuest.Tests
 {
@@ -141,9 +142,164 @@ namespace BrutalQuest.Tests
             }));
         }
 
+        [Fact]
+        public void ModelObjectIsDrawnLitBetweenTheSpritesOfTheDrawList()
+        {
+            Assert.Equal(0, Run(() =>
+            {
+                Scene scene = new Scene();
+                Manager.Scene.LoadedScenes.Add(scene.Name, scene);
+                Manager.Scene.SetActiveScene(scene.Name);
+                scene.Root.AddChild(Manager.Camera.ActiveCamera);
+                scene.GlobalDirectionalLight.Direction = new Vector3(0, 0, -1);
+                scene.Root.AddChild(Prop(new Vector2(2, 1), Vector2.Zero, 0.9f));
+                ModelObject model = new ModelObject { Model = Quad(Manager.Graphic.GraphicsDevice), Position = new Vector2(0.2f, 0), Depth = 0.5f };
+                scene.Root.AddChild(model);
+                scene.Root.AddChild(Prop(new Vector2(0.05f), new Vector2(0.25f, 0), 0.1f));
+                Manager.Scene.Update(Manager.GameTime);
+                Color[] frame = Render("EngineModel.png");
+
+                Assert.Equal(new Color(128, 128, 128), Pixel(frame, -0.5f, 0));
+                Assert.Equal(Color.White, Pixel(frame, 0.15f, 0));
+                Assert.Equal(new Color(128, 128, 128), Pixel(frame, 0.25f, 0));
+                return true;
+            }));
+        }
+
+        [Fact]
+        public void ParticleSystemEmitsPooledParticlesThatTheNextSystemReuses()
+        {
+            Scene scene = null;
+            HashSet<ContainerObject> emitted = new HashSet<ContainerObject>();
+            bool drawn = false;
+            Assert.Equal(0, Run(() =>
+            {
+                scene = new Scene();
+                Manager.Scene.LoadedScenes.Add(scene.Name, scene);
+                Manager.Scene.SetActiveScene(scene.Name);
+                scene.Root.AddChild(Manager.Camera.ActiveCamera);
+                Burst(scene);
+                return true;
+            }, () =>
+            {
+                Manager.Scene.Update(Manager.GameTime);
+                emitted.UnionWith(scene.ParticleContainer.GetChildListCopy());
+                if (!drawn && scene.ParticleContainer.ChildCount > 0)
+                {
+                    drawn = Pixel(Render("EngineParticles.png"), 0.3f, 0) != Color.Black;
+                }
+                return emitted.Count > 0 && scene.ParticleContainer.ChildCount == 0;
+            }, () =>
+            {
+                // The particles were drawn, died, and their system removed itself; the next burst takes its particles from the pool.
+                Assert.True(drawn);
+                Assert.Equal(2, scene.Root.ChildCount);
+                Burst(scene);
+                return true;
+            }, () =>
+            {
+                Manager.Scene.Update(Manager.GameTime);
+                return scene.ParticleContainer.ChildCount > 0;
+            }, () =>
+            {
+                Assert.Subset(emitted, new HashSet<ContainerObject>(scene.ParticleContainer.GetChildListCopy()));
+                return true;
+            }));
+        }
+
+        private static void Burst(Scene scene)
+        {
+            XNaN.Objects.Particles.ParticleSystem burst = Manager.Particle.GetParticleSystemCopy("Explosion");
+            burst.Position = new Vector2(0.3f, 0);
+            burst.RemoveWhenDone = true;
+            burst.Start();
+            scene.Root.AddChild(burst);
+        }
+
+        [Fact]
+        public void StateMachineRunsItsCurrentStateAndGlobalStatesOnItsOwner()
+        {
+            List<string> log = new List<string>();
+            Assert.Equal(0, Run(() =>
+            {
+                TransformObject owner = new TransformObject();
+                StateMachine<TransformObject> machine = new StateMachine<TransformObject>(owner);
+                Move drift = new Move(log, "drift", Vector2.UnitY);
+                machine.ChangeState(new Move(log, "walk", Vector2.UnitX));
+                machine.AddGlobalState(drift);
+                machine.Update(0.5f);
+                machine.ChangeState(new Move(log, "rest", Vector2.Zero));
+                drift.Remove = true;
+                machine.Update(0.5f);
+                machine.Update(0.5f);
+                machine.Enabled = false;
+                machine.Update(0.5f);
+
+                // Walked half a second; drifted until removed after its second update; nothing while disabled.
+                Assert.Equal(new Vector2(0.5f, 1f), owner.Position);
+                Assert.Equal(new[] { "enter walk", "enter drift", "exit walk", "enter rest" }, log);
+                return true;
+            }));
+        }
+
+        private sealed class Move : State<TransformObject>
+        {
+            private readonly List<string> m_log;
+            private readonly string m_name;
+            private readonly Vector2 m_velocity;
+
+            public Move(List<string> log, string name, Vector2 velocity)
+            {
+                m_log = log;
+                m_name = name;
+                m_velocity = velocity;
+            }
+
+            public override void Enter(TransformObject caller)
+            {
+                m_log.Add("enter " + m_name);
+            }
+
+            public override void Update(TransformObject caller, float deltaTime)
+            {
+                caller.Translate(m_velocity * deltaTime);
+            }
+
+            public override void Exit(TransformObject caller)
+            {
+                m_log.Add("exit " + m_name);
+            }
+        }
+
         #endregion
 
         #region Helpers
+
+        private static SpriteObject Prop(Vector2 size, Vector2 position, float depth)
+        {
+            SpriteObject prop = new SpriteObject { Sprite = Manager.Sprite.GetSpriteCopy("Prop"), Size = size, Position = position, Depth = depth };
+            prop.Sprite.ChangeAnimation("BASE", true);
+            return prop;
+        }
+
+        /// <summary>
+        /// A model of one square, 0.2 wide, facing the camera from both sides.
+        /// </summary>
+        private static Model Quad(GraphicsDevice device)
+        {
+            VertexBuffer vertices = new VertexBuffer(device, typeof(VertexPositionNormalTexture), 4, BufferUsage.None);
+            vertices.SetData(new[] { new VertexPositionNormalTexture(new Vector3(-0.1f, -0.1f, 0), Vector3.UnitZ, Vector2.Zero), new VertexPositionNormalTexture(new Vector3(0.1f, -0.1f, 0), Vector3.UnitZ, Vector2.Zero), new VertexPositionNormalTexture(new Vector3(-0.1f, 0.1f, 0), Vector3.UnitZ, Vector2.Zero), new VertexPositionNormalTexture(new Vector3(0.1f, 0.1f, 0), Vector3.UnitZ, Vector2.Zero) });
+            IndexBuffer indices = new IndexBuffer(device, IndexElementSize.SixteenBits, 12, BufferUsage.None);
+            indices.SetData(new short[] { 0, 1, 2, 2, 1, 3, 0, 2, 1, 2, 3, 1 });
+            ModelMeshPart part = new ModelMeshPart { VertexBuffer = vertices, IndexBuffer = indices, NumVertices = 4, PrimitiveCount = 4 };
+            ModelMesh mesh = new ModelMesh(device, new List<ModelMeshPart> { part });
+            part.Effect = new BasicEffect(device);
+            ModelBone bone = new ModelBone { Transform = Matrix.Identity };
+            mesh.ParentBone = bone;
+            Model model = new Model(device, new List<ModelBone> { bone }, new List<ModelMesh> { mesh });
+            model.Root = bone;
+            return model;
+        }
 
         private static void AddLight(Scene scene, LightSource light, Vector2 position)
         {
