@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using FarseerGames.FarseerPhysics.Collisions;
+using FarseerGames.FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Net;
 using Xunit;
 using XNaN;
 using XNaN.Objects;
 using XNaN.Objects.Lights;
+using XNaN.Objects.Network;
 using XNaN.Objects.Sound;
 using XNaN.Scenes;
 using XNaN.States;
@@ -273,6 +278,107 @@ namespace BrutalQuest.Tests
 
         #endregion
 
+        #region Physics scene
+
+        [Fact]
+        public void PhysicsSceneSimulatesTheBodiesOfItsObjectsAndAnExplosionPushesThoseInRange()
+        {
+            Assert.Equal(0, Run(() =>
+            {
+                PhysicsScene scene = new PhysicsScene(Vector2.Zero);
+                Manager.Scene.LoadedScenes.Add(scene.Name, scene);
+                Manager.Scene.SetActiveScene(scene.Name);
+                TransformObject near = Crate(scene, new Vector2(0.5f, 0));
+                TransformObject far = Crate(scene, new Vector2(3, 0));
+                Geom geom = near.GetPhysicsGeom(0);
+                Assert.Contains(geom, scene.PhysicsSimulator.GeomList);
+                Manager.Scene.Update(Manager.GameTime);
+
+                scene.ApplyExplosion(Vector2.Zero, 1, 2);
+                for (int i = 0; i < 10; i++)
+                {
+                    Manager.Scene.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1)));
+                }
+
+                // Pushed away by force * (1 - distance^2 / range^2) for a second; the crate out of range stays.
+                Assert.Equal(2f, near.Position.X, 3);
+                Assert.Equal(new Vector2(3, 0), far.Position);
+
+                // Taken out of the scene, its body and geom leave the simulation.
+                near.RemoveFromParent();
+                Assert.DoesNotContain(geom, scene.PhysicsSimulator.GeomList);
+                Manager.Scene.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1)));
+                Assert.Equal(2f, near.Position.X, 3);
+                return true;
+            }));
+        }
+
+        private static TransformObject Crate(PhysicsScene scene, Vector2 position)
+        {
+            TransformObject crate = new TransformObject { Position = position, PhysicsBody = new Body() };
+            crate.AddPhysicsGeom(new Geom(crate.PhysicsBody, null));
+            scene.Root.AddChild(crate);
+            return crate;
+        }
+
+        #endregion
+
+        #region Session
+
+        [Fact]
+        public void SessionSendsAFileWholeToAnotherGamerAndStartsItsTimerByPackets()
+        {
+            string source = Path.Combine(Data, "TileScene.xml");
+            string folder = Path.Combine(Path.GetTempPath(), "EngineDownload" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            LocalNetworkGamer host = null, guest = null;
+            Assert.Equal(0, Run(() =>
+            {
+                Guide.ShowSignIn(2, false);
+                Manager.Session.Create(new List<SignedInGamer> { Gamer.SignedInGamers[PlayerIndex.One], Gamer.SignedInGamers[PlayerIndex.Two] });
+                host = Manager.Session.NetworkSession.LocalGamers[0];
+                guest = Manager.Session.NetworkSession.LocalGamers[1];
+                Manager.Session.WaitForFile(1, host, folder);
+                Manager.Session.SendFile(1, host, guest, source, "Received.xml");
+                return true;
+            }, () =>
+            {
+                Manager.Session.Update();
+                Receive(guest);
+                return Manager.Session.IsFileDownloadDone(1);
+            }, () =>
+            {
+                Assert.True(Manager.Session.IsFileUploadDone(1));
+                Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(folder, "Received.xml")));
+
+                // The guest answers the host's timer start; the host's answer adjusts the guest's timer, which then runs.
+                Manager.Session.ClearTimer();
+                host.SendData(Manager.Session.GetPacketWriter((byte)PacketType.TimerStart), SendDataOptions.Reliable, guest);
+                Receive(guest);
+                Assert.False(Manager.Session.IsTimerStarted);
+                Receive(host);
+                Assert.True(Manager.Session.IsTimerStarted);
+                return true;
+            }, () => Manager.Session.GetTimeElapsed() > 0));
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Hands the packets the gamer received to the session, as the network screens do.
+        /// </summary>
+        private static void Receive(LocalNetworkGamer gamer)
+        {
+            while (gamer.IsDataAvailable)
+            {
+                PacketReader reader = Manager.Session.GetPacketReader();
+                NetworkGamer sender;
+                gamer.ReceiveData(reader, out sender);
+                Manager.Session.ParsePacket(sender, reader.ReadByte(), reader);
+            }
+        }
+
+        #endregion
+
         #region Helpers
 
         private static SpriteObject Prop(Vector2 size, Vector2 position, float depth)
@@ -345,14 +451,13 @@ namespace BrutalQuest.Tests
         /// <summary>
         /// Runs a Game that starts the managers as Game1 does and loads the game's sprites, tiles and particles;
         /// each step runs on the game thread, once a frame, until it returns true. Returns the steps left when time ran out.
+        /// The game is not disposed: MonoGame cannot dispose one game's GL context and start another in the same process.
         /// </summary>
         private static int Run(params Func<bool>[] steps)
         {
-            using (EngineGame game = new EngineGame(steps))
-            {
-                game.Run();
-                return game.Steps.Count;
-            }
+            EngineGame game = new EngineGame(steps);
+            game.Run();
+            return game.Steps.Count;
         }
 
         private sealed class EngineGame : Game
