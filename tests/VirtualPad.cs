@@ -25,7 +25,7 @@ namespace BrutalQuest.Tests
         private readonly IntPtr m_joystick;
 
         /// <summary>
-        /// The next pad of this game (player one first). Pads stay attached for the whole process, so a later game reuses them in the same order, released.
+        /// The next pad of this game (player one first), sticks centred and triggers released (SDL's trigger rest is the axis minimum). Pads stay attached for the whole process, so a later game reuses them in the same order, released.
         /// </summary>
         public VirtualPad()
         {
@@ -40,7 +40,7 @@ namespace BrutalQuest.Tests
             }
             for (int i = 0; i < 6; i++)
             {
-                Axis(i, 0);
+                Axis(i, i < LeftTrigger ? (short)0 : short.MinValue);
             }
         }
 
