@@ -373,7 +373,7 @@ namespace BrutalQuest.Screens
 					if(Manager.Input.IsGamePadButtonPressed((int)((LocalNetworkGamer)m_player.Gamer).SignedInGamer.PlayerIndex, Buttons.X))
 					{
 						m_choosing = false;
-					 	m_saveNow = true;
+					 	m_saveNow = false;
 						m_exitNow = true;
 					}
 					if(Manager.Input.IsGamePadButtonPressed((int)((LocalNetworkGamer)m_player.Gamer).SignedInGamer.PlayerIndex, Buttons.B))
