@@ -78,11 +78,6 @@ namespace BrutalQuest.Tests
                       {
                           pad1 = new VirtualPad();
                           pad2 = new VirtualPad();
-                          foreach (VirtualPad pad in new[] { pad1, pad2 })
-                          {
-                              pad.Axis(VirtualPad.LeftTrigger, short.MinValue);
-                              pad.Axis(VirtualPad.RightTrigger, short.MinValue);
-                          }
                           Guide.ShowSignIn(2, false);
                       })
                       .Then(() => GameRunner.IsCurrent("Trial"), () => pad1.Button(VirtualPad.A, true))
