@@ -131,7 +131,7 @@ namespace BrutalQuest.Tests
         }
 
         /// <summary>
-        /// Selects a weapon with its button and fires it at a point until it has spent ammo.
+        /// Selects a weapon with its button, aims at a point and fires until it has spent ammo.
         /// </summary>
         private GameRunner Fire(GameRunner runner, int button, int slot, WeaponType type, Vector2 target)
         {
@@ -144,8 +144,8 @@ namespace BrutalQuest.Tests
                     Vector2 aim = Vector2.Normalize(target - Player.Character.GlobalPosition);
                     m_pad.Axis(VirtualPad.RightX, (short)(aim.X * Full));
                     m_pad.Axis(VirtualPad.RightY, (short)(aim.Y * Full));
-                    m_pad.Axis(VirtualPad.RightTrigger, Full);
                 })
+                .Then(GameRunner.Frames(5), () => m_pad.Axis(VirtualPad.RightTrigger, Full))
                 .Then(() => Slot(slot).CurrentAmmo < before, () => m_pad.Axis(VirtualPad.RightTrigger, Released));
         }
 
@@ -193,6 +193,42 @@ namespace BrutalQuest.Tests
         }
 
         [Fact]
+        public void TwoPlayersEachSeeTheirHalfOfTheLevelThroughTheEffect()
+        {
+            using (GameRunner runner = new GameRunner())
+            {
+                VirtualPad second = null;
+                Color[] pixels = new Color[1280 * 720];
+                runner.Then(() => GameRunner.IsCurrent("LoadGame"), () =>
+                      {
+                          m_pad = new VirtualPad();
+                          second = new VirtualPad();
+                          Microsoft.Xna.Framework.GamerServices.Guide.ShowSignIn(2, false);
+                      })
+                      .Then(() => GameRunner.IsCurrent("Trial")).Press(() => m_pad, VirtualPad.A)
+                      .Then(() => GameRunner.IsCurrent("MainMenu")).Press(() => m_pad, VirtualPad.DPadDown)
+                      .Press(() => m_pad, VirtualPad.A).Press(() => m_pad, VirtualPad.A)
+                      .Then(() => GameRunner.IsCurrent("LocalLobby")).Press(() => m_pad, VirtualPad.X).Press(() => second, VirtualPad.X)
+                      .Press(() => m_pad, VirtualPad.A)
+                      .Then(() => GameRunner.IsCurrent("GameLobby")).Press(() => m_pad, VirtualPad.X).Press(() => second, VirtualPad.X)
+                      .Then(() => Manager.Session.NetworkSession.IsEveryoneReady).Press(() => m_pad, VirtualPad.A)
+                      .Then(() => GameRunner.IsCurrent("InGame")).Then(GameRunner.Frames(30), () =>
+                      {
+                          Manager.Screen.Draw();
+                          Manager.Graphic.GraphicsDevice.GetBackBufferData(pixels);
+                      });
+                Assert.Equal(0, runner.Run());
+
+                // Each half has its player in its middle on tiles, and the black left of the map at its left.
+                Assert.NotEqual(Color.Black, pixels[360 * 1280 + 320]);
+                Assert.NotEqual(Color.Black, pixels[360 * 1280 + 960]);
+                Assert.Equal(Color.Black, pixels[360 * 1280 + 10]);
+                Assert.Equal(Color.Black, pixels[360 * 1280 + 650]);
+                Assert.Equal(new Vector2(0.75f, 0.5f), Manager.Content.Game.Load<Effect>("DualVision").Parameters["middle"].GetValueVector2());
+            }
+        }
+
+        [Fact]
         public void APlayerWalksTheCampaignLevelThroughItsDoorsEnemiesAndTeleportToTheExit()
         {
             using (GameRunner runner = new GameRunner())
@@ -209,16 +245,17 @@ namespace BrutalQuest.Tests
                         Assert.True((Player.Character.GlobalPosition - Player.Camera.GlobalPosition).Length() < 0.01f);
                     })
                     // The keycard goes into the inventory and shows in the HUD; the button opens the door.
-                    .Then(WalkTo(4f, 7f)).Then(Seconds(0.5), () =>
+                    .Then(WalkTo(4f, 5f)).Then(WalkTo(4f, 7f)).Then(Seconds(0.5), () =>
                     {
                         Assert.Equal("RedKeycard", Player.Character.Inventory.Single().Name);
                         Assert.True(Player.GUI.Childs["Item 0"].Visible);
                     })
                     .Then(WalkTo(6f, 2.7f)).Then(() => Opened("DoorA"))
                     .Then(WalkTo(7f, 4.5f)).Then(WalkTo(9f, 4.6f))
-                    // Through the trigger the spawner's enemies come; they are killed, leaving decals.
+                    // Through the trigger the spawner's enemies come; they are killed, leaving decals; the HUD shows the ammo left.
                     .Then(() => Map.Root.GetChildListCopy().OfType<Humanoid>().Any())
                     .Then(FightUntilKills(3), () => Assert.Contains(Map.Root.GetChildListCopy(), o => o.GetType().Name == "Decal"))
+                    .Then(() => Player.GUI.Childs["AmmoBackground"].Childs["Ammo"].Text == Player.Character.CurrentWeapon.CurrentAmmo.ToString())
                     // Health pickups add their health.
                     .Then(() => true, () => health = Player.Statistics.HealthGained)
                     .Then(WalkTo(11.5f, 8.1f)).Then(Seconds(0.5), () =>
@@ -248,12 +285,12 @@ namespace BrutalQuest.Tests
                 StartCampaign(runner)
                     .Then(WalkTo(6f, 2.7f)).Then(WalkTo(7f, 4.5f)).Then(WalkTo(9f, 4.6f), () => uzi = Slot(0).CurrentAmmo)
                     .Then(FightUntilKills(3), () => Assert.True(Slot(0).CurrentAmmo < uzi));
-                PickUp(runner, "ShotgunPickup", 12.4f, 8.1f, VirtualPad.B);
+                PickUp(runner, "ShotgunPickup", 12.4f, 8.1f, VirtualPad.B).Then(() => Player.GUI.Childs.Values.Any(text => text.Visible && text.Text == "You got the Shotgun"));
                 Fire(runner, VirtualPad.B, 1, WeaponType.Shotgun, left);
                 PickUp(runner, "GatlingGunPickup", 12.95f, 8.1f, VirtualPad.Y);
                 Fire(runner, VirtualPad.Y, 2, WeaponType.GatlingGun, left);
                 PickUp(runner, "TeslaRiflePickup", 13.45f, 8.1f, VirtualPad.X);
-                Fire(runner, VirtualPad.X, 3, WeaponType.TeslaRifle, left);
+                Fire(runner, VirtualPad.X, 3, WeaponType.TeslaRifle, left).Then(() => Player.GUI.Childs["WeaponBackground"].Childs.Count == 4);
                 Ammo(runner, "AmmoTeslaRifle200", 13.5f, 7.5f, 3, 200, "AmmoTeslaRifle50", 13f, 7.5f, 3, 50,
                     "AmmoGatlingGun250", 12.5f, 7.5f, 2, 250, "AmmoGatlingGun100", 12f, 7.5f, 2, 100,
                     "AmmoShotgun25", 11.5f, 7.5f, 1, 25, "AmmoShotgun8", 11f, 7.5f, 1, 8,
