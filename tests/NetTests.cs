@@ -30,13 +30,7 @@ namespace BrutalQuest.Tests
         /// </summary>
         private static GameRunner Press(GameRunner runner, Func<bool> until, Func<VirtualPad> pad, int button)
         {
-            return runner.Then(until, () => pad().Button(button, true)).Then(Frames(2), () => pad().Button(button, false)).Then(Frames(2));
-        }
-
-        private static Func<bool> Frames(int count)
-        {
-            int n = 0;
-            return () => ++n > count;
+            return runner.Then(until, () => pad().Button(button, true)).Then(GameRunner.Frames(2), () => pad().Button(button, false)).Then(GameRunner.Frames(2));
         }
 
         private static UIElement PlayerBox(int index)
@@ -52,7 +46,7 @@ namespace BrutalQuest.Tests
         {
             using (GameRunner runner = new GameRunner())
             {
-                Start(runner).Then(Frames(2), () =>
+                Start(runner).Then(GameRunner.Frames(2), () =>
                 {
                     Manager.Session.Type = NetworkSessionType.SystemLink;
                     Manager.Session.Create(Gamer.SignedInGamers.Where(g => (int)g.PlayerIndex < 2).ToList());
@@ -77,7 +71,7 @@ namespace BrutalQuest.Tests
         {
             using (GameRunner runner = new GameRunner())
             {
-                Press(Start(runner), Frames(2), () => m_pad1, VirtualPad.DPadDown);
+                Press(Start(runner), GameRunner.Frames(2), () => m_pad1, VirtualPad.DPadDown);
                 Press(runner, () => true, () => m_pad1, VirtualPad.A);
                 Press(runner, () => true, () => m_pad1, VirtualPad.A);
                 Press(runner, () => GameRunner.IsCurrent("LocalLobby"), () => m_pad1, VirtualPad.X);
@@ -101,7 +95,7 @@ namespace BrutalQuest.Tests
             using (GameRunner runner = new GameRunner())
             {
                 ListElement sessions = null;
-                Start(runner).Then(Frames(2), () =>
+                Start(runner).Then(GameRunner.Frames(2), () =>
                 {
                     Manager.Session.Type = NetworkSessionType.SystemLink;
                     JoinLobby join = (JoinLobby)Manager.Screen.Change("JoinLobby");
