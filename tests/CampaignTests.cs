@@ -101,7 +101,7 @@ namespace BrutalQuest.Tests
         }
 
         [Fact]
-        public void NewEpisodeGoesLevelToLevelSavingUntilTheTrialStopsIt()
+        public void NewEpisodeGoesLevelToLevelWithoutSavingUntilTheTrialStopsIt()
         {
             using (GameRunner runner = new GameRunner())
             {
@@ -113,24 +113,24 @@ namespace BrutalQuest.Tests
                 {
                     FinishLevel(runner);
                     runner.Press(() => m_pad, VirtualPad.A)
-                          .Then(() => GameRunner.IsCurrent("Load") || PopUp.StartsWith("To continue"), () => steps.Add(Starter.CurrentLevel + ":" + string.Join(",", File.ReadAllLines(save).Take(2)) + ":" + PopUp));
+                          .Then(() => GameRunner.IsCurrent("Load") || PopUp.StartsWith("To continue"), () => steps.Add(Starter.CurrentLevel + ":" + File.Exists(save) + ":" + PopUp));
                 }
                 bool stayed = false;
                 runner.Then(GameRunner.Frames(30), () => stayed = GameRunner.IsCurrent("SinglePlayerCampaignStarter"));
                 runner.Press(() => m_pad, VirtualPad.Y).Then(GameRunner.Frames(1), () => steps.Add(PopUp));
                 runner.Press(() => m_pad, VirtualPad.X);
-                ToMenu(runner, () => steps.Add(string.Join(",", MenuIds()) + ":" + File.ReadAllLines(save)[1]));
+                ToMenu(runner, () => steps.Add(string.Join(",", MenuIds()) + ":" + File.Exists(save)));
                 Assert.Equal(0, runner.Run(240));
 
-                // Each finished level saves the next one (trial: a pop-up says so); the trial stops after the fourth level, buys nothing, and X leaves without saving.
+                // In trial each finished level goes on to the next without saving (a pop-up says so); the trial stops after the fourth level, buys nothing, and X leaves without saving.
                 Assert.Equal(new List<string>
                 {
-                    "1:0,1:You can't save in trial mode\nContinuing to the next level",
-                    "2:0,2:You can't save in trial mode\nContinuing to the next level",
-                    "3:0,3:You can't save in trial mode\nContinuing to the next level",
-                    "4:0,3:To continue you must buy the full version.",
+                    "1:False:You can't save in trial mode\nContinuing to the next level",
+                    "2:False:You can't save in trial mode\nContinuing to the next level",
+                    "3:False:You can't save in trial mode\nContinuing to the next level",
+                    "4:False:To continue you must buy the full version.",
                     "You are not signed in to Xbox LIVE on this controller",
-                    "NEW1,LOAD,BACK:3"
+                    "NEW1,BACK:False"
                 }, steps);
                 Assert.True(stayed);
                 Assert.True(Guide.IsTrialMode);
@@ -147,6 +147,7 @@ namespace BrutalQuest.Tests
                 bool refused = false;
                 List<string> menu = null;
                 ToCampaignMenu(runner);
+                runner.Then(() => true, () => Guide.SimulatePurchase = true);
                 runner.Press(() => m_pad, VirtualPad.LeftShoulder);
                 runner.Press(() => m_pad, VirtualPad.RightShoulder);
                 runner.Press(() => m_pad, VirtualPad.A);
@@ -169,9 +170,16 @@ namespace BrutalQuest.Tests
                       .Then(GameRunner.Frames(30), () => refused = GameRunner.IsCurrent("SinglePlayerCampaignStarter") && ((Select)Manager.Screen.Get("StorageSelect")).GUIRoot.Childs["Background"].Childs["Status"].Text.Replace("\n", "").Trim() == "There was an error reading storage, please try again.");
                 runner.Press(() => m_pad, VirtualPad.B);
                 ToMenu(runner, () => menu = MenuIds());
-                Assert.Equal(0, runner.Run(240));
+                try
+                {
+                    Assert.Equal(0, runner.Run(240));
+                }
+                finally
+                {
+                    Guide.SimulatePurchase = false;
+                }
 
-                // The saved level, class and skin come back from the file; a file whose checksum does not match is deleted, not loaded.
+                // The bought game saves on A; the saved level, class and skin come back from the file; a file whose checksum does not match is deleted, not loaded.
                 Assert.Equal("1:Tank:Brain", loaded);
                 Assert.True(refused);
                 Assert.Equal(new List<string> { "NEW1", "BACK" }, menu);

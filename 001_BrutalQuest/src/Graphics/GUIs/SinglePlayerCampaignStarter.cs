@@ -367,7 +367,7 @@ namespace BrutalQuest.Screens
 							return;
 						}
 						m_choosing = false;
-					 	m_saveNow = true;
+					 	m_saveNow = !Guide.IsTrialMode;
 						m_exitNow = false;
 					}
 					if(Manager.Input.IsGamePadButtonPressed((int)((LocalNetworkGamer)m_player.Gamer).SignedInGamer.PlayerIndex, Buttons.X))
