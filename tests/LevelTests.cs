@@ -174,13 +174,22 @@ namespace BrutalQuest.Tests
         {
             using (GameRunner runner = new GameRunner())
             {
-                Color[] pixels = new Color[1280 * 720];
+                Color[] pixels = new Color[1280 * 720], hurt = new Color[1280 * 720];
                 Effect effect = null;
                 StartCampaign(runner).Then(GameRunner.Frames(30), () =>
                 {
                     Manager.Screen.Draw();
                     Manager.Graphic.GraphicsDevice.GetBackBufferData(pixels);
                     effect = Manager.Content.Game.Load<Effect>("DualVision");
+                    // Hits of one point (no blood decal) bring the health under a quarter.
+                    while (Player.Character.Health > Player.Character.StartHealth / 10)
+                    {
+                        Player.Character.Hit(1, null, null);
+                    }
+                }).Then(() => effect.Parameters["amount"].GetValueSingle() > 0.5f, () =>
+                {
+                    Manager.Screen.Draw();
+                    Manager.Graphic.GraphicsDevice.GetBackBufferData(hurt);
                 });
                 Assert.Equal(0, runner.Run());
 
@@ -189,6 +198,8 @@ namespace BrutalQuest.Tests
                 Assert.Equal(Color.Black, pixels[360 * 1280 + 10]);
                 Assert.Equal(new Vector2(0.5f, 0.5f), effect.Parameters["middle"].GetValueVector2());
                 Assert.True(effect.Parameters["time"].GetValueSingle() > 0);
+                // At low health the tiles below and left of the player (away from his sprite and the HUD) are doubled.
+                Assert.Contains(Enumerable.Range(360, 140).SelectMany(y => Enumerable.Range(480, 160).Select(x => y * 1280 + x)), i => pixels[i] != hurt[i]);
             }
         }
 
