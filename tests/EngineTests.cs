@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Xml;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
@@ -10,6 +13,7 @@ using Microsoft.Xna.Framework.Net;
 using Xunit;
 using XNaN;
 using XNaN.Objects;
+using XNaN.Objects.Collision;
 using XNaN.Objects.Lights;
 using XNaN.Objects.Network;
 using XNaN.Objects.Sound;
@@ -42,7 +46,32 @@ namespace BrutalQuest.Tests
 
                 scene.StartSave(saved, true);
                 Manager.Scene.RemoveLoadedScene(scene.Name);
-                AssertScene(Manager.Scene.LoadFromXML(saved, false));
+                scene = Manager.Scene.LoadFromXML(saved, false);
+                AssertScene(scene);
+
+                // A copied sprite object draws as its original: colour and flips.
+                SpriteObject lamp = (SpriteObject)scene.Root.TraverseNode("Lamp");
+                lamp.FlipHorizontal = true;
+                SpriteObject copy = new SpriteObject(lamp);
+                Assert.Equal(Color.Red, copy.Color);
+                Assert.True(copy.FlipHorizontal);
+
+                // A tile loaded with no sprite saves with an empty one.
+                XmlDocument tileXml = new XmlDocument();
+                tileXml.LoadXml("<Tile X=\"1\" Y=\"2\" Sprite=\"\" />");
+                StringWriter tileText = new StringWriter();
+                using (XmlWriter writer = XmlWriter.Create(tileText))
+                {
+                    new Tile(tileXml.DocumentElement, "Default").Save(writer);
+                }
+                Assert.Contains("Sprite=\"\"", tileText.ToString());
+
+                // A sprite file with a comment before its root is read from its root.
+                string sprites = Path.Combine(Path.GetTempPath(), "EngineSprites" + Guid.NewGuid().ToString("N") + ".xml");
+                File.WriteAllText(sprites, "<?xml version=\"1.0\"?><!-- Sprites --><Sprites><Sprite Name=\"Marker\"><Animation Name=\"BASE\" SpriteSheet=\"Objects\" X=\"0\" Y=\"0\" NumberOfFrames=\"1\" FramesPerSecond=\"0\" /></Sprite></Sprites>");
+                Manager.Sprite.LoadSpriteSheetFromXML(sprites, false);
+                File.Delete(sprites);
+                Assert.Equal("Marker", Manager.Sprite.GetSpriteCopy("Marker").Name);
                 return true;
             }));
             File.Delete(saved);
@@ -123,6 +152,17 @@ namespace BrutalQuest.Tests
             Color[] frame = null;
             Assert.Equal(0, Run(() =>
             {
+                // With no collision objects yet, every check finds nothing.
+                TransformObject mover = new TransformObject { HitBox = new HitBox(Vector2.Zero, Vector2.One) };
+                Vector2 point = Vector2.Zero, end = Vector2.One;
+                List<RayCollisionResult> found;
+                Assert.Null(Manager.Collision.Check(mover, Vector2.One, 0));
+                Assert.Null(Manager.Collision.Check(mover, Vector2.One, 0, "Glass"));
+                Assert.Null(Manager.Collision.CheckOne(mover, ref point, 0));
+                Manager.Collision.CheckClose(ref point, 1, out found);
+                Assert.Empty(found);
+                Assert.False(Manager.Collision.CheckRay(ref point, ref end, out found, false, 0));
+
                 Scene scene = Manager.Scene.LoadFromXML(Path.Combine(Data, "TileScene.xml"), false);
                 Manager.Scene.SetActiveScene(scene.Name);
                 scene.Root.AddChild(Manager.Camera.ActiveCamera);
@@ -143,6 +183,27 @@ namespace BrutalQuest.Tests
                 Assert.NotEqual(Color.Black, Pixel(frame, -0.1f, 0.05f));
                 Assert.NotEqual(Color.Black, Pixel(frame, 0, 0));
                 Assert.Equal(Color.Black, Pixel(frame, 0.3f, -0.1f));
+                // The floor straight below, behind the bottom wall, is not seen either.
+                Assert.Equal(Color.Black, Pixel(frame, -0.2f, 0.3f));
+
+                // Tiles are centred on their grid points: the left half of the wall tile (4, 1) is that tile; hit tests give its edges.
+                Assert.Same(room.Get(4, 1), room.Get(new Vector2(-0.03f, -0.1f)));
+                Vector2 inWall = new Vector2(0.02f, -0.08f);
+                Vector2[] inWalls = { inWall };
+                Assert.Equal(-0.15f, room.HitTest(ref inWall, HitTestDirection.Top).Position.Y, 4);
+                Assert.Equal(-0.05f, room.HitTest(ref inWall, HitTestDirection.Bottom).Position.Y, 4);
+                Assert.Equal(-0.05f, room.HitTest(ref inWall, HitTestDirection.Left).Position.X, 4);
+                Assert.Equal(0.05f, room.HitTest(ref inWall, HitTestDirection.Right).Position.X, 4);
+                Assert.Equal(0.05f, room.HitTest(ref inWalls, HitTestDirection.Right).Position.X, 4);
+
+                // Tiles touching by an edge make one global shadow hull.
+                int hulls = room.Scene.GlobalShadowHulls.Count;
+                room.CreateGlobalShadowHullFromTiles("NoSuchAttribute");
+                Assert.Equal(hulls + 1, room.Scene.GlobalShadowHulls.Count);
+
+                // On tiles twice as high as wide, a position's row is counted in tile heights.
+                room.TileSize = new Vector2(0.1f, 0.2f);
+                Assert.Equal(2, room.ConvertPositionToTileFovPosition(new Vector2(0, 0.2f)).Y);
                 return true;
             }));
         }
@@ -150,6 +211,8 @@ namespace BrutalQuest.Tests
         [Fact]
         public void ModelObjectIsDrawnLitBetweenTheSpritesOfTheDrawList()
         {
+            XNaN.Graphics.Sprite spider = null;
+            List<bool> footsteps = new List<bool>();
             Assert.Equal(0, Run(() =>
             {
                 Scene scene = new Scene();
@@ -167,8 +230,68 @@ namespace BrutalQuest.Tests
                 Assert.NotEqual(Color.Black, Pixel(frame, -0.5f, 0));
                 Assert.Equal(Color.White, Pixel(frame, 0.15f, 0));
                 Assert.NotEqual(Color.Black, Pixel(frame, 0.25f, 0));
+
+                // A model first in the draw list is drawn with depth testing, as after a sprite.
+                DepthProbe first = new DepthProbe { Model = model.Model, Depth = 0.99f };
+                scene.Root.AddChild(first);
+                Manager.Scene.Update(Manager.GameTime);
+                Render("EngineModelFirst.png");
+                Assert.Same(DepthStencilState.Default, first.Seen);
+
+                // A screen line drawn with a texture lies where the plain line does.
+                Texture2D pixel = Manager.Content.Engine.Load<Texture2D>("Graphic/Misc/Pixel");
+                Vector2 start = new Vector2(0.1f, 0.2f), end = new Vector2(0.8f, 0.7f);
+                Assert.Equal(Line(() => Manager.Graphic.DrawLine(start, end, 0.01f, Color.White, false)), Line(() => Manager.Graphic.DrawLine(start, end, 0.01f, Color.White, false, pixel)));
+                return true;
+            }, () =>
+            {
+                spider = Manager.Sprite.GetSpriteCopy("Spider");
+                spider.ChangeAnimation("WALK", true);
+                return true;
+            }, () =>
+            {
+                spider.Update(1 / 60f);
+                footsteps.Add(spider.CurrentAnimation.CheckTriggeredEvents("Footstep"));
+                return footsteps.Count == 60;
+            }, () =>
+            {
+                // A second of the looping walk passes its footstep frames several times; each is reported on one update only.
+                Assert.Contains(true, footsteps);
+                Assert.DoesNotContain(Enumerable.Range(1, 59), i => footsteps[i] && footsteps[i - 1]);
                 return true;
             }));
+        }
+
+        private sealed class DepthProbe : ModelObject
+        {
+            public DepthStencilState Seen;
+
+            public override void Draw()
+            {
+                Seen = Manager.Graphic.GraphicsDevice.DepthStencilState;
+                base.Draw();
+            }
+        }
+
+        /// <summary>
+        /// Draws with the engine's sprite batch into a frame of the camera's size and returns its pixels.
+        /// </summary>
+        private static Color[] Line(Action draw)
+        {
+            GraphicsDevice device = Manager.Graphic.GraphicsDevice;
+            Viewport viewport = Manager.Camera.ActiveCamera.Viewport;
+            using (RenderTarget2D frame = new RenderTarget2D(device, viewport.Width, viewport.Height))
+            {
+                device.SetRenderTarget(frame);
+                device.Clear(Color.Black);
+                Manager.Graphic.SpriteBatch.Begin();
+                draw();
+                Manager.Graphic.SpriteBatch.End();
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[viewport.Width * viewport.Height];
+                frame.GetData(pixels);
+                return pixels;
+            }
         }
 
         [Fact]
@@ -240,9 +363,9 @@ namespace BrutalQuest.Tests
                 machine.Enabled = false;
                 machine.Update(0.5f);
 
-                // Walked half a second; drifted until removed after its second update; nothing while disabled.
+                // Walked half a second; drifted until removed after its second update, when it exits; nothing while disabled.
                 Assert.Equal(new Vector2(0.5f, 1f), owner.Position);
-                Assert.Equal(new[] { "enter walk", "enter drift", "exit walk", "enter rest" }, log);
+                Assert.Equal(new[] { "enter walk", "enter drift", "exit walk", "enter rest", "exit drift" }, log);
                 return true;
             }));
         }
@@ -309,6 +432,22 @@ namespace BrutalQuest.Tests
                 Assert.DoesNotContain(geom, scene.PhysicsSimulator.GeomList);
                 Manager.Scene.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1)));
                 Assert.Equal(2f, near.Position.X, 3);
+
+                // Saved, it is where its body took it.
+                StringWriter text = new StringWriter();
+                using (XmlWriter writer = XmlWriter.Create(text))
+                {
+                    near.Save(writer, true);
+                }
+                XmlDocument saved = new XmlDocument();
+                saved.LoadXml(text.ToString());
+                Assert.Equal(2f, float.Parse(saved.DocumentElement.GetAttribute("X"), CultureInfo.InvariantCulture), 3);
+
+                // Translated, the body moves; its body taken away, the object stays where it was.
+                far.Translate(Vector2.UnitX);
+                Assert.Equal(new Vector2(4, 0), far.Position);
+                far.PhysicsBody = null;
+                Assert.Equal(new Vector2(4, 0), far.Position);
                 return true;
             }));
         }
@@ -359,7 +498,13 @@ namespace BrutalQuest.Tests
                 Receive(host);
                 Assert.True(Manager.Session.IsTimerStarted);
                 return true;
-            }, () => Manager.Session.GetTimeElapsed() > 0));
+            }, () => Manager.Session.GetTimeElapsed() > 0, () =>
+            {
+                // The finished upload, once the session has let it go, is still done.
+                Manager.Session.Update();
+                Assert.True(Manager.Session.IsFileUploadDone(1));
+                return true;
+            }));
             Directory.Delete(folder, true);
         }
 

@@ -139,11 +139,11 @@ namespace XNaN.Managers
                 Vector2 position = Vector2.Zero;
                 for (int i = 0; i < m_activeListeners.Count; i++)
                 {
-                    position += new Vector2(((SoundListener)Manager.Objects[m_activeListeners[i]]).Listener.Position.X, ((SoundListener)Manager.Objects[m_activeListeners[i]]).Listener.Position.Y);
+                    position += new Vector2(((SoundListener)Manager.Objects[m_activeListeners[i]]).Listener.Position.X, ((SoundListener)Manager.Objects[m_activeListeners[i]]).Listener.Position.Z);
                 }
                 position /= m_activeListeners.Count;
 
-                retListener.Position = new Vector3(position, 0.0f);
+                retListener.Position = new Vector3(position.X, 0.5f, position.Y);
             }
 
             return retListener;

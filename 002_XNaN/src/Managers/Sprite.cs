@@ -83,7 +83,7 @@ namespace XNaN.Managers
 				document.Load(assetName);
 			}
 
-			XmlNode spriteSheets = document.ChildNodes[1];
+			XmlNode spriteSheets = document.DocumentElement;
 
 			foreach (XmlNode node in spriteSheets)
 			{

@@ -141,6 +141,14 @@ namespace XNaN.Objects
             m_height = toCopy.m_height;
             m_connectFrameNumberWithRotation = toCopy.m_connectFrameNumberWithRotation;
             m_rotationAnimations = new List<string>(toCopy.m_rotationAnimations);
+            m_flipVertical = toCopy.m_flipVertical;
+            m_flipHorizontal = toCopy.m_flipHorizontal;
+            m_flipEffect = toCopy.m_flipEffect;
+            m_spriteOriginType = toCopy.m_spriteOriginType;
+            m_color = toCopy.m_color;
+            m_cameraDistance = toCopy.m_cameraDistance;
+            Offset = toCopy.Offset;
+            UseOffset = toCopy.UseOffset;
         }
 
         /// <summary>

@@ -117,8 +117,8 @@ namespace XNaN.Objects
 
         public Tile Get(Vector2 position)
         {
-            int x = (int)((position - this.GlobalPosition).X / this.TileSize.X);
-            int y = (int)((position - this.GlobalPosition).Y / this.TileSize.Y);
+            int x = (int)Math.Floor((position - this.GlobalPosition).X / this.TileSize.X + 0.5f);
+            int y = (int)Math.Floor((position - this.GlobalPosition).Y / this.TileSize.Y + 0.5f);
             return this.Get(x, y);
         }
 
@@ -248,7 +248,7 @@ namespace XNaN.Objects
             if (this.m_useTileFov)
             {
                 this.m_tileBasedtileFovPosition.X = Convert.ToInt16((m_tileFovPosition.X - this.GlobalPosition.X) / this.TileSize.X);
-                this.m_tileBasedtileFovPosition.Y = Convert.ToInt16((m_tileFovPosition.Y - this.GlobalPosition.Y) / this.TileSize.X);
+                this.m_tileBasedtileFovPosition.Y = Convert.ToInt16((m_tileFovPosition.Y - this.GlobalPosition.Y) / this.TileSize.Y);
                 visibilityList = this.m_tileFov.GetVisibilityList(this.m_tileBasedtileFovPosition);
             }
 
@@ -327,7 +327,7 @@ namespace XNaN.Objects
         {
             TileFovPosition output = new TileFovPosition();
             output.X = Convert.ToInt16((position.X - this.GlobalPosition.X) / this.TileSize.X);
-            output.Y = Convert.ToInt16((position.Y - this.GlobalPosition.Y) / this.TileSize.X);
+            output.Y = Convert.ToInt16((position.Y - this.GlobalPosition.Y) / this.TileSize.Y);
             return output;
         }
 
@@ -414,10 +414,10 @@ namespace XNaN.Objects
                     {
                         switch (direction)
                         {
-                            case HitTestDirection.Top: hitTestResult = new HitTestResult(new Vector2(position.X, this.Position.Y + tile.Y * this.TileSize.Y + this.TileSize.Y / 2), tile); break;
-                            case HitTestDirection.Bottom: hitTestResult = new HitTestResult(new Vector2(position.X, this.Position.Y + (tile.Y + 1) * this.TileSize.Y + this.TileSize.Y / 2), tile); break;
+                            case HitTestDirection.Top: hitTestResult = new HitTestResult(new Vector2(position.X, this.Position.Y + tile.Y * this.TileSize.Y - this.TileSize.Y / 2), tile); break;
+                            case HitTestDirection.Bottom: hitTestResult = new HitTestResult(new Vector2(position.X, this.Position.Y + (tile.Y + 1) * this.TileSize.Y - this.TileSize.Y / 2), tile); break;
                             case HitTestDirection.Left: hitTestResult = new HitTestResult(new Vector2(this.Position.X + tile.X * this.TileSize.X - this.TileSize.X / 2, position.Y), tile); break;
-                            case HitTestDirection.Right: hitTestResult = new HitTestResult(new Vector2(this.Position.X + (tile.X + 1) * this.TileSize.X - this.TileSize.X, position.Y), tile); break;
+                            case HitTestDirection.Right: hitTestResult = new HitTestResult(new Vector2(this.Position.X + (tile.X + 1) * this.TileSize.X - this.TileSize.X / 2, position.Y), tile); break;
                             default: continue;
                         }
 
@@ -447,7 +447,7 @@ namespace XNaN.Objects
                                 case HitTestDirection.Top: hitTestResult = new HitTestResult(new Vector2(position.X, this.Position.Y + tile.Y * this.TileSize.Y - this.TileSize.Y / 2), tile); break;
                                 case HitTestDirection.Bottom: hitTestResult = new HitTestResult(new Vector2(position.X, this.Position.Y + (tile.Y + 1) * this.TileSize.Y - this.TileSize.Y / 2), tile); break;
                                 case HitTestDirection.Left: hitTestResult = new HitTestResult(new Vector2(this.Position.X + tile.X * this.TileSize.X - this.TileSize.X / 2, position.Y), tile); break;
-                                case HitTestDirection.Right: hitTestResult = new HitTestResult(new Vector2(this.Position.X + (tile.X + 1) * this.TileSize.X - this.TileSize.X, position.Y), tile); break;
+                                case HitTestDirection.Right: hitTestResult = new HitTestResult(new Vector2(this.Position.X + (tile.X + 1) * this.TileSize.X - this.TileSize.X / 2, position.Y), tile); break;
                                 default: continue;
                             }
 
@@ -486,9 +486,9 @@ namespace XNaN.Objects
                     {
                         foreach (Tile setTile in Set)
                         {
-                            if (tile.X - 1 == setTile.X || tile.X + 1 == setTile.X)
+                            if (tile.X - 1 == setTile.X || tile.X + 1 == setTile.X || tile.X == setTile.X)
                             {
-                                if (tile.Y - 1 == setTile.Y || tile.Y + 1 == setTile.Y)
+                                if (tile.Y - 1 == setTile.Y || tile.Y + 1 == setTile.Y || tile.Y == setTile.Y)
                                 {
                                     tileInSet = true;
                                     Set.Add(tile);

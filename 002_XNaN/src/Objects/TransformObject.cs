@@ -125,11 +125,14 @@ namespace XNaN.Objects
                     m_physicsGeoms.Clear();
                 }
                 m_physicsBody = value;
-                m_physicsBody.Position = m_position;
-                m_physicsBody.Rotation = m_rotation;
+                if (m_physicsBody != null)
+                {
+                    m_physicsBody.Position = m_position;
+                    m_physicsBody.Rotation = m_rotation;
 
-                if (IsInSceneTree && Scene is PhysicsScene)
-                    AddPhysicsToSimulation();
+                    if (IsInSceneTree && Scene is PhysicsScene)
+                        AddPhysicsToSimulation();
+                }
             }
 
         }
@@ -308,7 +311,7 @@ namespace XNaN.Objects
 
         public void Translate(Vector2 translation)
         {
-            m_position += translation;
+            Position += translation;
         }
 
         public void Rotate(float toRotate)
@@ -465,13 +468,13 @@ namespace XNaN.Objects
                  writer.WriteStartElement("TransformObject");
             if (Name != "Root")
             {
-                writer.WriteAttributeString("X", m_position.X.ToString(CultureInfo.InvariantCulture));
-                writer.WriteAttributeString("Y", m_position.Y.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("X", Position.X.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("Y", Position.Y.ToString(CultureInfo.InvariantCulture));
 
                 writer.WriteAttributeString("ScaleX", m_scale.X.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("ScaleY", m_scale.Y.ToString(CultureInfo.InvariantCulture));
 
-                writer.WriteAttributeString("Rotation", m_rotation.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("Rotation", Rotation.ToString(CultureInfo.InvariantCulture));
 
                 writer.WriteAttributeString("Alpha", m_alpha.ToString(CultureInfo.InvariantCulture));
             }

@@ -447,7 +447,7 @@ namespace XNaN.Managers
 
         public bool IsFileUploadDone(int id)
         {
-            return m_fileUploads[id].SendingFinished;
+            return !m_fileUploadQueue.ContainsKey(id) && (!m_fileUploads.ContainsKey(id) || m_fileUploads[id].SendingFinished);
         }
 
         public void ClearFileUploads()

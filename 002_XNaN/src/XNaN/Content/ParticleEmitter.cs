@@ -370,8 +370,8 @@ namespace XNaN.Objects.Particles
             if (m_delayTimer > m_currentDelayLimit)
             {
                 int amount = Convert.ToInt32((m_delayTimer / m_currentDelayLimit) - 0.5f);
-                m_currentDelayLimit = m_minDelayTime + ((m_maxDelayTime - m_minDelayTime) * Convert.ToSingle(m_randomizer.NextDouble()));
                 m_delayTimer -= amount * m_currentDelayLimit;	// Anything left will be carried on to next particle for extra particles at less delay.
+                m_currentDelayLimit = m_minDelayTime + ((m_maxDelayTime - m_minDelayTime) * Convert.ToSingle(m_randomizer.NextDouble()));
                 return amount;	// i.e. I want N particles in one tick of engine, but with 2 particles in one frame, 20% crossing over 
                                 // to next frame will make it so 20% more particles (rounded) are emitted then cranked out on next pass.
 

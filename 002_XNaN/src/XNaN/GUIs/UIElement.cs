@@ -251,7 +251,7 @@ namespace XNaN.GUIs
 						break;
 				}
 
-				Manager.GUI.SpriteBatch.Draw(m_texture, rectangle, null, Color, Rotation, origin, SpriteEffects.None, 0.0f);
+				Manager.GUI.SpriteBatch.Draw(m_texture, rectangle, null, Color, Rotation, origin, SpriteEffects.None, Depth);
 			}
 
 			base.Draw();

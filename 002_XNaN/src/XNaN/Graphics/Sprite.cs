@@ -58,7 +58,7 @@ namespace XNaN.Graphics
         public Dictionary<string, SpriteAnimation> Animations { get { return m_animations; } set { m_animations = value; } }
         public SpriteAnimation CurrentAnimation { get { return m_currentAnimation; } }
         public Queue<SpriteAnimation> AnimationQueue { get { return m_animationQueue; } }
-        public string Name { get { return m_cName; } set { Manager.Sprite.Sprites.Remove(m_cName); m_cName = value; Manager.Sprite.Sprites.Add(m_cName, this); } }
+        public string Name { get { return m_cName; } set { if (Manager.Sprite.Sprites.ContainsKey(m_cName) && Manager.Sprite.Sprites[m_cName] == this) Manager.Sprite.Sprites.Remove(m_cName); m_cName = value; Manager.Sprite.Sprites.Add(m_cName, this); } }
 
         public void Draw(ref SingleRectangle destinationRectangle, float rotation, float depth, float cameraDistance, Color colorTint, SpriteOriginType origin, bool cameraRelative, SpriteEffects flipEffect)
         {

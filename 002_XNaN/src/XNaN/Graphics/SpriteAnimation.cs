@@ -213,6 +213,8 @@ namespace XNaN.Graphics
 		//update animations information, including frames and events
 		public void Update(float deltaTime)
 		{
+			m_eventsTriggered.Clear();
+
 			if (!m_finished)
 			{
 				double time = Manager.GameTime.TotalGameTime.TotalSeconds - m_startTime;
@@ -233,12 +235,10 @@ namespace XNaN.Graphics
 
 					m_startTime += framesToJump * (1 / FramesPerSecond);
 
-					m_eventsTriggered.Clear();
-
 					//Check if event was triggered
 					foreach (SpriteAnimationEvent toTest in m_events)
 					{
-						if (toTest.Frame > CurrentFrame - framesToJump && toTest.Frame <= CurrentFrame)
+						if (toTest.Frame > CurrentFrame - framesToJump && toTest.Frame <= CurrentFrame || toTest.Frame > CurrentFrame - framesToJump + m_iNumberOfFrames)
 						{
 							m_eventsTriggered.Add(toTest.Name);
 						}

@@ -202,7 +202,7 @@ namespace XNaN.Objects
 			writer.WriteStartElement("Tile");
 			writer.WriteAttributeString("X", m_x.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("Y", m_y.ToString(CultureInfo.InvariantCulture));
-			writer.WriteAttributeString("Sprite", m_sprite.Name);
+			writer.WriteAttributeString("Sprite", m_sprite != null ? m_sprite.Name : "");
 			writer.WriteAttributeString("Blocked", Blocked.ToString());
 			writer.WriteAttributeString("AccelerationForce", m_accelerationForce.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("DeAccelerationForce", m_deAccelerationForce.ToString(CultureInfo.InvariantCulture));

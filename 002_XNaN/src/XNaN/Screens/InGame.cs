@@ -93,12 +93,12 @@ namespace XNaN.Screens.Net
 				if (player.IsLocal && !player.IsOfflineGuest)
 				{
 					LocalNetworkGamer localGamer = (LocalNetworkGamer)player.Gamer;
-					if (localGamer.IsDataAvailable)
+					while (localGamer.IsDataAvailable)
 					{
 						PacketReader reader = new PacketReader();
 						NetworkGamer sender;
 						localGamer.ReceiveData(reader, out sender);
-						if (!sender.IsLocal)
+						if (sender != null && !sender.IsLocal)
 						{
 							byte packetType = reader.ReadByte();
 							GotPacket(packetType, reader, sender);

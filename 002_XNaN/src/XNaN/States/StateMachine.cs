@@ -188,6 +188,7 @@ namespace XNaN.States
             foreach(State<T> state in toBeRemoved)
             {
                 m_globalStates.Remove(state);
+                state.Exit(m_owner);
             }
             toBeRemoved.Clear();
         }

@@ -217,7 +217,8 @@ namespace XNaN.Objects.Sound
                 AudioListener averageListener = Manager.Sound.GetAverageListener();
                 theCue = Manager.Sound.GetCue(m_soundBankName, m_cueName);
                 theCue.Apply3D(averageListener, m_emitter);
-                theCue.SetVariable("Distance", (new Vector2(averageListener.Position.X, averageListener.Position.Z) - GlobalPosition).LengthSquared());
+                if (distanceVariable)
+                    theCue.SetVariable("Distance", (new Vector2(averageListener.Position.X, averageListener.Position.Z) - GlobalPosition).LengthSquared());
 
                 m_playingCues.Add(theCue);
                 theCue.Play();
@@ -228,7 +229,8 @@ namespace XNaN.Objects.Sound
                 {
                     theCue = Manager.Sound.GetCue(m_soundBankName, m_cueName);
                     theCue.Apply3D(((SoundListener)(object)Manager.Objects[Manager.Sound.ActiveListeners[i]]).Listener, m_emitter);
-                    theCue.SetVariable("Distance", (((SoundListener)(object)Manager.Objects[Manager.Sound.ActiveListeners[i]]).GlobalPosition - GlobalPosition).LengthSquared());
+                    if (distanceVariable)
+                        theCue.SetVariable("Distance", (((SoundListener)(object)Manager.Objects[Manager.Sound.ActiveListeners[i]]).GlobalPosition - GlobalPosition).LengthSquared());
 
                     m_playingCues.Add(theCue);
                     theCue.Play();

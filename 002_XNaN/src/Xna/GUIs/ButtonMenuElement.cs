@@ -93,7 +93,7 @@ namespace XNaN.GUIs
 
             newButton.Size = m_buttonSize;
 
-            if (m_menuCount == 0)
+            if (m_menuItems.Count == 0)
             {
                 newButton.Color = m_selectedColor;
                 
@@ -130,7 +130,7 @@ namespace XNaN.GUIs
 
             newButton.Size = m_buttonSize;
 
-            if (m_menuCount == 0)
+            if (m_menuItems.Count == 0)
             {
                 newButton.Color = m_selectedColor;
 
@@ -168,7 +168,7 @@ namespace XNaN.GUIs
 
         public void MenuNext()
         {
-            if (m_menuCount == 0)
+            if (m_menuItems.Count == 0)
             {
                 return;
             }
@@ -195,7 +195,7 @@ namespace XNaN.GUIs
 
         public void MenuPrevious()
         {
-            if (m_menuCount == 0)
+            if (m_menuItems.Count == 0)
             {
                 return;
             }
@@ -222,7 +222,7 @@ namespace XNaN.GUIs
 
         public void MenuFirst()
         {
-            if (m_menuCount == 0)
+            if (m_menuItems.Count == 0)
             {
                 return;
             }
@@ -245,7 +245,7 @@ namespace XNaN.GUIs
 
         public string GetSelectedId()
         {
-            if (m_menuCount == 0)
+            if (m_menuItems.Count == 0)
             {
                 return "";
             }

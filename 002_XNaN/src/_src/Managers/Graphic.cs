@@ -211,9 +211,10 @@ namespace XNaN.Managers
 					// Check if edgeing between a 2D and a 3D drawableobject.
 					else
 					{
-						if(m_isDrawing && (((DrawableObject)Manager.Objects[currentNode.Value]) is ModelObject))
+						if((((DrawableObject)Manager.Objects[currentNode.Value]) is ModelObject))
 						{
-							m_spriteBatch.End();
+							if (m_isDrawing)
+								m_spriteBatch.End();
 							m_isDrawing = false;
 
 							// Turn Back on if it was on since it was turned off via depthstencilstates for rendering 2D
@@ -308,6 +309,8 @@ namespace XNaN.Managers
 			}
 			else
 			{
+				difference.Y = difference.Y * Convert.ToSingle(camera.Viewport.Height / Convert.ToSingle(camera.Viewport.Width)); // Qwickfix for Bug
+
 				destination.X = Convert.ToInt32(camera.Viewport.Width * start.X);
 				destination.Y = Convert.ToInt32(camera.Viewport.Height * start.Y);
 				destination.Width = Convert.ToInt32(camera.Viewport.Width * difference.Length());
@@ -385,10 +388,12 @@ namespace XNaN.Managers
 			m_shadowBasicEffect.Projection = Manager.Camera.ActiveCamera.Projection;
 			m_shadowBasicEffect.View = Manager.Camera.ActiveCamera.View;
 
-			for (int i = 0; i < m_activeLights.Count && i < m_maxActiveLights; i++)
+			int drawnLights = 0;
+			for (int i = 0; i < m_activeLights.Count && drawnLights < m_maxActiveLights; i++)
 			{
 				if (m_activeLights[i].Enabled && Manager.Camera.ActiveCamera.Contains(ref m_activeLights[i].GlobalPosition, m_activeLights[i].Range))
 				{
+					drawnLights++;
 					ClearAlphaToOne();
 
 					GraphicsDevice.BlendState = sm_alphaWriteBlend;

@@ -121,7 +121,7 @@ namespace XNaN.Screens.Net
 
                         NetworkGamer sender;
                         local.ReceiveData(packetReader, out sender);
-                        if (!sender.IsLocal)
+                        if (sender != null && !sender.IsLocal)
                         {
                             byte packetType = packetReader.ReadByte();
                             GotPacket(packetType, packetReader, sender);
@@ -199,7 +199,7 @@ namespace XNaN.Screens.Net
                                 m_sentDoneLoading = true;
                             }
 
-                            if (m_playersDoneLoading == Manager.Session.NetworkSession.AllGamers.Count)
+                            if (m_playersDoneLoading >= Manager.Session.NetworkSession.AllGamers.Count)
                             {
                                 NextState();
                             }

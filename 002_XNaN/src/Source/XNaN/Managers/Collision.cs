@@ -35,6 +35,9 @@ namespace XNaN.Managers
 			TransformObject transform = null;
 			CollisionResult result = new CollisionResult();
 
+			if (current == null)
+				return null;
+
 			do
 			{
 				transform = (TransformObject)Manager.Objects[current.Value];
@@ -153,6 +156,9 @@ namespace XNaN.Managers
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
 			CollisionResult result = new CollisionResult();
+
+			if (current == null)
+				return null;
 
 			do
 			{
@@ -275,6 +281,9 @@ namespace XNaN.Managers
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
 
+			if (current == null)
+				return null;
+
 			do
 			{
 				transform = (TransformObject)Manager.Objects[current.Value];
@@ -334,6 +343,9 @@ namespace XNaN.Managers
 
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
+			if (current == null)
+				return;
+
 			do
 			{
 				transform = (TransformObject)Manager.Objects[current.Value];
@@ -382,6 +394,9 @@ namespace XNaN.Managers
 
 			LinkedListNode<int> current = m_collisionObjects.First;
 			TransformObject transform = null;
+
+			if (current == null)
+				return false;
 
 			do
 			{

@@ -64,7 +64,7 @@ namespace XNaN.Screens {
 
                     }
                 }
-                else {
+                else if (m_background != null) {
                     m_backgroundElement = new GraphicalUIElement(m_background);
                     m_backgroundElement.Position = Vector2.Zero;
                     m_backgroundElement.Size = Vector2.One;

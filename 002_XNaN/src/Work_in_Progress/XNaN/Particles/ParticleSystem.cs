@@ -103,6 +103,10 @@ namespace XNaN.Objects.Particles
             : base(toCopy)
         {
             m_id = toCopy.m_id;
+            m_particleDepth = toCopy.m_particleDepth;
+            m_particleCameraDistance = toCopy.m_particleCameraDistance;
+            m_velocityAdd = toCopy.m_velocityAdd;
+            m_removeWhenDone = toCopy.m_removeWhenDone;
             m_particleEmitters = new List<ParticleEmitter>();
             foreach (ParticleEmitter emitter in toCopy.m_particleEmitters)
             {

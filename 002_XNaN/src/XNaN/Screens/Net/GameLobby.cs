@@ -343,7 +343,7 @@ namespace XNaN.Screens.Net {
                         player.Color = GetAvailableColor();
                         player.SendData(null);
                         UpdatePlayerGUI();
-                    } else {
+                    } else if (!player.IsOfflineGuest) {
                         LocalNetworkGamer gamer = (LocalNetworkGamer)player.Gamer;
                         gamer.SendData(Manager.Session.GetPacketWriter((byte)XNaN.Objects.Network.PacketType.NetLobbyChangeColor),
                             SendDataOptions.ReliableInOrder, Manager.Session.NetworkSession.Host);
@@ -358,11 +358,11 @@ namespace XNaN.Screens.Net {
                     continue;
                 }
                 LocalNetworkGamer gamer = (LocalNetworkGamer)player.Gamer;
-                if (gamer.IsDataAvailable) {
+                while (gamer.IsDataAvailable) {
                     PacketReader reader = Manager.Session.GetPacketReader();
                     NetworkGamer from = null;
                     gamer.ReceiveData(reader, out from);
-                    if (!from.IsLocal) {
+                    if (from != null && !from.IsLocal) {
                         byte packetType = reader.ReadByte();
                         GotPacket(packetType, reader, from);
                     }
@@ -497,7 +497,7 @@ namespace XNaN.Screens.Net {
                         colorIsUsed = true;
                     }
                 }
-            } while (colorIsUsed);
+            } while (colorIsUsed && i < m_colors.Count - 1);
             return m_colors[i];
         }
         /// <summary>

@@ -213,6 +213,7 @@ namespace XNaN.Screens.Storage
 						Done = true;
 						Canceled = true;
 						Manager.Screen.CloseWindow();
+						break;
 					}
 				}
 			}

@@ -322,6 +322,7 @@ namespace XNaN.Objects.Collision
 
                                 bool isLastPoint = true;
                                 bool isBlocked = false;
+                                TileFovPosition lastStep = new TileFovPosition(x, y);
                                 for (short l = 0; l < steps; l++)
                                 {
                                     direction += distance;
@@ -331,8 +332,9 @@ namespace XNaN.Objects.Collision
                                     short resY = Convert.ToInt16(direction.Y);
 
                                     // Only go when its a new tile.
-                                    if (fovTile.VisibleTiles.Count <= 0 || fovTile.VisibleTiles.Last().X != resX || fovTile.VisibleTiles.Last().Y != resY)
+                                    if (isLastPoint || lastStep.X != resX || lastStep.Y != resY)
                                     {
+                                        lastStep = new TileFovPosition(resX, resY);
                                         if (resX == i && resY == j && isLastPoint == false)
                                         {
                                             fovTile.VisibleTiles.Add(new TileFovPosition(x, y));

@@ -321,6 +321,13 @@ namespace XNaN.Scenes
                     {
                         if (openNode.Waypoint == waypoint)
                         {
+                            float startCost = lowestFCostNode.StartCost + (lowestFCostNode.Waypoint.Position - waypoint.Position).Length();
+                            if (startCost < openNode.StartCost)
+                            {
+                                openNode.Parent = lowestFCostNode;
+                                openNode.StartCost = startCost;
+                                openNode.TotalCost = startCost + openNode.EndCost;
+                            }
                             skip = true;
                             break;
                         }
@@ -526,11 +533,17 @@ namespace XNaN.Scenes
             XmlTextWriter writer = new XmlTextWriter(filePath, Encoding.UTF8);
             writer.Formatting = Formatting.Indented;
 
-            writer.WriteStartDocument();
-            Save(writer, begin);
-            writer.WriteEndDocument();
-            writer.Flush();
-            writer.Close();
+            try
+            {
+                writer.WriteStartDocument();
+                Save(writer, begin);
+                writer.WriteEndDocument();
+                writer.Flush();
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
 
         protected virtual void Save(XmlWriter writer, bool begin)

@@ -68,7 +68,7 @@ namespace XNaN.Objects.Network
             m_filename = filename;
             try
             {
-                m_fileStream = new FileStream(m_path, FileMode.OpenOrCreate);
+                m_fileStream = new FileStream(m_path, FileMode.Open, FileAccess.Read);
             }
             catch
             {
@@ -88,7 +88,7 @@ namespace XNaN.Objects.Network
         {
             try
             {
-                m_fileStream = new FileStream(m_path, FileMode.OpenOrCreate);
+                m_fileStream = new FileStream(m_path, FileMode.Open, FileAccess.Read);
             }
             catch
             {
