@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml;
 using BrutalQuest.Objects;
 using BrutalQuest.Objects.Enemies;
 using BrutalQuest.Objects.Interactive;
@@ -247,6 +250,25 @@ namespace BrutalQuest.Tests
                 int health = 0;
                 Func<bool> teleport = WalkTo(30f, 7f), exit = WalkTo(38f, 4.5f);
                 StartCampaign(runner)
+                    // More messages than the HUD holds while none has faded: the newest is shown.
+                    .Then(() => true, () =>
+                    {
+                        for (int i = 0; i < 25; i++)
+                        {
+                            Player.AddGUIText("Message " + i);
+                        }
+                        Assert.Contains(Player.GUI.Childs.Values, text => text.Visible && text.Text == "Message 24");
+                    })
+                    // A button with a spawner and no target only sets the spawner.
+                    .Then(() => true, () =>
+                    {
+                        XmlDocument xml = new XmlDocument();
+                        xml.LoadXml("<Button Name=\"SpawnButton\" Sprite=\"ButtonRusty\" X=\"3\" Y=\"3\" Width=\"0.6\" Height=\"0.6\" SpawnId=\"7\" />");
+                        Button button = new Button(xml.DocumentElement);
+                        Map.Root.AddChild(button);
+                        button.On(Player.Character);
+                        Assert.Equal(7, Map.ActiveSpawnerId);
+                    })
                     // Walks right and is stopped by the closed door; the camera follows.
                     .Then(() => true, () => m_pad.Axis(VirtualPad.LeftX, Full))
                     .Then(Seconds(4), () =>
@@ -280,6 +302,9 @@ namespace BrutalQuest.Tests
                     .Then(WalkTo(23f, 4.5f)).Then(WalkTo(25f, 4.5f))
                     // The teleport puts the player beyond the wall, from where it walks into the exit.
                     .Then(() => teleport() || Player.Character.GlobalPosition.X > 33f)
+                    // A reviving unit carried onto the spawn pad while nobody is dead is kept.
+                    .Then(() => true, () => ((Item)Map.Root.TraverseNode("RevivingUnit")).On(Player.Character))
+                    .Then(WalkTo(35f, 6.6f, 0.1f)).Then(GameRunner.Frames(10), () => Assert.True(Player.Character.InventoryHas("RevivingUnit")))
                     .Then(() => exit() || Player.Exited)
                     .Then(() => GameRunner.IsCurrent("SinglePlayerCampaignStarter"));
                 Assert.Equal(0, runner.Run());
@@ -293,7 +318,27 @@ namespace BrutalQuest.Tests
             {
                 int uzi = 0;
                 Vector2 left = new Vector2(9f, 7f);
+                HashSet<ProjectileLine> lines = new HashSet<ProjectileLine>();
+                List<float> sides = new List<float>();
                 StartCampaign(runner)
+                    // The uzi's inaccuracy spreads its shots to both sides of where it points.
+                    .Then(() => true, () => m_pad.Axis(VirtualPad.RightX, Full))
+                    .Then(GameRunner.Frames(30), () => m_pad.Axis(VirtualPad.RightTrigger, Full))
+                    .Then(() =>
+                    {
+                        Vector2 forward = Vector2.Transform(-Vector2.UnitY, Matrix.CreateRotationZ(Slot(0).GlobalRotation));
+                        foreach (ProjectileLine line in Player.Character.ProjectileLines.Where(line => line.Alpha > 0 && lines.Add(line)))
+                        {
+                            Vector2 shot = line.End - line.Start;
+                            sides.Add(forward.X * shot.Y - forward.Y * shot.X);
+                        }
+                        return sides.Count >= 30;
+                    }, () =>
+                    {
+                        m_pad.Axis(VirtualPad.RightTrigger, Released);
+                        Assert.Contains(sides, side => side > 0);
+                        Assert.Contains(sides, side => side < 0);
+                    })
                     .Then(WalkTo(6f, 2.7f)).Then(WalkTo(7f, 4.5f)).Then(WalkTo(9f, 4.6f), () => uzi = Slot(0).CurrentAmmo)
                     .Then(FightUntilKills(3), () => Assert.True(Slot(0).CurrentAmmo < uzi));
                 PickUp(runner, "ShotgunPickup", 12.4f, 8.1f, VirtualPad.B).Then(() => Player.GUI.Childs.Values.Any(text => text.Visible && text.Text == "You got the Shotgun"));
@@ -328,7 +373,8 @@ namespace BrutalQuest.Tests
             using (GameRunner runner = new GameRunner())
             {
                 Vector2 position = Vector2.Zero;
-                StartCampaign(runner)
+                XNaN.Screens.Storage.Select select = null;
+                StartCampaign(runner).Then(() => true, () => select = (XNaN.Screens.Storage.Select)Manager.Screen.Get("StorageSelect"))
                     .Then(() => true, () => m_pad.Axis(VirtualPad.LeftX, Full))
                     .Press(() => m_pad, VirtualPad.Start)
                     .Then(GameRunner.Frames(5), () => position = Player.Character.GlobalPosition)
@@ -339,7 +385,18 @@ namespace BrutalQuest.Tests
                     .Press(() => m_pad, VirtualPad.Start)
                     .Then(() => true, () => m_pad.Button(VirtualPad.Back, true))
                     .Then(() => Player.Dead, () => m_pad.Button(VirtualPad.Back, false))
-                    .Then(() => GameRunner.IsCurrent("ChooseLoadOrHighscore"));
+                    .Then(() => GameRunner.IsCurrent("ChooseLoadOrHighscore"), () =>
+                    {
+                        // The storage fails (its folder is now a file), so removing the save fails at game over.
+                        string container = Path.Combine(runner.StorageRoot, "Br00t4l Qwest");
+                        Directory.Delete(container, true);
+                        File.WriteAllText(container, "");
+                    })
+                    .Press(() => m_pad, VirtualPad.X)
+                    .Then(() => GameRunner.IsCurrent("GameOver") && select.Done == false)
+                    // The player cancels the storage prompt: it does not come back.
+                    .Press(() => m_pad, VirtualPad.B)
+                    .Then(GameRunner.Frames(30), () => Assert.True(select.Done && select.Canceled));
                 Assert.Equal(0, runner.Run());
             }
         }

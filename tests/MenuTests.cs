@@ -30,7 +30,12 @@ namespace BrutalQuest.Tests
                 UIElement popup = null;
                 bool stayedInTrial = false;
                 List<string> pages = new List<string>();
-                runner.Then(() => GameRunner.IsCurrent("LoadGame"), () => m_pad = new VirtualPad())
+                VirtualPad second = null;
+                runner.Then(() => GameRunner.IsCurrent("LoadGame"), () =>
+                      {
+                          m_pad = new VirtualPad();
+                          second = new VirtualPad();
+                      })
                       .Then(() => GameRunner.IsCurrent("Trial"));
                 runner.Press(() => m_pad, VirtualPad.X)
                       .Then(GameRunner.Frames(1), () => { popup = Manager.GUI.Elements["XNaN PopUp"]; stayedInTrial = GameRunner.IsCurrent("Trial") && popup.Visible; });
@@ -46,6 +51,19 @@ namespace BrutalQuest.Tests
                 {
                     runner.Press(() => m_pad, VirtualPad.A).Then(GameRunner.Frames(1), () => pages.Add(Page()));
                 }
+                // Back on the first page, two pads press B together: the menu, once.
+                runner.Press(() => m_pad, VirtualPad.A).Then(() => GameRunner.IsCurrent("HowToPlay"))
+                      .Then(GameRunner.Frames(2), () =>
+                      {
+                          m_pad.Button(VirtualPad.B, true);
+                          second.Button(VirtualPad.B, true);
+                      })
+                      .Then(GameRunner.Frames(2), () =>
+                      {
+                          m_pad.Button(VirtualPad.B, false);
+                          second.Button(VirtualPad.B, false);
+                      })
+                      .Then(() => GameRunner.IsCurrent("MainMenu"));
                 Assert.Equal(0, runner.Run());
 
                 Assert.True(stayedInTrial);

@@ -81,6 +81,7 @@ namespace BrutalQuest.Screens
                         Background = null;
                         XNaN.Manager.Screen.Change("MainMenu");
                     }
+                    return;
                 }
             }
 

@@ -379,14 +379,17 @@ namespace BrutalQuest.Screens
 
                 if (File.Exists(path))
                 {
+                    StreamReader reader = null;
                     try
                     {
-                        StreamReader reader = File.OpenText(path);
+                        reader = File.OpenText(path);
                         m_episode = int.Parse(reader.ReadToEnd());
                         reader.Close();
                     }
                     catch
                     {
+                        if (reader != null)
+                            reader.Close();
                         m_episode = 0;
                     }
                 }

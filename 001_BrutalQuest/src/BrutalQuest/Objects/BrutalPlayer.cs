@@ -533,6 +533,8 @@ namespace BrutalQuest.Objects
         #endregion
         public void AddGUIText( string text )
         {
+            if ( m_currentText == m_numberOfTexts )
+                m_currentText--;
             m_texts[m_currentText].Text = text;
             m_textAlphas[m_currentText] = 2f;
             m_texts[m_currentText].Color = new Color( 1f, 1f, 1f, 2f );

@@ -30,9 +30,10 @@ namespace BrutalQuest.Objects.PickUps
         /// Constructs a new object from toCopy.
         /// </summary>
         /// <param name="toCopy">Object to copy from.</param>
-        public Uzi(GatlingGun toCopy)
+        public Uzi(Uzi toCopy)
             : base(toCopy)
         {
+            m_ammo = toCopy.m_ammo;
         }
 
         /// <summary>

@@ -264,9 +264,10 @@ namespace BrutalQuest.Screens
             			}
             			else
             			{
+            				StorageContainer con = null;
             				try
             				{
-								StorageContainer con = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
+								con = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
 								string saveFileName = System.IO.Path.Combine(con.Path, "SinglePlayerSave.txt");
 								string saveFileNameHash = System.IO.Path.Combine(con.Path, "SinglePlayerSave.hash");
 								int correctChecksum = 0;
@@ -334,6 +335,8 @@ namespace BrutalQuest.Screens
             				}
             				catch
             				{
+            					if (con != null)
+            						con.Dispose();
             					m_storageSelectWindow.OpenWithChoose = true;
             					m_storageSelectWindow.OpenWithStatus = "There was an error reading storage, please try again.";
             					m_storageSelectWindow.CancelText = "Exit campaign";
@@ -414,13 +417,15 @@ namespace BrutalQuest.Screens
 						}
 						else
 						{
+	        				StorageContainer con = null;
+	        				System.IO.StreamWriter file = null;
 	        				try
 	        				{
-	        					StorageContainer con = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
+	        					con = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
 								string saveFileName = System.IO.Path.Combine(con.Path, "SinglePlayerSave.txt");
 								string saveFileNameHash = System.IO.Path.Combine(con.Path, "SinglePlayerSave.hash");
 
-								System.IO.StreamWriter file = System.IO.File.CreateText(saveFileName);
+								file = System.IO.File.CreateText(saveFileName);
 															
 								file.NewLine = "\n";
 								file.WriteLine(m_episode.ToString());
@@ -450,6 +455,10 @@ namespace BrutalQuest.Screens
 	        				}
 	        				catch
 	        				{
+	        					if (file != null)
+	        						file.Close();
+	        					if (con != null)
+	        						con.Dispose();
 	        					m_storageSelectWindow.OpenWithChoose = true;
 	        					m_storageSelectWindow.OpenWithStatus = "There was an error saving progress, please try again.";
 	        					m_storageSelectWindow.CancelText = "Continue without saving";

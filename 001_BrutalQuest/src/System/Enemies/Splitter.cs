@@ -84,7 +84,7 @@ namespace BrutalQuest.Objects.Enemies
 				case EnemyType.RedSplitter4:
 					Size = new Vector2(0.4f, 0.4f);
 					HitBoxSize = new Vector2(0.5f, 0.5f);
-					SetHealthParameters(4, 40, 40);
+					SetHealthParameters(40, 40, 40);
 					ForwardMaxSpeed = 6.0f;
 					SetEnemyParameters(2, 0.1f);
 					BloodColor = Color.Crimson;					

@@ -326,7 +326,9 @@ namespace BrutalQuest.Screens
                     {
                         if (m_storageSelectWindow.Canceled)
                         {
+                            m_saveRemoved = true;
                             m_highscoreFetched = true;
+                            m_highscoreAdded = true;
                             m_highscoreSaved = true;
                             m_highscorePresented = true;
                             m_helpText.Text = "";
@@ -335,9 +337,10 @@ namespace BrutalQuest.Screens
                         }
                         else
                         {
+                            StorageContainer container = null;
                             try
                             {
-                                StorageContainer container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
+                                container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
 
                                 string savefile = "SinglePlayerSave.txt";
                                 string hashfile = "SinglePlayerSave.hash";
@@ -375,6 +378,8 @@ namespace BrutalQuest.Screens
                             }
                             catch
                             {
+                                if (container != null)
+                                    container.Dispose();
                                 m_storageSelectWindow.Player = (int)XNaN.Manager.Session.NetworkSession.LocalGamers[0].SignedInGamer.PlayerIndex;
                                 m_storageSelectWindow.CancelText = "Dont save highscore";
                                 m_storageSelectWindow.OpenWithChoose = true;
@@ -428,9 +433,10 @@ namespace BrutalQuest.Screens
                     }
                     else
                     {
+                        StorageContainer container = null;
                         try
                         {
-                            StorageContainer container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
+                            container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
 
                             string filename = "";
                             string hashfilename = "";
@@ -523,6 +529,8 @@ namespace BrutalQuest.Screens
                         }
                         catch
                         {
+                            if (container != null)
+                                container.Dispose();
                             m_storageSelectWindow.Player = -1;
                             m_storageSelectWindow.CancelText = "Dont save highscore";
                             m_storageSelectWindow.OpenWithChoose = true;
@@ -602,9 +610,10 @@ namespace BrutalQuest.Screens
                     }
                     else
                     {
+                        StorageContainer container = null;
                         try
                         {
-                            StorageContainer container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
+                            container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
 
                             string filename = "";
                             string hashfilename = "";
@@ -661,6 +670,8 @@ namespace BrutalQuest.Screens
                         }
                         catch
                         {
+                            if (container != null)
+                                container.Dispose();
                             m_storageSelectWindow.OpenWithChoose = true;
                             m_storageSelectWindow.CancelText = "Dont save highscore";
                             m_storageSelectWindow.OpenWithStatus = "Could not save highscore, please try again.";

@@ -200,9 +200,10 @@ namespace BrutalQuest.Screens
             GUIRoot.Childs["Highscore"].Childs["LevelsOrTimes"].Text = "";
             GUIRoot.Childs["Highscore"].Childs["Scores"].Text = "";
 
+            StorageContainer container = null;
             try
             {
-                StorageContainer container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
+                container = m_storageSelectWindow.StorageDevice.OpenContainer("Br00t4l Qwest");
                 string file = "";
                 string checkfile = "";
                 if (m_chosenType == 0)
@@ -293,6 +294,8 @@ namespace BrutalQuest.Screens
             }
             catch
             {
+                if (container != null)
+                    container.Dispose();
                 Manager.Screen.PopUp("Error reading highscore", 2.0f);
             }
 

@@ -75,14 +75,12 @@ namespace BrutalQuest.Screens
             {
                 Load();
             }
-
-            if (Manager.Input.IsGamePadButtonPressed(
+            else if (Manager.Input.IsGamePadButtonPressed(
                 (int)((LocalNetworkGamer)Players[0].Gamer).SignedInGamer.PlayerIndex, Buttons.B))
             {
                 Exit(false);
             }
-
-            if (Manager.Input.IsGamePadButtonPressed(
+            else if (Manager.Input.IsGamePadButtonPressed(
                 (int)((LocalNetworkGamer)Players[0].Gamer).SignedInGamer.PlayerIndex, Buttons.X))
             {
                 Exit(true);

@@ -112,6 +112,7 @@ namespace BrutalQuest.Objects.Enemies
                     {
                         SeekPoint = GlobalPosition + Vector2.Transform(Vector2.UnitY, Matrix.CreateRotationZ(MathHelper.TwoPi * (float)m_random.NextDouble())) * 10f;
                         SpeedGoal = 1f;
+                        m_leaping = false;
                         m_state = 1;
                     }
                     break;

@@ -311,6 +311,8 @@ namespace BrutalQuest.Screens
                         {
                             Objects.BrutalPlayer p1 = (Objects.BrutalPlayer)Session.NetworkSession.FindGamerById(reader.ReadByte()).Tag;
                             p1.Type = (Objects.CharacterTypes)reader.ReadInt16();
+
+                            UpdatePlayerGUI();
                         }
                         break;
                     }

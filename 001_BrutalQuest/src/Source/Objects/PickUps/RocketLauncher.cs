@@ -18,7 +18,7 @@ namespace BrutalQuest.Objects.PickUps
         public RocketLauncher(RocketLauncher toCopy)
             : base(toCopy)
         {
-
+            m_ammo = toCopy.m_ammo;
         }
         
         public RocketLauncher(XmlNode node)

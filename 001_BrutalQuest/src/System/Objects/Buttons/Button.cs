@@ -84,7 +84,7 @@ namespace BrutalQuest.Objects.Interactive
                 }
                 
             }
-            else
+            else if (Target != String.Empty && Target != "None")
             {
                 ContainerObject active = (ContainerObject)Scene.Root.TraverseNode(Target);
 

@@ -22,7 +22,7 @@ namespace BrutalQuest.Objects.Interactive
 
         public override void On(Character character)
         {
-            if (character.InventoryHas("RevivingUnit"))
+            if (character.InventoryHas("RevivingUnit") && ((Screens.InGame)Screen.Get("InGame")).Players.Exists(player => ((BrutalPlayer)player).Dead))
             {
                 if (character.InventoryGet("RevivingUnit").RemoveWhenUsed)
                 {

@@ -15,7 +15,9 @@ namespace BrutalQuest.Objects.PickUps
 
         public PlasmaGun(PlasmaGun toCopy)
             : base(toCopy)
-        { }
+        {
+            m_ammo = toCopy.m_ammo;
+        }
 
         /// <summary>
         /// Just a standart node loaded in. Has no attached bullets (standart)

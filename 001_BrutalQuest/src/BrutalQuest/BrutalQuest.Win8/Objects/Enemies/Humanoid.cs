@@ -277,7 +277,7 @@ namespace BrutalQuest.Objects.Enemies
                 ((Map)(Manager.Scene.ActiveScene)).Explosion(this.GlobalPosition, 1.5f, "ExplosionHumanoidGib", 33, this);
             }
 
-            if (Type == EnemyType.SiameseHumanoid || Type == EnemyType.SlimyHumanoid)
+            if (Type == EnemyType.SiameseHumanoid || (Type == EnemyType.SlimyHumanoid && ((Screens.InGame)Manager.Screen.Get("InGame")).Episode == 0 && ((Screens.InGame)Manager.Screen.Get("InGame")).Level == 7))
             {
                 if (this.Spawner.IsFinished(Type))
                 {

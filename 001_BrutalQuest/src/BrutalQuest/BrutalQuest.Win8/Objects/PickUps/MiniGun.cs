@@ -18,6 +18,7 @@ namespace BrutalQuest.Objects.PickUps
         public GatlingGun(GatlingGun toCopy)
             : base(toCopy)
         {
+            m_ammo = toCopy.m_ammo;
         }
 
         public GatlingGun(XmlNode node)

@@ -18,6 +18,7 @@ namespace BrutalQuest.Objects.PickUps
         public Railgun(Railgun toCopy)
             : base(toCopy)
         {
+            m_ammo = toCopy.m_ammo;
         }
 
         public Railgun(XmlNode node)

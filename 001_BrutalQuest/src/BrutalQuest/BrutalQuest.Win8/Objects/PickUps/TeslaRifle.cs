@@ -18,6 +18,7 @@ namespace BrutalQuest.Objects.PickUps
         public TeslaRifle(TeslaRifle toCopy)
             : base(toCopy)
         {
+            m_ammo = toCopy.m_ammo;
         }
 
         public TeslaRifle(XmlNode node)

@@ -165,7 +165,7 @@ namespace BrutalQuest.Screens
                         return;
                     }
 
-                    if (!Manager.Storage.IsConnected)
+                    if (!Manager.Storage.IsConnected && m_helpText.Text == "Saving...")
                     {
                         Manager.Storage.ChooseStorage((int)Manager.Session.NetworkSession.LocalGamers[0].SignedInGamer.PlayerIndex);
 
@@ -206,16 +206,18 @@ namespace BrutalQuest.Screens
 
                     if (!m_storageError && !Manager.Storage.IsChoosing && Manager.Storage.IsConnected)
                     {
+                        StorageContainer container = null;
+                        StreamWriter writer = null;
                         try
                         {
                             // Open a storage container.
-                            StorageContainer container = Manager.Storage.StorageDevice.OpenContainer("Br00t4l Qwest");
+                            container = Manager.Storage.StorageDevice.OpenContainer("Br00t4l Qwest");
 
                             // Get the path of the save game.
                             string filename = Path.Combine(container.Path, "MultiPlayerSave.txt");
 
                             // Open the file, creating it if necessary.
-                            StreamWriter writer = File.CreateText(filename);
+                            writer = File.CreateText(filename);
                             writer.Write(m_currentLevel.ToString());
                             writer.Flush();
                             writer.Close();
@@ -226,6 +228,10 @@ namespace BrutalQuest.Screens
                         }
                         catch
                         {
+                            if (writer != null)
+                                writer.Close();
+                            if (container != null)
+                                container.Dispose();
                             Manager.Screen.PopUp("There was an error with your storage,\r\nplease choose a new one", 2.0f);
                             m_storageError = true;
                             m_helpText.Text = "[A] Choose new storage\r\n[X] Continue without saving\r\n";

@@ -49,7 +49,7 @@ namespace BrutalQuest.Objects.Interactive
         {
             character.InventroyAdd(this);
 
-            int firstNumber = 0;
+            int firstNumber = Name.Length;
 
             for (int i = 1; i < Name.Length; ++i)
             {

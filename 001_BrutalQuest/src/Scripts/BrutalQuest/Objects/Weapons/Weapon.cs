@@ -189,7 +189,7 @@ namespace BrutalQuest.Objects.Weapons
         {
             if (EmitterWeaponFire != null && HasChild(EmitterWeaponFire))
             {
-                Manager.Scene.ActiveScene.Root.RemoveChild(EmitterWeaponFire);
+                RemoveChild(EmitterWeaponFire);
             }
             if (fireSound != "")
             {

@@ -21,6 +21,7 @@ namespace BrutalQuest.Objects.PickUps
         public Shotgun(Shotgun toCopy)
             : base(toCopy)
         {
+            m_ammo = toCopy.m_ammo;
         }
 
         public Shotgun(XmlNode node)

@@ -202,7 +202,7 @@ namespace BrutalQuest.Objects
                     if (result.FoundXCheck)
                     {
                         Velocity.X = 0;
-                        if (!(this is BrutalQuest.Objects.Character) || (!(result.yObject is BrutalQuest.Objects.Enemies.Enemy)))
+                        if (!(this is BrutalQuest.Objects.Character) || (!(result.xObject is BrutalQuest.Objects.Enemies.Enemy)))
                         {
                             if (Position.X < result.xPosition.X)
                                 Position = new Vector2(result.xPosition.X - (result.xHitBox.Size.X / 2.0f + HitBox.Size.X / 2.0f) + result.xHitBox.Offset.X - HitBox.Offset.X, Position.Y);
@@ -220,13 +220,13 @@ namespace BrutalQuest.Objects
                             if (Position.Y < result.yPosition.Y)
                                 Position = new Vector2(Position.X, result.yPosition.Y - (result.yHitBox.Size.Y / 2.0f + HitBox.Size.Y / 2.0f) + (result.yHitBox.Offset.Y - HitBox.Offset.Y));
                             else
-                                Position = new Vector2(Position.X, result.yPosition.Y + (result.yHitBox.Size.Y / 2.0f + HitBox.Size.Y / 2.0f) - (result.yHitBox.Offset.Y - HitBox.Offset.Y));
+                                Position = new Vector2(Position.X, result.yPosition.Y + (result.yHitBox.Size.Y / 2.0f + HitBox.Size.Y / 2.0f) + (result.yHitBox.Offset.Y - HitBox.Offset.Y));
                         }
                     }
                
                     if (result.FoundXCheck && result.FoundYCheck)
                     {
-                        float moveLength = (Position - prevPosition).LengthSquared();
+                        float moveLength = (Position - prevPosition).Length();
 
                         if (moveLength > Size.X * 0.5f)
                             LongCollisions++;

@@ -70,7 +70,7 @@ namespace BrutalQuest.Objects.Weapons
                     if (Inaccuricy > 0)
                     {
                         direction = Vector2.Transform(m_projectileDirections[i],
-                            Matrix.CreateRotationZ(rotation + (((Single)m_random.NextDouble() / (1f / Inaccuricy)) - Inaccuricy)));
+                            Matrix.CreateRotationZ(rotation + (((Single)m_random.NextDouble() / (0.5f / Inaccuricy)) - Inaccuricy)));
                     }
                     else
                     {
@@ -211,8 +211,7 @@ namespace BrutalQuest.Objects.Weapons
                                         }
                                     }
                                     collisionResult = collisionResults[j];
-                                    if (lengthSquared != 0)
-                                        lastLengthSquared = lengthSquared;
+                                    lastLengthSquared = (collisionResults[j].Position - source).LengthSquared();
                                 }
                             }
 

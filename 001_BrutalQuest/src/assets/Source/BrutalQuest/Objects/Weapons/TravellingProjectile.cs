@@ -90,7 +90,6 @@ namespace BrutalQuest.Objects.Weapons
                         {
                             this.Translate(m_velocity * deltaTime);
                             base.Update(deltaTime);
-                            base.Update(deltaTime);
 
                             ((Living) testResult.Object).Hit(m_damage, m_owner, m_weapon);
                             m_owner.OwnerPlayer.Statistics.ShotsHit++;
@@ -109,7 +108,6 @@ namespace BrutalQuest.Objects.Weapons
                         if (!(testResult.Object is Character) && !(testResult.Object is BrutalQuest.Objects.Interactive.CollisionTrigger))
                         {
                             this.Translate(m_velocity * deltaTime);
-                            base.Update(deltaTime);
                             base.Update(deltaTime);
 
 

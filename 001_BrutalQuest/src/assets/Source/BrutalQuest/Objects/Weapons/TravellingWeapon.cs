@@ -52,7 +52,7 @@ namespace BrutalQuest.Objects.Weapons
                 if (m_inaccuricy > 0)
                 {
                     direction = Vector2.Transform(m_direction,
-                        Matrix.CreateRotationZ(GlobalRotation + (((Single) m_random.NextDouble() / (1f / m_inaccuricy)) - m_inaccuricy)));
+                        Matrix.CreateRotationZ(GlobalRotation + (((Single) m_random.NextDouble() / (0.5f / m_inaccuricy)) - m_inaccuricy)));
                 }
                 else
                 {
