@@ -204,6 +204,29 @@ namespace BrutalQuest.Tests
                 // On tiles twice as high as wide, a position's row is counted in tile heights.
                 room.TileSize = new Vector2(0.1f, 0.2f);
                 Assert.Equal(2, room.ConvertPositionToTileFovPosition(new Vector2(0, 0.2f)).Y);
+
+                string tall = Path.Combine(Path.GetTempPath(), "TallTileScene" + Guid.NewGuid().ToString("N") + ".xml");
+                File.WriteAllText(tall, File.ReadAllText(Path.Combine(Data, "TileScene.xml")).Replace("TileScene", "TallTileScene").Replace("TileHeight=\"0.1\"", "TileHeight=\"0.2\""));
+                Scene scene = Manager.Scene.LoadFromXML(tall, false);
+                File.Delete(tall);
+                Manager.Camera.ActiveCamera.RemoveFromParent();
+                Manager.Scene.SetActiveScene(scene.Name);
+                scene.Root.AddChild(Manager.Camera.ActiveCamera);
+                room = (TileMap)scene.Root.TraverseNode("Room");
+                room.UseTileFov = true;
+                room.TileFovPosition = new Vector2(-0.2f, 0);
+                room.CalculateFov();
+                return true;
+            }, () =>
+            {
+                Manager.Scene.Update(Manager.GameTime);
+                frame = Render("EngineFovTall.png");
+                return Pixel(frame, 0.3f, 0) == Color.Black;
+            }, () =>
+            {
+                // So the view is from the tile (2, 1), which does not see the top wall's tile (1, 0).
+                Assert.NotEqual(Color.Black, Pixel(frame, -0.2f, 0));
+                Assert.Equal(Color.Black, Pixel(frame, -0.3f, -0.25f));
                 return true;
             }));
         }
