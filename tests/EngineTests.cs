@@ -163,13 +163,7 @@ namespace BrutalQuest.Tests
                 Assert.Empty(found);
                 Assert.False(Manager.Collision.CheckRay(ref point, ref end, out found, false, 0));
 
-                Scene scene = Manager.Scene.LoadFromXML(Path.Combine(Data, "TileScene.xml"), false);
-                Manager.Scene.SetActiveScene(scene.Name);
-                scene.Root.AddChild(Manager.Camera.ActiveCamera);
-                room = (TileMap)scene.Root.TraverseNode("Room");
-                room.UseTileFov = true;
-                room.TileFovPosition = new Vector2(-0.2f, 0);
-                room.CalculateFov();
+                room = FovRoom(Path.Combine(Data, "TileScene.xml"));
                 return true;
             }, () =>
             {
@@ -207,15 +201,8 @@ namespace BrutalQuest.Tests
 
                 string tall = Path.Combine(Path.GetTempPath(), "TallTileScene" + Guid.NewGuid().ToString("N") + ".xml");
                 File.WriteAllText(tall, File.ReadAllText(Path.Combine(Data, "TileScene.xml")).Replace("TileScene", "TallTileScene").Replace("TileHeight=\"0.1\"", "TileHeight=\"0.2\""));
-                Scene scene = Manager.Scene.LoadFromXML(tall, false);
+                room = FovRoom(tall);
                 File.Delete(tall);
-                Manager.Camera.ActiveCamera.RemoveFromParent();
-                Manager.Scene.SetActiveScene(scene.Name);
-                scene.Root.AddChild(Manager.Camera.ActiveCamera);
-                room = (TileMap)scene.Root.TraverseNode("Room");
-                room.UseTileFov = true;
-                room.TileFovPosition = new Vector2(-0.2f, 0);
-                room.CalculateFov();
                 return true;
             }, () =>
             {
@@ -229,6 +216,22 @@ namespace BrutalQuest.Tests
                 Assert.Equal(Color.Black, Pixel(frame, -0.3f, -0.25f));
                 return true;
             }));
+        }
+
+        /// <summary>
+        /// Loads a tile scene, makes it active with the camera in it, and starts the field of view of its room from (-0.2, 0).
+        /// </summary>
+        private static TileMap FovRoom(string path)
+        {
+            Scene scene = Manager.Scene.LoadFromXML(path, false);
+            Manager.Camera.ActiveCamera.RemoveFromParent();
+            Manager.Scene.SetActiveScene(scene.Name);
+            scene.Root.AddChild(Manager.Camera.ActiveCamera);
+            TileMap room = (TileMap)scene.Root.TraverseNode("Room");
+            room.UseTileFov = true;
+            room.TileFovPosition = new Vector2(-0.2f, 0);
+            room.CalculateFov();
+            return room;
         }
 
         [Fact]
