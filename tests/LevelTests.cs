@@ -153,21 +153,26 @@ namespace BrutalQuest.Tests
         }
 
         /// <summary>
-        /// Aims the right stick at the nearest enemy and fires until the player has killed that many.
+        /// Aims the right stick at the nearest enemy and fires until the player has killed that many;
+        /// it holds fire while a wall, door or prop stands between them (the uzi's ammo would run out on the wall).
         /// </summary>
         private Func<bool> FightUntilKills(int kills)
         {
             return () =>
             {
                 Enemy enemy = Map.Root.GetChildListCopy().OfType<Enemy>().OrderBy(e => (e.GlobalPosition - Player.Character.GlobalPosition).LengthSquared()).FirstOrDefault();
-                bool done = Player.Statistics.Kills >= kills;
+                bool done = Player.Statistics.Kills >= kills, seen = false;
                 if (enemy != null && !done)
                 {
-                    Vector2 aim = Vector2.Normalize(enemy.GlobalPosition - Player.Character.GlobalPosition);
+                    Vector2 from = Player.Character.GlobalPosition, to = enemy.GlobalPosition;
+                    List<XNaN.Objects.Collision.RayCollisionResult> between;
+                    Manager.Collision.CheckRay(ref from, ref to, out between, false, 0);
+                    seen = between.All(hit => hit.Object is Living);
+                    Vector2 aim = Vector2.Normalize(to - from);
                     m_pad.Axis(VirtualPad.RightX, (short)(aim.X * Full));
                     m_pad.Axis(VirtualPad.RightY, (short)(aim.Y * Full));
                 }
-                m_pad.Axis(VirtualPad.RightTrigger, enemy != null && !done ? Full : Released);
+                m_pad.Axis(VirtualPad.RightTrigger, seen ? Full : Released);
                 return done;
             };
         }
