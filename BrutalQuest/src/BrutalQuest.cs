@@ -118,8 +118,7 @@ namespace BrutalQuest
                         }
                     }
 
-                    Microsoft.Xna.Framework.Audio.AudioCategory category = Manager.Sound.Engine.GetCategory("Music");
-                    category.SetVolume(m_musicVolume);
+                    Manager.Sound.Engine.GetCategory("Music").SetVolume(m_musicVolume);
                 }
                 else if (m_nextMusic != null)
                 {

@@ -292,12 +292,12 @@ namespace BrutalQuest.Objects
                         this.Scene.Root.AddChild(m_playerIndicator);
                     }
 
-                    Vector2 ownPos = other.GlobalPosition - GlobalPosition;
-                    float and = ownPos.LengthSquared();
-                    ownPos.Normalize();
-                    m_playerIndicator.Position = GlobalPosition + ownPos;
+                    Vector2 direction = other.GlobalPosition - GlobalPosition;
+                    float distanceSquared = direction.LengthSquared();
+                    direction.Normalize();
+                    m_playerIndicator.Position = GlobalPosition + direction;
                     m_playerIndicator.RotateTo(other.GlobalPosition, true);
-                    m_playerIndicator.Alpha = and / 90.0f;
+                    m_playerIndicator.Alpha = distanceSquared / 90.0f;
                 }
                 else
                 {

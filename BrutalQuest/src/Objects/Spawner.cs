@@ -139,9 +139,7 @@ namespace BrutalQuest.Objects
                         m_spawnings[i].Timer = 0;
                         m_spawnings[i].CurrentCount++;
 
-                        var enemyHandler = Manager.Get<EnemyManager>("Enemy");
-
-                        enemyHandler.Place(m_spawnings[i].Type, m_ownerMap, this);
+                        Manager.Get<EnemyManager>("Enemy").Place(m_spawnings[i].Type, m_ownerMap, this);
                     }
                 }
 

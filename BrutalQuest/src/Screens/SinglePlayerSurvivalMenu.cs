@@ -322,7 +322,7 @@ namespace BrutalQuest.Screens
                     List<Player> localPlayers = new List<Player>();
 
                     // Create players
-                    localPlayers.Add(new BrutalPlayer(Manager.Session.NetworkSession.LocalGamers[0], true, false) as Player);
+                    localPlayers.Add(new BrutalPlayer(Manager.Session.NetworkSession.LocalGamers[0], true, false));
 
                     // Set character skin and type
                     ((BrutalPlayer)localPlayers[0]).Skin = m_characterSkin;

@@ -75,7 +75,7 @@ namespace BrutalQuest.Objects.Interactive
             {
                 for (Int32 i = 0; i < TargetsCount; i++)
                 {
-                    ContainerObject active = (ContainerObject)Scene.Root.TraverseNode(Targets[i]);
+                    ContainerObject active = Scene.Root.TraverseNode(Targets[i]);
 
                     if (active is TriggerableObject)
                         ((TriggerableObject)active).Trigger();
@@ -86,7 +86,7 @@ namespace BrutalQuest.Objects.Interactive
             }
             else if (Target != String.Empty && Target != "None")
             {
-                ContainerObject active = (ContainerObject)Scene.Root.TraverseNode(Target);
+                ContainerObject active = Scene.Root.TraverseNode(Target);
 
                 if (active is TriggerableObject)
                     ((TriggerableObject)active).Trigger();

@@ -49,20 +49,20 @@ namespace BrutalQuest.Objects.Interactive
         {
             character.InventroyAdd(this);
 
-            int firstNumber = Name.Length;
+            int splitIndex = Name.Length;
 
             for (int i = 1; i < Name.Length; ++i)
             {
                 if (Char.IsUpper(Name[i]))
                 {
-                    firstNumber = i;
+                    splitIndex = i;
                     break;
                 }
             }
 
             Manager.Sound.PlayCue("Main", "WeaponSwitch");
             character.OwnerPlayer.AddGUIText("You picked up a " +
-                Name.Substring(0, firstNumber) + " " + Name.Substring(firstNumber));
+                Name.Substring(0, splitIndex) + " " + Name.Substring(splitIndex));
         }
 
         public override void Off() 

@@ -29,8 +29,8 @@ namespace BrutalQuest.Objects.Interactive
                     character.InventoryRemove("RevivingUnit");
                 }
 
-                var list = (Screens.InGame)Screen.Get("InGame");
-                foreach (BrutalPlayer player in list.Players)
+                var inGame = (Screens.InGame)Screen.Get("InGame");
+                foreach (BrutalPlayer player in inGame.Players)
                 {
                     if (player.Dead)
                     {

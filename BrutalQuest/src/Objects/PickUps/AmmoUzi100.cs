@@ -60,14 +60,14 @@ namespace BrutalQuest.Objects.PickUps
         /// <param name="character">Character collecting object.</param>
         public override void Collect(Character character)
         {
-            Weapons.Uzi gatlingGun = null;
+            Weapons.Uzi uzi = null;
 
             if (character.HasWeapon(WeaponType.Uzi))
             {
-                gatlingGun = (Weapons.Uzi)character.GetWeapon(WeaponType.Uzi);
-                if (gatlingGun != null) // If the weapon was found
+                uzi = (Weapons.Uzi)character.GetWeapon(WeaponType.Uzi);
+                if (uzi != null) // If the weapon was found
                 {
-                    gatlingGun.AddAmmo(100);
+                    uzi.AddAmmo(100);
                     character.OwnerPlayer.AddGUIText("You got 100 Uzi Rounds");
                     base.Collect(character);
                 }

@@ -36,12 +36,12 @@ namespace BrutalQuest.Objects.PickUps
 
         public override void Collect(Objects.Character character)
         {
-            Weapons.Uzi tmp = null;
+            Weapons.Uzi uzi = null;
 
             if (character.HasWeapon(WeaponType.Uzi))
-                if ((tmp = (Weapons.Uzi)character.GetWeapon(WeaponType.Uzi)) != null)
+                if ((uzi = (Weapons.Uzi)character.GetWeapon(WeaponType.Uzi)) != null)
                 {
-                    tmp.AddAmmo(25);
+                    uzi.AddAmmo(25);
                     character.OwnerPlayer.AddGUIText("You got 25 Uzi Rounds");
                     base.Collect(character);
                 }

@@ -46,10 +46,10 @@ namespace BrutalQuest.Objects.PickUps
         {
             if (!character.HasWeapon(WeaponType.GatlingGun))
             {
-                int snot = character.GetWeaponChangeId();
-                if (snot != -1)
+                int id = character.GetWeaponChangeId();
+                if (id != -1)
                 {
-                    character.AddWeapon(snot, new Weapons.GatlingGun(m_ammo));
+                    character.AddWeapon(id, new Weapons.GatlingGun(m_ammo));
                     character.OwnerPlayer.AddGUIText("You got the Gatling Gun");
                     base.Collect(character);
                 }

@@ -46,10 +46,10 @@ namespace BrutalQuest.Objects.PickUps
         {
             if (!character.HasWeapon(WeaponType.Railgun))
             {
-                int snot = character.GetWeaponChangeId();
-                if (snot != -1)
+                int id = character.GetWeaponChangeId();
+                if (id != -1)
                 {
-                    character.AddWeapon(snot, new Weapons.Railgun(m_ammo));
+                    character.AddWeapon(id, new Weapons.Railgun(m_ammo));
                     character.OwnerPlayer.AddGUIText("You got the Railgun");
                     base.Collect(character);
                 }
