@@ -536,22 +536,22 @@ namespace XNaN.Managers
 		{
 			intersectionPoint = Vector2.Zero;
 
-			float determinant = line2End.Y - line2Start.Y;
+			float line2DeltaY = line2End.Y - line2Start.Y;
 			float a = line1End.X - line1Start.X;
 			float b = line2End.X - line2Start.X;
 			float c = line1End.Y - line1Start.Y;
-			float d = determinant * a - b * c;
+			float d = line2DeltaY * a - b * c;
 
 			if (d < -m_epsilon || d > m_epsilon)
 			{
-				float xd = line1Start.Y - line2Start.Y;
-				float yd = line1Start.X - line2Start.X;
+				float startDeltaY = line1Start.Y - line2Start.Y;
+				float startDeltaX = line1Start.X - line2Start.X;
 				float inverse = 1.0f / d;
-				float f = (b * xd) - (determinant * yd);
+				float f = (b * startDeltaY) - (line2DeltaY * startDeltaX);
 				f *= inverse;
 				if (!(f < 0.0f || f > 1.0f))
 				{
-					float m = (a * xd) - (c * yd);
+					float m = (a * startDeltaY) - (c * startDeltaX);
 					m *= inverse;
 					if (!(m < 0.0f || m > 1.0f))
 					{

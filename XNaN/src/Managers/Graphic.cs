@@ -266,7 +266,7 @@ namespace XNaN.Managers
 			}
 			else
 			{
-				difference.Y = difference.Y * Convert.ToSingle(camera.Viewport.Height / Convert.ToSingle(camera.Viewport.Width)); // Qwickfix for Bug
+				difference.Y = difference.Y * (camera.Viewport.Height / Convert.ToSingle(camera.Viewport.Width)); // Qwickfix for Bug
 
 				destination.X = Convert.ToInt32(camera.Viewport.Width * start.X);
 				destination.Y = Convert.ToInt32(camera.Viewport.Height * start.Y);
@@ -309,7 +309,7 @@ namespace XNaN.Managers
 			}
 			else
 			{
-				difference.Y = difference.Y * Convert.ToSingle(camera.Viewport.Height / Convert.ToSingle(camera.Viewport.Width)); // Qwickfix for Bug
+				difference.Y = difference.Y * (camera.Viewport.Height / Convert.ToSingle(camera.Viewport.Width)); // Qwickfix for Bug
 
 				destination.X = Convert.ToInt32(camera.Viewport.Width * start.X);
 				destination.Y = Convert.ToInt32(camera.Viewport.Height * start.Y);
@@ -337,11 +337,11 @@ namespace XNaN.Managers
 		/// <param name="cameraRelative">If Drawn Relative to Camera (Global Coordinates).</param>
 		public void DrawText(String text, Vector2 position, Vector2 scale, Color color, Boolean cameraRelative)
 		{
-			Vector2 height = m_font.MeasureString(text);
+			Vector2 textSize = m_font.MeasureString(text);
 
 			Vector2 origin = new Vector2(0);
-			origin.X = height.X / 2;
-			origin.Y = height.Y / 2;
+			origin.X = textSize.X / 2;
+			origin.Y = textSize.Y / 2;
 
 			Vector2 cursor = Vector2.Zero;
 			Objects.Camera camera = Manager.Camera.ActiveCamera;

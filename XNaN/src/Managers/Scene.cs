@@ -89,10 +89,10 @@ namespace XNaN.Managers
 
         public void ClearActiveScene()
         {
-            XNaN.Scenes.Scene m_tempScene = m_activeScene;
+            XNaN.Scenes.Scene tempScene = m_activeScene;
             m_activeScene = null;
-            if (m_tempScene != null)
-                m_tempScene.Root.UpdateChildInfoFromParent();
+            if (tempScene != null)
+                tempScene.Root.UpdateChildInfoFromParent();
         }
 
         public void SetActiveScene(String name)
@@ -110,10 +110,10 @@ namespace XNaN.Managers
         {
             if(m_loadedScenes.ContainsKey(name) && m_loadedScenes[name] != m_activeScene)
             {
-                XNaN.Scenes.Scene m_tempScene = m_loadedScenes[name];
+                XNaN.Scenes.Scene tempScene = m_loadedScenes[name];
 
                 m_loadedScenes.Remove(name);
-                m_tempScene.Dispose();
+                tempScene.Dispose();
             }
         }
 

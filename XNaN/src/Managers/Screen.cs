@@ -51,12 +51,12 @@ namespace XNaN.Managers
 
             Manager.GUI.Elements.Add("XNaN PopUp", m_popupBackground);
 
-            TextUIElement TTest = new TextUIElement(Manager.Graphic.Font, "test");
-            TTest.Color = Color.Black;
-            TTest.OriginType = SpriteOriginType.Middle;
-            TTest.Position = new Vector2(0.0f, 0.0f);	// Middle of parent don't need position or size.
+            TextUIElement popupText = new TextUIElement(Manager.Graphic.Font, "test");
+            popupText.Color = Color.Black;
+            popupText.OriginType = SpriteOriginType.Middle;
+            popupText.Position = new Vector2(0.0f, 0.0f);	// Middle of parent don't need position or size.
 
-            m_popupBackground.Childs.Add("Text", TTest);
+            m_popupBackground.Childs.Add("Text", popupText);
         }
 
         public void PopUp(string text, float time)

@@ -58,9 +58,9 @@ namespace XNaN.Managers
         {
             if (m_engine != null)
             {
-                int listeners = m_activeEmitters.Count;
+                int emitterCount = m_activeEmitters.Count;
                 List<SoundEmitter> removeEmitters = new List<SoundEmitter>();
-                for (int i = 0; i < listeners; i++)
+                for (int i = 0; i < emitterCount; i++)
                 {
                     bool isPlaying = false;
                     SoundEmitter emitter = (SoundEmitter)Manager.Objects[m_activeEmitters[i]];

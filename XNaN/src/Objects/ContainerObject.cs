@@ -381,7 +381,7 @@ namespace XNaN.Objects
         {
             //Save this as a local value to reduce on repetitive calls to the m_children
             //property.
-            int m_childrenCount = m_children.Count;
+            int childrenCount = m_children.Count;
 
             //Check if the path contains more objects in the path.
             if (path.Contains("."))
@@ -398,7 +398,7 @@ namespace XNaN.Objects
                 }
 
                 //Loop through all the children to find an object.
-                for (int i = 0; i < m_childrenCount; i++)
+                for (int i = 0; i < childrenCount; i++)
                 {
                     //Check the name of the current object. If matched then start
                     //a new search with this object and the new path.
@@ -421,7 +421,7 @@ namespace XNaN.Objects
                         return Scene.Root;
                 }
 
-                for (int i = 0; i < m_childrenCount; i++)
+                for (int i = 0; i < childrenCount; i++)
                 {
                     if (Manager.Objects[m_children[i]] != null
                         && path == Manager.Objects[m_children[i]].Name)
@@ -624,10 +624,10 @@ namespace XNaN.Objects
         /// </summary>
         public virtual void Dispose()
         {
-            int tchildrenCount = m_children.Count;
+            int childrenCount = m_children.Count;
 
             m_isInUpdate = true;
-            for (int i = 0; i < tchildrenCount; i++)
+            for (int i = 0; i < childrenCount; i++)
             {
                 if (Manager.Objects[m_children[i]].IsChainDisposable)
                 {

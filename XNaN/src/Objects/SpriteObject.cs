@@ -167,14 +167,12 @@ namespace XNaN.Objects
                         m_sprite = Manager.Sprite.GetSpriteCopy(attrib.Value);
                         m_sprite.ChangeAnimation("BASE", true);
                         break;
-                    case "OriginType": int s = int.Parse(attrib.Value.Trim());
-                        m_spriteOriginType = (SpriteOriginType)s; break;
+                    case "OriginType": m_spriteOriginType = (SpriteOriginType)int.Parse(attrib.Value.Trim()); break;
                     case "FlipVertical": m_flipVertical = bool.Parse(attrib.Value.Trim()); break;
                     case "FlipHorizontal": m_flipHorizontal = bool.Parse(attrib.Value.Trim()); break;
                     case "CameraDistance": m_cameraDistance = float.Parse(attrib.Value, CultureInfo.InvariantCulture); break;
                     case "Color":
-                        string str = attrib.Value;
-                        string[] color = str.Split(',');
+                        string[] color = attrib.Value.Split(',');
                         m_color = new Color(byte.Parse(color[0]), byte.Parse(color[1]), byte.Parse(color[2]), byte.Parse(color[3]));
                         break;
                 }

@@ -167,10 +167,10 @@ namespace XNaN.Objects
             Vector2 topLeft = camera.GetTopLeft();
             Vector2 bottomRight = camera.GetBottomRight();
 
-            Vector2 topleft = topLeft - this.GlobalPosition - this.TileSize;
-            var start = new IntVector2((int)(topleft.X / this.TileSize.X) / this.m_sectionSize, (int)(topleft.Y  / this.TileSize.Y) / this.m_sectionSize);
-            topleft = bottomRight - this.GlobalPosition + this.TileSize;
-            var end = new IntVector2((int)(topleft.X / this.TileSize.X) / this.m_sectionSize, (int)(topleft.Y / this.TileSize.Y) / this.m_sectionSize);
+            Vector2 corner = topLeft - this.GlobalPosition - this.TileSize;
+            var start = new IntVector2((int)(corner.X / this.TileSize.X) / this.m_sectionSize, (int)(corner.Y  / this.TileSize.Y) / this.m_sectionSize);
+            corner = bottomRight - this.GlobalPosition + this.TileSize;
+            var end = new IntVector2((int)(corner.X / this.TileSize.X) / this.m_sectionSize, (int)(corner.Y / this.TileSize.Y) / this.m_sectionSize);
             
             for (int x = start.X; x <= end.X; x++)
             {

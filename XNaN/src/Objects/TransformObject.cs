@@ -78,9 +78,9 @@ namespace XNaN.Objects
         {
             get
             {
-                Vector3 scale, skew;
+                Vector3 scale, translation;
                 Quaternion rot;
-                GlobalMatrix.Decompose(out scale, out rot, out skew);
+                GlobalMatrix.Decompose(out scale, out rot, out translation);
 
                 float angle = Convert.ToSingle(Math.Acos(Convert.ToDouble(rot.W))) * 2;
                 if (rot.Z < 0)

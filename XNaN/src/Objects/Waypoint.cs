@@ -25,15 +25,15 @@ namespace XNaN.Objects
 
 		public void Draw(int id)
 		{
-			float num = 0.08f;
-			Manager.Graphic.DrawLine(Position - Vector2.UnitY * (num), Position + Vector2.UnitY * (num), 0.01f, Color.Red, true);
-			Manager.Graphic.DrawLine(Position - Vector2.UnitX * (num), Position + Vector2.UnitX * (num), 0.01f, Color.Red, true);
+			float markerSize = 0.08f;
+			Manager.Graphic.DrawLine(Position - Vector2.UnitY * (markerSize), Position + Vector2.UnitY * (markerSize), 0.01f, Color.Red, true);
+			Manager.Graphic.DrawLine(Position - Vector2.UnitX * (markerSize), Position + Vector2.UnitX * (markerSize), 0.01f, Color.Red, true);
 
 			Camera camera = Manager.Camera.ActiveCamera;
-			Vector2 num2 = Vector2.Zero;
-			num2.X = (camera.Viewport.Height * Position.X - camera.Viewport.Width * camera.Position.X) * camera.Zoom + camera.Viewport.Width / 2 * (1f - camera.Zoom);
-			num2.Y = (camera.Viewport.Height * Position.Y - camera.Viewport.Height * camera.Position.Y) * camera.Zoom + camera.Viewport.Height / 2 * (1f - camera.Zoom);
-			Manager.Graphic.SpriteBatch.DrawString(Manager.Graphic.Font, id.ToString(), num2, Color.White);
+			Vector2 screenPosition = Vector2.Zero;
+			screenPosition.X = (camera.Viewport.Height * Position.X - camera.Viewport.Width * camera.Position.X) * camera.Zoom + camera.Viewport.Width / 2 * (1f - camera.Zoom);
+			screenPosition.Y = (camera.Viewport.Height * Position.Y - camera.Viewport.Height * camera.Position.Y) * camera.Zoom + camera.Viewport.Height / 2 * (1f - camera.Zoom);
+			Manager.Graphic.SpriteBatch.DrawString(Manager.Graphic.Font, id.ToString(), screenPosition, Color.White);
 			foreach (Waypoint neighbour in m_neighbours)
 			{
 				Manager.Graphic.DrawLine(Position, neighbour.Position, 0.01f, Color.Red, true);

@@ -448,8 +448,7 @@ namespace XNaN.Scenes
                 for (int i = 0; i < hullSize; i++)
                 {
                     Vector2 p1 = m_globalShadowHulls[j][i];
-                    int modI = (i + 1) % hullSize;
-                    Vector2 p2 = m_globalShadowHulls[j][modI];
+                    Vector2 p2 = m_globalShadowHulls[j][(i + 1) % hullSize];
 
                     Vector2 middle = (p1 + p2) / 2.0f;
 

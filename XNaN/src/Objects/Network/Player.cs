@@ -129,7 +129,7 @@ namespace XNaN.Objects.Network
                 return;
             }
             // Get the pooled packet writer for writing the network data
-            PacketWriter writer = Manager.Session.GetPacketWriter(20);
+            PacketWriter writer = Manager.Session.GetPacketWriter((byte)PacketType.NetLobbyPlayerData);
 
             WritePacket(writer);
             if (reciever != null)

@@ -66,8 +66,7 @@ namespace XNaN.Objects.Particles
             }
             else
             {               
-                Matrix currentMatrix = system.GlobalMatrix;
-                direction = Vector2.Transform(new Vector2(currentMatrix.Right.X, system.GlobalMatrix.Right.Y), Matrix.CreateFromAxisAngle(Vector3.UnitZ, angleToEmit));
+                direction = Vector2.Transform(new Vector2(system.GlobalMatrix.Right.X, system.GlobalMatrix.Right.Y), Matrix.CreateFromAxisAngle(Vector3.UnitZ, angleToEmit));
             }
 
             m_velocity = direction * m_startVelocity;
@@ -110,9 +109,9 @@ namespace XNaN.Objects.Particles
 
             if (emitter.ChildParticleSystem != null)
             {
-                ParticleSystem system2 = new ParticleSystem(emitter.ChildParticleSystem);
-                this.AddChild(system2);
-                system2.Start();
+                ParticleSystem childSystem = new ParticleSystem(emitter.ChildParticleSystem);
+                this.AddChild(childSystem);
+                childSystem.Start();
             }
             m_removed = false;
             LeaveInDrawList = false;

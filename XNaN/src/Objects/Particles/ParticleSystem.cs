@@ -197,11 +197,9 @@ namespace XNaN.Objects.Particles
                             break;
                         }
 
-                        var t = node.Next;
+                        node = node.Next;
 
-                        node = t;
-
-                        if (t == null) { break; }
+                        if (node == null) { break; }
                     }
                 }
 
@@ -232,11 +230,9 @@ namespace XNaN.Objects.Particles
                             toDeactivate.Add(pe);
                         }
 
-                        var t = node.Next;
+                        node = node.Next;
 
-                        node = t;
-
-                        if (t == null) { break; }
+                        if (node == null) { break; }
                     }
 
                     for (i = 0; i < toDeactivate.Count; i++)

@@ -228,9 +228,9 @@ namespace XNaN.Objects.Sound
                 for (int i = 0; i < Manager.Sound.ActiveListeners.Count; i++)
                 {
                     theCue = Manager.Sound.GetCue(m_soundBankName, m_cueName);
-                    theCue.Apply3D(((SoundListener)(object)Manager.Objects[Manager.Sound.ActiveListeners[i]]).Listener, m_emitter);
+                    theCue.Apply3D(((SoundListener)Manager.Objects[Manager.Sound.ActiveListeners[i]]).Listener, m_emitter);
                     if (distanceVariable)
-                        theCue.SetVariable("Distance", (((SoundListener)(object)Manager.Objects[Manager.Sound.ActiveListeners[i]]).GlobalPosition - GlobalPosition).LengthSquared());
+                        theCue.SetVariable("Distance", (((SoundListener)Manager.Objects[Manager.Sound.ActiveListeners[i]]).GlobalPosition - GlobalPosition).LengthSquared());
 
                     m_playingCues.Add(theCue);
                     theCue.Play();

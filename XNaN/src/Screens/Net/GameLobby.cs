@@ -280,21 +280,21 @@ namespace XNaN.Screens.Net {
         public override void Update(float deltaTime) {
             if (m_firstUpdate) {
                 #region Arrayquerbeet erstellen...
-                var v = new List<int>();
-                bool isNotOffline;
+                var newGuests = new List<int>();
+                bool hasPlayer;
                 foreach (var i in m_offlineGuests) {
-                    isNotOffline = false;
-                    foreach (var w in m_players) {
-                        if (w.GamePad == i) {
-                            isNotOffline = true;
+                    hasPlayer = false;
+                    foreach (var player in m_players) {
+                        if (player.GamePad == i) {
+                            hasPlayer = true;
                         }
                     }
-                    if (!isNotOffline) {
-                        v.Add(i);
+                    if (!hasPlayer) {
+                        newGuests.Add(i);
                     }
                 }
                 #endregion
-                CreatePlayers(null, v);
+                CreatePlayers(null, newGuests);
                 UpdatePlayerGUI();
                 m_firstUpdate = false;
             }
@@ -590,13 +590,13 @@ namespace XNaN.Screens.Net {
                 }
             }
             #endregion
-            var g = new List<NetworkGamer>();
-            g.Add(e.Gamer);
-            CreatePlayers(g, null);
+            var gamers = new List<NetworkGamer>();
+            gamers.Add(e.Gamer);
+            CreatePlayers(gamers, null);
             #region Dem neue Spieler die Daten der anderen Spieler senden
             if (Manager.Session.NetworkSession.IsHost) {
                 foreach (var player in m_players) {
-                    if ((NetworkGamer)player.Gamer != e.Gamer) {
+                    if (player.Gamer != e.Gamer) {
                         player.SendData(null);
                     }
                 }

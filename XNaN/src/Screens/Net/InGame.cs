@@ -120,7 +120,6 @@ namespace XNaN.Screens.Net
 		/// </summary>
 		protected virtual void GotPacket(byte packetType, PacketReader reader, NetworkGamer sender)
 		{
-			PacketType packet = (PacketType)packetType;
 			Manager.Session.ParsePacket(sender, packetType, reader);
 		}
 
