@@ -112,29 +112,29 @@ namespace BrutalQuest.Screens
 			m_statistics.OriginType = SpriteOriginType.Middle;
 			GUIRoot.Childs.Add("Statistics", m_statistics);
 
-			GraphicalUIElement m_player1Box = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/LobbyPlayerJoinBox"), new Vector2(-0.4f, -0.25f));
-			m_player1Box.OriginType = SpriteOriginType.TopLeft;
-			m_player1Box.Size = new Vector2(0.3f, 0.5f);
-			m_player1Box.Color = Color.White;
-			m_statistics.Childs.Add("Round", m_player1Box);
+			GraphicalUIElement statisticsBox = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/LobbyPlayerJoinBox"), new Vector2(-0.4f, -0.25f));
+			statisticsBox.OriginType = SpriteOriginType.TopLeft;
+			statisticsBox.Size = new Vector2(0.3f, 0.5f);
+			statisticsBox.Color = Color.White;
+			m_statistics.Childs.Add("Round", statisticsBox);
 
 			m_roundStatistics = new TextUIElement(Manager.Graphic.Font, "");
 			m_roundStatistics.Position = new Vector2(0.05f, 0.05f);
 			m_roundStatistics.Color = Color.White;
 			m_roundStatistics.OriginType = SpriteOriginType.TopLeft;
-			m_player1Box.Childs.Add("Stats", m_roundStatistics);
+			statisticsBox.Childs.Add("Stats", m_roundStatistics);
 
-			m_player1Box = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/LobbyPlayerJoinBox"), new Vector2(0.1f, -0.25f));
-			m_player1Box.OriginType = SpriteOriginType.TopLeft;
-			m_player1Box.Size = new Vector2(0.3f, 0.5f);
-			m_player1Box.Color = Color.White;
-			m_statistics.Childs.Add("Total", m_player1Box);
+			statisticsBox = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/LobbyPlayerJoinBox"), new Vector2(0.1f, -0.25f));
+			statisticsBox.OriginType = SpriteOriginType.TopLeft;
+			statisticsBox.Size = new Vector2(0.3f, 0.5f);
+			statisticsBox.Color = Color.White;
+			m_statistics.Childs.Add("Total", statisticsBox);
 
 			m_totalStatistics = new TextUIElement(Manager.Graphic.Font, "");
 			m_totalStatistics.Position = new Vector2(0.05f, 0.05f);
 			m_totalStatistics.Color = Color.White;
 			m_totalStatistics.OriginType = SpriteOriginType.TopLeft;
-			m_player1Box.Childs.Add("Stats", m_totalStatistics);
+			statisticsBox.Childs.Add("Stats", m_totalStatistics);
 
 			m_helpText = new TextUIElement(Manager.Graphic.Font, "");
 			m_helpText.Position = new Vector2(0.7f, 0.7f);
@@ -147,11 +147,11 @@ namespace BrutalQuest.Screens
 			m_trialText.Visible = false;
 			GUIRoot.Childs.Add("TrialText", m_trialText);
 			
-			GraphicalUIElement m_buttonMap = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/ButtonMapResults"));
-			m_buttonMap.Position = new Vector2(0.5f, 0.5f);
-			m_buttonMap.Size = new Vector2(0, 0.161111f);
-			m_buttonMap.OriginType = SpriteOriginType.Middle;
-			GUIRoot.Childs.Add("Buttons", m_buttonMap);
+			GraphicalUIElement buttonMap = new GraphicalUIElement(Manager.Content.Game.Load<Texture2D>("Graphic/GUI/ButtonMapResults"));
+			buttonMap.Position = new Vector2(0.5f, 0.5f);
+			buttonMap.Size = new Vector2(0, 0.161111f);
+			buttonMap.OriginType = SpriteOriginType.Middle;
+			GUIRoot.Childs.Add("Buttons", buttonMap);
 		}
 
 		public override void Activate()
