@@ -121,8 +121,7 @@ namespace BrutalQuest.Screens
         {
             base.Activate();
 
-            m_tileMap = (TileMap)((ContainerObject)(
-                Manager.Scene.ActiveScene.Root)).TraverseNode("Tiles");
+            m_tileMap = (TileMap)Manager.Scene.ActiveScene.Root.TraverseNode("Tiles");
 
             m_endTimer = -1.0f;
             m_ending = false;
