@@ -576,7 +576,7 @@ namespace BrutalQuest.Objects
             Inventory.Clear();
         }
 
-        public void InventroyAdd(Item item)
+        public void InventoryAdd(Item item)
         {
             Inventory.Add(item);
             item.ProximityActivated = false;

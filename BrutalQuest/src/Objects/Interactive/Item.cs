@@ -47,7 +47,7 @@ namespace BrutalQuest.Objects.Interactive
 
         public override void On(Character character)
         {
-            character.InventroyAdd(this);
+            character.InventoryAdd(this);
 
             int splitIndex = Name.Length;
 
